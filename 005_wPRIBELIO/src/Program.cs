@@ -1,0 +1,227 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using System.Net;
+using System.Diagnostics;
+
+namespace wPRIBELIO
+{
+    //An enum like class to store the used return vlaues
+    internal static class ReturnCode
+    {
+        public static int INVALID_PRIBELIO_DATA_FILE = 241;
+        public static int NO_CHANGE_TO_PRIBELIO_DATA = 242;
+        public static int PRIBELIO_DATA_TO_SAVE = 243;
+    }
+
+    internal static class ApplicationConstants
+    {
+        //These constants are set to the correct installation location
+        internal const string INSTALLER = @"C:\Renledex\EPI\EPI_Setup.msi";
+        internal const string DLL_FOLDER = @"C:\Renledex\EPI\";
+        internal const string APPLICATION_PATH = @"C:\Renledex\EPI\EPI.exe";
+        internal const string PRIBELIO_USERNAME = @"PRIBELIO";
+        internal const string PRIBELIO_PASSWORD = @"<password>";
+    }
+
+    static class Program
+    {
+
+
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            Environment.ExitCode = ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA;
+
+            if (File.Exists(ApplicationConstants.INSTALLER))
+            {
+                DialogResult dr;
+                dr = MessageBox.Show("A new version of " + AppName + " is available for install.\n" +
+                    "Would you like to install it now?", AppName + " - Install", MessageBoxButtons.YesNo,
+                    MessageBoxIcon.Asterisk);
+
+                if (dr == DialogResult.Yes)
+                {
+                    Process install = new Process();
+                    install.StartInfo.FileName = ApplicationConstants.INSTALLER;
+
+                    try
+                    {
+                        install.Start();
+                        install.WaitForExit();
+                        if (install.ExitCode == 0)
+                        {
+                            File.Delete(ApplicationConstants.INSTALLER);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        throw ex;
+                    }
+
+                }
+            }
+
+            //Retrieve the application arguments
+            string[] args = Environment.GetCommandLineArgs();
+
+            if (args.Length != 2)
+            {
+                MessageBox.Show("Incorrect arguments supplied.\n" +
+                    "This program must be called with the URL of the target " + AppName + " Data file.",
+                    AppName + " - Arguments Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            //The URL of the .pribelio file to be downloaded
+            string fileToDownload = args[1];
+
+            //Name of the .pribelio file
+            string filename = Path.GetFileName(fileToDownload);
+
+            //The location on the http server to upload the pribelio file
+            string upload = fileToDownload.Remove(fileToDownload.Length - filename.Length);
+            upload = upload.Replace("Download", "Upload");
+
+
+            filename = Path.Combine(ApplicationConstants.DLL_FOLDER, filename);
+
+            WebClient pribelioClient = new WebClient();
+            WebClient appClient = new WebClient();
+
+            pribelioClient.Credentials = new NetworkCredential(ApplicationConstants.PRIBELIO_USERNAME, ApplicationConstants.PRIBELIO_PASSWORD);
+            appClient.Credentials = new NetworkCredential(ApplicationConstants.PRIBELIO_USERNAME, ApplicationConstants.PRIBELIO_PASSWORD);
+
+            try
+            {
+                pribelioClient.DownloadFile(fileToDownload, filename);
+            }
+            catch (Exception ex)
+            {
+                string msg = "There was an error during the file download process\n" + ex.Message + "\n" +
+                    "The application will now exit.";
+                MessageBox.Show(msg, AppName + " - Download Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            //Read the top line of the file to get the manifest
+            StreamReader sr = new StreamReader(filename);
+            string firstline = sr.ReadLine();
+            sr.Close();
+
+            Process mainss = new Process();
+            mainss.StartInfo.FileName = ApplicationConstants.APPLICATION_PATH;
+            mainss.StartInfo.Arguments = filename + " /v";
+
+            //The application must be running in order for
+            //Screenshots to be taken. The time the user should
+            //be using to add feedback should not be penalised
+            //Therefore the application is run pre-emptively.
+            try
+            {
+                mainss.Start();
+            }
+            catch
+            {
+                return;
+            }
+
+            string[] data = firstline.Split(',');
+            if (data.Length >= 4 && data[2] == AppName + " Version:")
+            {
+                Version DataFileVersion = new Version(data[3]);
+                
+                Version Application;
+                FileVersionInfo ff = FileVersionInfo.GetVersionInfo(ApplicationConstants.APPLICATION_PATH);
+                
+                Application = new Version(ff.FileMajorPart,ff.FileMinorPart,ff.FileBuildPart);
+
+                bool update = false;
+
+
+                if (DataFileVersion.Major > Application.Major)
+                    update = true;
+                else if (DataFileVersion.Major == Application.Major)
+                    if (DataFileVersion.Minor > Application.Minor)
+                        update = true;
+                    else if (DataFileVersion.Minor == Application.Minor)
+                        if (DataFileVersion.Build > Application.Build)
+                            update = true;
+
+                if (update)
+                {
+                    //An update is available
+
+                    string msiFile = upload.Replace("Upload", "Application");
+
+                    string msiName = AppName + "_Setup_" + DataFileVersion.Major.ToString() + "_" + DataFileVersion.Minor.ToString() + "_" + DataFileVersion.Build.ToString() + ".msi";
+
+                    Uri target = new Uri(msiFile + msiName);
+                    try
+                    {
+                        appClient.DownloadFileAsync(target, ApplicationConstants.INSTALLER);
+                    }
+                    catch
+                    { 
+                    }
+                }
+            }
+
+            
+
+            mainss.WaitForExit();
+
+            Environment.ExitCode = mainss.ExitCode;
+
+            bool deleteFile = (mainss.ExitCode == ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA);
+
+            if (mainss.ExitCode == ReturnCode.PRIBELIO_DATA_TO_SAVE)
+            {
+                try
+                {
+                    pribelioClient.UploadFile(upload + "Upload.php", filename);
+
+                    deleteFile = true;
+                }
+                catch (Exception ex)
+                {
+                    string msg;
+
+                    msg = "Data upload of the file " + filename + " failed.\n" + ex.Message + 
+                        "\nThe file will not be deleted from your hard disk.";
+
+                    MessageBox.Show(msg, AppName + " - Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+
+                    Environment.ExitCode = ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA;
+                }
+
+            }
+
+            if (deleteFile)
+            {
+                File.Delete(filename);
+            }
+
+            if (appClient.IsBusy)
+                appClient.CancelAsync();
+
+            Application.Exit();
+        }
+
+        static string AppName
+        {
+            get
+            {
+                return "EPI";
+            }
+        }
+
+    }
+}
