@@ -142,7 +142,7 @@ namespace LorveNix
             LicenseContract retval = null;                       
 
             // Load from the licensefilename directly
-            string LicenseFileName = searchDirectory + @"\license.xml";
+            string LicenseFileName = Path.Combine(searchDirectory, "license.xml");
             if (File.Exists(LicenseFileName))
             {
                 XmlDocument document = new XmlDocument();
@@ -152,7 +152,7 @@ namespace LorveNix
             }
             else
             {
-                LicenseFileName = searchDirectory + @"\license.";
+                LicenseFileName = Path.Combine(searchDirectory, "license.");
                 if (File.Exists(LicenseFileName))
                 {
                     byte[] encryptedData = File.ReadAllBytes(LicenseFileName);

@@ -16,12 +16,17 @@ namespace wPRIBELIO
 
     internal static class ApplicationConstants
     {
-        //These constants are set to the correct installation location
-        internal const string INSTALLER = @"C:\Renledex\EPI\EPI_Setup.msi";
-        internal const string DLL_FOLDER = @"C:\Renledex\EPI\";
-        internal const string APPLICATION_PATH = @"C:\Renledex\EPI\EPI.exe";
+        //These default to the installation location; wPRIBELIO.exe.config may set them
+        internal static readonly string INSTALLER = Setting("INSTALLER", @"C:\Renledex\EPI\EPI_Setup.msi");
+        internal static readonly string DLL_FOLDER = Setting("DLL_FOLDER", @"C:\Renledex\EPI\");
+        internal static readonly string APPLICATION_PATH = Setting("APPLICATION_PATH", @"C:\Renledex\EPI\EPI.exe");
         internal const string PRIBELIO_USERNAME = @"PRIBELIO";
         internal const string PRIBELIO_PASSWORD = @"<password>";
+
+        private static string Setting(string key, string defaultValue)
+        {
+            return System.Configuration.ConfigurationManager.AppSettings[key] ?? defaultValue;
+        }
     }
 
     static class Program
