@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using chgrProduct = WeldeTec.Products.MediChrg.ChargerProduct;
 
 namespace WeldeTec {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using SoundDesign.COMMIFNet;
 using ZHModel = WeldeTec.ZH;
-using ZHEx = WeldeTec.Exceptions;
+using ZHEx = WeldeTec.ZHEx;
 using System.Text;
 
 namespace WeldeTec

@@ -10,7 +10,7 @@ namespace WeldeTec
     using System.Runtime.Serialization.Formatters.Binary;
     using System.Security.Cryptography;
 
-    using ZHEx;
+    using static WeldeTec.ZHEx;
 
     using SoundDesign.COMMIFNet;
     using SoundDesign.COMMIFNet.TestLibrary;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using SoundDesign.COMMIFNet;
 using WeldeTec;
-using ZHEx;
+using static WeldeTec.ZHEx;
 
 namespace WeldeTec
 {

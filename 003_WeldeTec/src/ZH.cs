@@ -25,7 +25,7 @@ namespace WeldeTec
         public static ValtarenUSBCharger charger = new ValtarenUSBCharger(Products.ChargerProductList[0]);
             
         public static ZHNOAHlinkProperties NLP = new ZHNOAHlinkProperties();
-        internal static NOAHlinkdrv.NOAHlinkClass NLC;
+        internal static Himsa.NOAHlink.Interop.NOAHlinkdrv.NOAHlinkClass NLC;
         public static bool NOAHLinkInstalled = false; //Says if the noah link is installed.
 
         internal static void InitializeChargerProductList()

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using Himsa.NOAHlink.Interop.HI_I2C2;
 using Himsa.NOAHlink.Interop.NOAHlinkdrv;
-using ZHEx = SoundDesign.COMMIFNet.ZHExceptions;
 
 namespace WeldeTec
 {
@@ -83,6 +82,30 @@ namespace WeldeTec
                     NoahlinkConnectionEventArgs args = new NoahlinkConnectionEventArgs(this.NoahLinkConnected, this.NoahLinkActive, this.NoahLinkLoggedIn);
                     NoahLinkConnectionChanged(this, args);
                 }
+            }
+        }
+        #endregion
+
+        #region Constructor
+        /// <summary>
+        /// Joins the shared COMMIF instance, one NOAHlink I2C module per ear and the reply timer,
+        /// and, when NOAHlink is installed, its driver events.
+        /// </summary>
+        public ZHCOMMIF()
+        {
+            comm = COMMIF.CurrentInstance;
+            NLI2C2 = new I2C2[] { new I2C2(), new I2C2() };
+            timeoutInterval = 1000;
+            tmr = new System.Timers.Timer(timeoutInterval) { AutoReset = false };
+            tmr.Elapsed += tmr_Elapsed;
+            findNoahLinkAndLogin_bgw.DoWork += findNoahLinkAndLogin_bgw_DoWork;
+            if (IsNOAHLinkRegistered())
+            {
+                ZH.NLC.OnSysError += ZHCOMMIF_OnSysError;
+                ZH.NLC.OnPowerOff += ZHCOMMIF_OnPowerOff;
+                ZH.NLC.OnChannelError += ZHCOMMIF_OnChannelError;
+                ZH.NLC.OnBatteryStatus += ZHCOMMIF_OnBatteryStatus;
+                ZH.NLC.OnUserEvent += ZHCOMMIF_OnUserEvent;
             }
         }
         #endregion
