@@ -243,7 +243,8 @@ namespace WeldeTec
                     }
                     if (c < ospl.Length)
                     {
-                        // Largest input whose output stays at the receiver limit
+                        // The knee output and the largest input whose output stays at the receiver limit
+                        fitData.Gain[b] = Math.Min(fitData.Gain[b], ospl[c] - fitData.IRT[b]);
                         double limit = fitData.IRT[b] + (ospl[c] - fitData.IRT[b] - fitData.Gain[b]) * fitData.CompRatio[b];
                         fitData.IST[b] = Math.Max(fitData.IRT[b], Math.Min(fitData.IST[b], limit));
                     }
