@@ -65,6 +65,18 @@ namespace PRIBELIO
         }
 
         /// <summary>
+        /// Writes "Left ..." or "Right ..." in the side colour across the top strip.
+        /// </summary>
+        protected void PaintTitle(Graphics g, string title)
+        {
+            using (Font font = new Font(Font, FontStyle.Bold))
+            using (Brush brush = new SolidBrush(side == 0 ? CommonUI.Colors.ZBlue : CommonUI.Colors.ZRed))
+            {
+                g.DrawString((side == 0 ? "Left " : "Right ") + title, font, brush, 4, 5);
+            }
+        }
+
+        /// <summary>
         /// The chart area inside the page margins; one percent of its width scales the symbols.
         /// </summary>
         protected static RectangleF ChartArea(Rectangle client, int top, int bottom)

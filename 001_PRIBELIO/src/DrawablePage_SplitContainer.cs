@@ -28,6 +28,7 @@ namespace PRIBELIO
             Panel1MinSize = 0;
             Panel2MinSize = 0;
             SplitterWidth = 6;
+            SplitterMoved += new SplitterEventHandler(splitter_Moved);
         }
 
         /// <summary>
@@ -133,9 +134,8 @@ namespace PRIBELIO
         /// A splitter dragged by the user becomes the new restore position and, when enabled, is
         /// handed to the preferences.
         /// </summary>
-        protected override void OnSplitterMoved(SplitterEventArgs e)
+        private void splitter_Moved(object sender, SplitterEventArgs e)
         {
-            base.OnSplitterMoved(e);
             int room = Width - SplitterWidth;
             if (movingSplitter || room <= 0)
             {
