@@ -269,6 +269,11 @@ namespace PRIBELIO
         protected override void OnEnter(EventArgs e)
         {
             base.OnEnter(e);
+            TakeMaster();
+        }
+
+        internal void TakeMaster()
+        {
             if (!Master)
             {
                 Master = true;
