@@ -2425,7 +2425,10 @@ namespace PRIBELIO
             // A stopped WMI service only produces a warning; loading continues.
             ServiceController noahScheduleService = new ServiceController();
             noahScheduleService.ServiceName = "Windows Management Instrumentation";
-            if (noahScheduleService.Status != ServiceControllerStatus.Running)
+            // Mono has no service control and throws: that counts as the service not running.
+            ServiceControllerStatus wmiStatus;
+            try { wmiStatus = noahScheduleService.Status; } catch (NotImplementedException) { wmiStatus = ServiceControllerStatus.Stopped; }
+            if (wmiStatus != ServiceControllerStatus.Running)
             {
                 MessageBox.Show("Windows Management Instrumentation service not running. USB device detection will not function.",
                     Program.AppName + " - Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
