@@ -2424,10 +2424,10 @@ namespace PRIBELIO
 
             // A stopped WMI service only produces a warning; loading continues.
             ServiceController noahScheduleService = new ServiceController();
-            noahScheduleService.ServiceName = "Windows Management Instrumentation";
-            // Mono has no service control and throws: that counts as the service not running.
+            // Mono has no service control (setting the name already throws) and detects devices
+            // without WMI, so there is nothing to warn about.
             ServiceControllerStatus wmiStatus;
-            try { wmiStatus = noahScheduleService.Status; } catch (NotImplementedException) { wmiStatus = ServiceControllerStatus.Stopped; }
+            try { noahScheduleService.ServiceName = "Windows Management Instrumentation"; wmiStatus = noahScheduleService.Status; } catch (NotImplementedException) { wmiStatus = ServiceControllerStatus.Running; }
             if (wmiStatus != ServiceControllerStatus.Running)
             {
                 MessageBox.Show("Windows Management Instrumentation service not running. USB device detection will not function.",
