@@ -394,7 +394,8 @@ namespace PRIBELIO
 
         /// <summary>
         /// The user picked another product, link or tip: no device I/O, the tables follow the new
-        /// configuration and the fitting is recalculated for it.
+        /// configuration, the AFC paths start from its defaults (they belong to one product and
+        /// tip) and the fitting is recalculated for it.
         /// </summary>
         public void ChangeConfig(haProduct p, int newLink, int newTip, bool adaptiveProcessing)
         {
@@ -403,6 +404,10 @@ namespace PRIBELIO
             tip = newTip;
             isAFCTrgCurrent = false;
             SetProductTables();
+            for (int path = 0; path < 3; path++)
+            {
+                defaultAFCCoefficients[path].CopyTo(afcCoefficients[path], 0);
+            }
             if (p != ZH.NoProduct)
             {
                 Program.Doc.CalculateFittingData(side, adaptiveProcessing);

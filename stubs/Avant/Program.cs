@@ -4,7 +4,7 @@
 using System;
 using System.IO;
 
-namespace Avant
+namespace AvantStandIn
 {
     internal static class Program
     {
