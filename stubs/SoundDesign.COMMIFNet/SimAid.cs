@@ -257,9 +257,10 @@ namespace SoundDesign.COMMIFNet
             return w;
         }
 
-        /// <summary>dd/mm/yy as BCD year and month with the day in the low nibble.</summary>
+        /// <summary>dd/mm/yy as BCD year and month with the day in the low nibble (or the raw word as 0x...).</summary>
         internal static int EncodeCalDate(string s)
         {
+            if (s.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) return int.Parse(s.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             string[] d = s.Split('/');
             int day = int.Parse(d[0], CultureInfo.InvariantCulture), m = int.Parse(d[1], CultureInfo.InvariantCulture), y = int.Parse(d[2], CultureInfo.InvariantCulture) % 100;
             return ((y / 10) << 16) | ((y % 10) << 12) | ((m / 10) << 8) | ((m % 10) << 4) | (day & 0xF);
