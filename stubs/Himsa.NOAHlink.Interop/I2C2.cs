@@ -138,7 +138,7 @@ namespace Himsa.NOAHlink.Interop.HI_I2C2
                 SimAid aid = Target();
                 if (aid == null) return;
                 int n = Math.Min(bits / 8, inputSize);
-                try { input = aid.I2CRead(n, 0); }
+                try { input = aid.I2CRead(n); }
                 catch (DeviceException) { status = 2; }
             });
         }

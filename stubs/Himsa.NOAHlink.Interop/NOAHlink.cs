@@ -64,11 +64,13 @@ namespace Himsa.NOAHlink.Interop.NOAHlinkdrv
     {
         private bool seen;
 
+#pragma warning disable 67   // system errors, channel errors and user events have no cause on the simulated bench
         public event OnSysErrorEventHandler OnSysError;
-        public event OnPowerOffEventHandler OnPowerOff;
         public event OnChannelErrorEventHandler OnChannelError;
-        public event OnBatteryStatusEventHandler OnBatteryStatus;
         public event OnUserEventEventHandler OnUserEvent;
+#pragma warning restore 67
+        public event OnPowerOffEventHandler OnPowerOff;
+        public event OnBatteryStatusEventHandler OnBatteryStatus;
 
         public NOAHlinkClass()
         {

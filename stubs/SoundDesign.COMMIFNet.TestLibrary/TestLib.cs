@@ -51,14 +51,14 @@ namespace SoundDesign.COMMIFNet.TestLibrary
             public static bool GotoFastestSDABaud;
         }
 
-        private readonly string binPath;
-
-        public TestLib() : this(AppDomain.CurrentDomain.BaseDirectory) { }
-
-        public TestLib(string commifBinPath)
+        public TestLib()
         {
-            binPath = commifBinPath;
             Protocol = CommProtocol.Serial;
+        }
+
+        /// <summary>The COMMIF install folder is not needed by the stand-in.</summary>
+        public TestLib(string commifBinPath) : this()
+        {
         }
 
         public CommProtocol Protocol { get; set; }

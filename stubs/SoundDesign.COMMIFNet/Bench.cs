@@ -98,7 +98,7 @@ namespace SoundDesign.COMMIFNet
             return s == "yes" || s == "true" || s == "on" || s == "1";
         }
 
-        /// <summary>All keys starting with prefix, in file order is not kept; sorted by name.</summary>
+        /// <summary>All keys starting with prefix, sorted by name.</summary>
         public static List<string> Keys(string prefix)
         {
             List<string> keys = new List<string>();

@@ -11,7 +11,7 @@ namespace SoundDesign.COMMIFNet
         private ProgrammerType selected = ProgrammerType.COMM_DSP;
         private bool open;
         private byte i2cAddress;
-        private int i2cTimeout = 1000;
+        private int i2cTimeout = 1000;   // the simulated aids answer at once, so it never runs out
         private EarType side = EarType.EAR_LEFT;
 
         /// <summary>The shared instance of the SDK.</summary>
@@ -93,7 +93,7 @@ namespace SoundDesign.COMMIFNet
 
         public byte[] ReadI2C(EarType ear, int nBytes)
         {
-            return I2CAid(ear).I2CRead(nBytes, i2cTimeout);
+            return I2CAid(ear).I2CRead(nBytes);
         }
 
         public void WriteI2C(EarType ear, byte[] data, int nBytes)
@@ -132,8 +132,7 @@ namespace SoundDesign.COMMIFNet
         {
             if (!IsI2CSupported) throw new DeviceException("I2C is not supported by the " + Name + " programmer");
             SimAid aid = Aid(ear);
-            if (i2cAddress != SimAid.I2CAddress || aid.Chip != ChipType.CT_WOLVERINE)
-                throw new DeviceException("I2C: no acknowledge from device 0x" + i2cAddress.ToString("X2"));
+            if (i2cAddress != SimAid.I2CAddress) throw new DeviceException("I2C: no acknowledge from device 0x" + i2cAddress.ToString("X2"));
             return aid;
         }
     }

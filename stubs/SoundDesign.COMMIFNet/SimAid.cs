@@ -295,7 +295,7 @@ namespace SoundDesign.COMMIFNet
         }
 
         /// <summary>Reads the reply to the last command, packed from byte 0, padded or cut to nBytes.</summary>
-        internal byte[] I2CRead(int nBytes, int timeoutMs)
+        internal byte[] I2CRead(int nBytes)
         {
             lock (sync)
             {

@@ -14,8 +14,7 @@ namespace SoundDesign.COMMIFNet
         private const int LogBass = 9, LogUsage = 52, LogBootVoltage = 78;
 
         private int preset, userSwitch, prompt, bass, treble, volume = 4, tmVolume = 4;
-        private bool pcifUnlocked, hbridge, dmnfTraining;
-        private int[] lastTone = new int[0];
+        private bool dmnfTraining;
 
         private bool NewFw { get { return FwVersion >= 3550; } }
         private int Channels { get { return NewFw ? 32 : 10; } }
@@ -53,10 +52,8 @@ namespace SoundDesign.COMMIFNet
                         break;
                     }
                 case 3:   // tone generator: 0 reboot, 1 confirmation, 2 error, 5 brownout, 4 sequence
-                    sub = next();
-                    List<int> tone = new List<int> { sub };
-                    while (sub == 4 && !atEnd()) tone.Add(next());
-                    lastTone = tone.ToArray();
+                case 30:  // codec H-bridge on/off
+                case 42:  // PC interface unlock (key words) / lock: the simulation checks no key
                     break;
                 case 9:   // bass, treble, volume (and tinnitus volume)
                     o.Add(bass); o.Add(treble); o.Add(volume);
@@ -141,9 +138,6 @@ namespace SoundDesign.COMMIFNet
                         R("en")[id] = next();
                     }
                     break;
-                case 30:
-                    hbridge = next() == 0;
-                    break;
                 case 31:  // AFIR training: gain, attack level (Q19), timestamp
                     {
                         sub = next();
@@ -225,9 +219,6 @@ namespace SoundDesign.COMMIFNet
                     o.Add(R("log")[LogUsage]);
                     Array.Clear(R("log"), 0, 100);
                     Persist("log", true);
-                    break;
-                case 42:
-                    pcifUnlocked = next() == 0;
                     break;
                 case 43:  // PC interface mode: 1 when the packet came over I2C
                     o.Add(viaI2C && i2cMode ? 1 : 0);
