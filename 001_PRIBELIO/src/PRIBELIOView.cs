@@ -2008,10 +2008,10 @@ namespace PRIBELIO
         {
             // Device events can arrive on enumeration threads, so the handler re-invokes itself on
             // the UI thread before touching controls. The NOAHLink handlers below follow the same
-            // pattern.
+            // pattern. It does not wait: the Load handler joins the first enumeration.
             if (InvokeRequired)
             {
-                this.Invoke(new EventHandler(ConnectionsChanged), new object[] { sender, e });
+                this.BeginInvoke(new EventHandler(ConnectionsChanged), new object[] { sender, e });
                 return;
             }
 
