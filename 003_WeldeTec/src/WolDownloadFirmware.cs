@@ -470,10 +470,10 @@ namespace WeldeTec
 
             InitMemoryBlocks(out memBlocks);
 
-            eepromDataFname = "Data\\";
+            eepromDataFname = "Data" + Path.DirectorySeparatorChar;
 
             string tgtFWVerStr = tgtFWVersion.ToString();
-            eepromDataFname += tgtFWVerStr + "\\";
+            eepromDataFname += tgtFWVerStr + Path.DirectorySeparatorChar;
 
             switch (action)
             {
@@ -596,8 +596,8 @@ namespace WeldeTec
                         }
                         int tgtVer = (int)words[0];
                         tgtFWVerStr = tgtVer.ToString();
-                        eepromDataFname = "Data\\";
-                        eepromDataFname += tgtFWVerStr + "\\";
+                        eepromDataFname = "Data" + Path.DirectorySeparatorChar;
+                        eepromDataFname += tgtFWVerStr + Path.DirectorySeparatorChar;
 
 
                         FileOps(null, out v, eepromDataFname + "UserDataEntry_Baseline_" + tgtFWVerStr + ".txt", false);
