@@ -83,6 +83,7 @@ namespace PRIBELIO
             this.sessionGrid.BackgroundColor = Color.White;
             this.sessionGrid.DataBindingComplete += new DataGridViewBindingCompleteEventHandler(sessionGrid_DataBindingComplete);
             this.sessionGrid.SelectionChanged += new EventHandler(sessionGrid_SelectionChanged);
+            this.sessionGrid.CellClick += new DataGridViewCellEventHandler(sessionGrid_CellClick);
             this.sessionGrid.CellDoubleClick += new DataGridViewCellEventHandler(sessionGrid_CellDoubleClick);
             //
             // journalGroupBox
@@ -292,13 +293,18 @@ namespace PRIBELIO
                 loadActionButton_Click(sender, e);
         }
 
-        /// <summary>
-        /// A journal row the user selects shows its text; journal text may be RTF or plain text.
-        /// </summary>
         private void sessionGrid_SelectionChanged(object sender, EventArgs e)
         {
+            UpdateEnables();
+        }
+
+        /// <summary>
+        /// A journal row the user clicks shows its text; journal text may be RTF or plain text.
+        /// </summary>
+        private void sessionGrid_CellClick(object sender, DataGridViewCellEventArgs e)
+        {
             DataRow row = SelectedRow;
-            if (!refreshing && row != null && "Journal".Equals(row["Description"]))
+            if (e.RowIndex >= 0 && row != null && "Journal".Equals(row["Description"]))
             {
                 string text = Convert.ToString(row["JournalText"]);
                 if (text.StartsWith(@"{\rtf"))
@@ -306,7 +312,6 @@ namespace PRIBELIO
                 else
                     journalTextBox.Text = text;
             }
-            UpdateEnables();
         }
 
         private void journalTextBox_TextChanged(object sender, EventArgs e)
