@@ -79,7 +79,6 @@ namespace Himsa.Noah.Modules
     public class ModuleAPI
     {
         private int connectedModuleId;
-        private ICallbackHandler callbackHandler;
         private readonly EventPublisher eventPublisher = new EventPublisher();
 
         public EventPublisher EventPublisher
@@ -96,14 +95,15 @@ namespace Himsa.Noah.Modules
             {
                 XElement action = root.Descendants("Action").FirstOrDefault(a => (int)a.Attribute("Id") == actionId);
                 if (action != null)
-                    info.Action = new Action(action, info.ModuleId.Value);
+                    info.Action = new Action(action);
             }
             return info;
         }
 
         /// <summary>
-        /// Connects when the store holds a registration with this module ID. The two flags'
-        /// meaning is not known from the callers; they are ignored.
+        /// Connects when the store holds a registration with this module ID. The callback handler
+        /// is not called, as no other module asks to switch patient or disconnect; the two flags'
+        /// meaning is not known from the callers and they are ignored.
         /// </summary>
         public ConnectRes Connect(int moduleId, ICallbackHandler handler, bool flag1, bool flag2)
         {
@@ -114,14 +114,12 @@ namespace Himsa.Noah.Modules
             if (!root.Elements("Module").Any(m => (int)m.Attribute("Id") == moduleId))
                 return ConnectRes.NotRegistered;
             connectedModuleId = moduleId;
-            callbackHandler = handler;
             return ConnectRes.Success;
         }
 
         public void Disconnect()
         {
             connectedModuleId = 0;
-            callbackHandler = null;
         }
 
         private XElement PatientElement(XElement root)

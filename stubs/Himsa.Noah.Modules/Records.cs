@@ -67,7 +67,7 @@ namespace Himsa.Noah.Modules
 
         private List<Action> Items
         {
-            get { return session.Elements("Action").Select(a => new Action(a, moduleId)).ToList(); }
+            get { return session.Elements("Action").Select(a => new Action(a)).ToList(); }
         }
 
         public int Count
@@ -145,7 +145,7 @@ namespace Himsa.Noah.Modules
         {
         }
 
-        internal Action(XElement element, int connectedModuleId)
+        internal Action(XElement element)
         {
             this.element = element;
             Id = (int)element.Attribute("Id");
