@@ -83,6 +83,8 @@ namespace PRIBELIO
                 Array.Copy(entryTypes, entryBone ? medRx.sBoneCondDataType_11inc125 : medRx.saAirConductionDataType_11s125, entryTypes.Length);
                 Program.Doc.fileData.sAudiogramDate = DateTime.Now.ToString("d");
                 Program.m_exitValue = ReturnCode.PRIBELIO_DATA_TO_SAVE;
+                // The prescription follows the new thresholds.
+                Program.Doc.CalculateFittingData(entrySide, true);
             }
             entryValues = null;
             entryTypes = null;

@@ -145,12 +145,20 @@ namespace PRIBELIO
         private bool ApplyAdjustment(int channel, int delta)
         {
             HearingAid hearingAid = Program.Doc.hearingAid[side];
-            if (channel < 0 || channel >= hearingAid.fittingChannels)
+            HearingAidModel model = Program.Doc.hearingAidModel[side];
+            if (channel < 0 || channel >= model.DisplayPointChannels || hearingAid.Product == WeldeTec.ZH.NoProduct)
             {
                 return false;
             }
-            Program.Doc.SetORT(side, channel, (int)hearingAid.ort[0][channel] + delta, 0, true);
-            Program.Doc.hearingAidModel[side].Update(hearingAid);
+            // Every fitting band the display channel covers moves by the same step.
+            foreach (int band in model.DisplayPtsToAdjRange(channel))
+            {
+                if (band < hearingAid.fittingChannels)
+                {
+                    Program.Doc.SetORT(side, band, (int)hearingAid.ort[0][band] + delta, 0, true);
+                }
+            }
+            model.Update(hearingAid);
             Program.m_exitValue = ReturnCode.PRIBELIO_DATA_TO_SAVE;
             Invalidate();
             if (Prefs.AutomaticSendFit)
@@ -373,6 +381,19 @@ namespace PRIBELIO
                 }
 
                 int points = model.Ort[0].Length;
+                double[] f = model.DisplayFreqs;
+                if (f != null && f.Length >= points && f[0] > 0 && f[points - 1] > f[0])
+                {
+                    foreach (int tick in new int[] { 250, 500, 1000, 2000, 4000, 8000 })
+                    {
+                        if (tick >= f[0] && tick <= f[points - 1])
+                        {
+                            float x = chart.Left + (float)(chart.Width * Math.Log(tick / f[0]) / Math.Log(f[points - 1] / f[0]));
+                            g.DrawLine(Pens.LightGray, x, chart.Top, x, chart.Bottom);
+                            g.DrawString(tick < 1000 ? tick.ToString() : (tick / 1000) + "k", font, Brushes.Black, x - 10, chart.Bottom + 4);
+                        }
+                    }
+                }
                 Func<int, double, PointF> at = (i, level) => new PointF(PointX(chart, model, i),
                     chart.Bottom - chart.Height * (float)((Math.Max(minLevel, Math.Min(maxLevel, level)) - minLevel) / (maxLevel - minLevel)));
 
