@@ -15,7 +15,6 @@ namespace EPI.Tests
     public class ZHJobTests : IDisposable
     {
         private static readonly int[] key = { 0, 0 };
-        private readonly List<int> handles = new List<int>();
 
         internal static string[] Aid(string side, int hw, int fw, int features, string serial, double battery = 1.3)
         {
@@ -40,9 +39,7 @@ namespace EPI.Tests
 
         private int Open(int ear, int programmer = -1)
         {
-            int h = ZH.zOpen(ear, key, programmer);
-            handles.Add(h);
-            return h;
+            return ZH.zOpen(ear, key, programmer);
         }
 
         public void Dispose()
