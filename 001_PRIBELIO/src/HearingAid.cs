@@ -43,8 +43,9 @@ namespace PRIBELIO
 
         public bool isMuted = false;
         /// <summary>
-        /// True once AFC coefficients trained on the connected aid were read from it; cleared when
-        /// the aid, product or tip changes or when default coefficients are written.
+        /// True once trained AFC coefficients (neither zero nor the defaults) were read from the
+        /// connected aid; cleared when the aid, product or tip changes or when default
+        /// coefficients are written.
         /// </summary>
         public bool isAFCTrgCurrent = false;
 
@@ -262,7 +263,7 @@ namespace PRIBELIO
                     {
                         afcTrainingResults[path] = PathEnergy(afcCoefficients[path]);
                     }
-                    isAFCTrgCurrent = !IsDefaultAFC();
+                    isAFCTrgCurrent = afcTrainingResults[0] > 0.0 && !IsDefaultAFC();
                 }
             }
             catch (Exception)

@@ -56,10 +56,12 @@ namespace EPI.Tests
         [Fact]
         public void SentDataIsVerifiedAndReadBackByAnotherSession()
         {
-            AidBench.Write(true, false);
+            AidBench.Write(true, false, "left.chipid = " + Environment.TickCount);   // a new aid, never trained
             bool lockout;
             HearingAid sent = Program.Doc.hearingAid[0];
             Assert.Equal(HearingAid.OpenStatus.OK, sent.OpenConnection(true, out lockout));
+            Assert.True(sent.ReadDataFromHearingAid(false, false, true, false, 0));
+            Assert.False(sent.isAFCTrgCurrent);
             for (int i = 0; i < 16; i++)
             {
                 sent.ptaAudiogram[i] = (i % 5 == 4) ? Int32.MinValue : 10 + 5 * i;

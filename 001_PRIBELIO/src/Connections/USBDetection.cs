@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Management;
+using System.Threading;
 
 namespace PRIBELIO.Connections
 {
@@ -12,9 +13,10 @@ namespace PRIBELIO.Connections
     public class USBDetection
     {
         private static readonly object sync = new object();
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         /// <summary>
-        /// Raised after each enumeration, on the enumerating thread.
+        /// Raised after each enumeration.
         /// </summary>
         public event EventHandler DevicesEnumerated;
 
@@ -27,7 +29,10 @@ namespace PRIBELIO.Connections
 
         /// <summary>
         /// Runs on worker threads, one enumeration at a time. Devices that connect with an old
-        /// driver raise their OldDriverVersion.
+        /// driver raise their OldDriverVersion. The events go through the synchronization context
+        /// of the thread that created this object (the View's UI thread, which may be waiting for
+        /// this enumeration), so the enumerating thread never waits for the UI; without a context
+        /// they are raised here.
         /// </summary>
         public void FindKnownDevices()
         {
@@ -37,7 +42,10 @@ namespace PRIBELIO.Connections
                 foreach (USBDevice device in Program.USBDevices.Devices.Values)
                 {
                     FoundDevice match = found.Find(f => f.VendorId == device.VendorId && f.ProductId == device.ProductId);
-                    device.Update(match != null, (match == null) ? null : match.Driver);
+                    if (device.Update(match != null, (match == null) ? null : match.Driver))
+                    {
+                        Raise(device.RaiseOldDriverVersion);
+                    }
                 }
 
                 Dictionary<USBDeviceType, USBDevice> devices = Program.USBDevices.Devices;
@@ -46,10 +54,25 @@ namespace PRIBELIO.Connections
                 USB.Audio.AvantREMDriver = DriverText(devices[USBDeviceType.AvantREM1], devices[USBDeviceType.AvantREM2]);
             }
 
-            EventHandler handler = DevicesEnumerated;
-            if (handler != null)
+            Raise(() =>
             {
-                handler(this, EventArgs.Empty);
+                EventHandler handler = DevicesEnumerated;
+                if (handler != null)
+                {
+                    handler(this, EventArgs.Empty);
+                }
+            });
+        }
+
+        private void Raise(Action raise)
+        {
+            if (context != null)
+            {
+                context.Post(state => raise(), null);
+            }
+            else
+            {
+                raise();
             }
         }
 

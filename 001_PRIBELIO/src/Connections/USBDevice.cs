@@ -49,17 +49,23 @@ namespace PRIBELIO.Connections
         }
 
         /// <summary>
-        /// Takes the result of an enumeration. The old-driver warning is given once, when the
-        /// device connects.
+        /// Takes the result of an enumeration; true when the device has just connected with a
+        /// driver below the minimum (the old-driver warning is given once, when it connects).
         /// </summary>
-        internal void Update(bool connected, Version driver)
+        internal bool Update(bool connected, Version driver)
         {
             bool newlyConnected = connected && !Available;
             Driver = connected ? driver : null;
             Available = connected;
-            if (newlyConnected && driver != null && driver < MinimumDriver && OldDriverVersion != null)
+            return newlyConnected && driver != null && driver < MinimumDriver;
+        }
+
+        internal void RaiseOldDriverVersion()
+        {
+            OldDriverEventHandler handler = OldDriverVersion;
+            if (handler != null)
             {
-                OldDriverVersion(this, new OldDriverEventArgs(this));
+                handler(this, new OldDriverEventArgs(this));
             }
         }
     }
