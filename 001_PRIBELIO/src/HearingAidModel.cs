@@ -6,18 +6,15 @@ namespace PRIBELIO
     /// <summary>
     /// Display model of one aid's fitting curves. The display points are the fitting bands (at
     /// DisplayFreqs); the adjustment channels are the product's channels, each covering a range
-    /// of bands. Per point the input/output curve has its knee at (Irt, Ort) and saturates at
-    /// (Ist, Ost): Ost = Ort + (Ist - Irt) / compression ratio. Curves have one row per fitting;
+    /// of bands. Per point the input/output curve has its knee at (IRT, Ort) and saturates at
+    /// (IST, Ost): Ost = Ort + (IST - IRT) / compression ratio. Curves have one row per fitting;
     /// EPI holds one, row 0.
     /// </summary>
     public class HearingAidModel
     {
-        public int DisplayPoints { get; private set; }
         public double[] DisplayFreqs { get; private set; }
         public int DisplayPointChannels { get; private set; }
 
-        public double[][] Irt { get; private set; }
-        public double[][] Ist { get; private set; }
         public double[][] Ort { get; private set; }
         public double[][] Ost { get; private set; }
 
@@ -37,19 +34,14 @@ namespace PRIBELIO
             BandToChannelMap map = hearingAid.Product.bandToChannelMapping;
             int points = fit.numBands;
 
-            DisplayPoints = points;
             DisplayFreqs = new double[points];
             Array.Copy(fit.Freqs, DisplayFreqs, points);
-            Irt = new double[][] { new double[points] };
-            Ist = new double[][] { new double[points] };
             Ort = new double[][] { new double[points] };
             Ost = new double[][] { new double[points] };
 
             for (int p = 0; p < points; p++)
             {
                 double ratio = (fit.CompRatio[p] > 0.0) ? fit.CompRatio[p] : 1.0;
-                Irt[0][p] = fit.IRT[p];
-                Ist[0][p] = fit.IST[p];
                 Ort[0][p] = fit.IRT[p] + fit.Gain[p];
                 Ost[0][p] = Ort[0][p] + (fit.IST[p] - fit.IRT[p]) / ratio;
             }

@@ -144,7 +144,7 @@ namespace EPI.Tests
             Assert.Equal(product.tipGainDeltaFromFoam[HATip.OPEN][0], aid.tipGainDeltaFromFoamTable[0]);
             Assert.Equal(product.defaultAFC[0][0].Take(64), aid.afcCoefficients[0]);
             Assert.Equal(32, aid.fitData.numBands);                  // fitted for the product
-            Assert.Equal(32, Program.Doc.hearingAidModel[0].DisplayPoints);
+            Assert.Equal(32, Program.Doc.hearingAidModel[0].DisplayFreqs.Length);
         }
 
         /// <summary>
