@@ -606,7 +606,10 @@ namespace PRIBELIO
                         case "MedRx:":
                             ParseLevels(values, 0, medRx[side].naAirConductionData_11s125);
                             ParseTypes(values, 11, medRx[side].saAirConductionDataType_11s125);
-                            if (values.Length > 22 && values[22] != "")
+                            // Each ear has its test date; the later one is the visit's.
+                            DateTime date, kept;
+                            if (values.Length > 22 && DateTime.TryParse(values[22], out date) &&
+                                !(DateTime.TryParse(fileData.sAudiogramDate, out kept) && kept > date))
                             {
                                 fileData.sAudiogramDate = values[22];
                             }

@@ -65,7 +65,6 @@ namespace PRIBELIO
         static int Main(string[] args)
         {
             string option = args.Length > 1 ? args[args.Length - 1].ToLowerInvariant() : "";
-
             if (option == "/un" || option == "/r")
             {
                 // Installer actions: no window, and the NOAH side is not started as a module.
@@ -77,9 +76,26 @@ namespace PRIBELIO
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            AppIcon = Resources.EpiAppIcon;
+            int exitCode = Start(args);
+            if (exitCode >= 0)
+            {
+                return exitCode;
+            }
+            Application.Run(View);
+            return m_exitValue;
+        }
 
-            if (option == "/v")
+        /// <summary>
+        /// Everything up to Application.Run: returns -1 when the View is ready to run, else the
+        /// exit code (241 for a server file that is no valid data file).
+        /// </summary>
+        internal static int Start(string[] args)
+        {
+            m_exitValue = ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA;
+            m_bStandAloneMode = true;
+            m_commandLineInputFile = "";
+            AppIcon = Resources.EpiAppIcon;
+            if (args.Length > 1 && args[args.Length - 1].ToLowerInvariant() == "/v")
             {
                 // The launcher passes the path unquoted, so a path with spaces arrives split.
                 m_bStandAloneMode = false;
@@ -111,19 +127,13 @@ namespace PRIBELIO
                 return m_exitValue;
             }
 
-            if (IsNoahInstalled())
-            {
-                Noah = new PRIBELIONoah();
-            }
-
+            Noah = IsNoahInstalled() ? new PRIBELIONoah() : null;
             View = new PRIBELIOView();
             if (!m_bStandAloneMode)
             {
                 View.LoadFile(m_commandLineInputFile, false, false);
             }
-
-            Application.Run(View);
-            return m_exitValue;
+            return -1;
         }
 
         /// <summary>
