@@ -138,6 +138,8 @@ namespace PRIBELIO
         public double[,] m_SafeGainAtThreshold = new double[2, MaxChannels];
 
         private bool[] m_bAFCDone = new bool[2];
+        // Sides whose fitting the parsed file holds
+        private bool[] fittingRead = new bool[2];
 
         public PRIBELIODoc()
         {
@@ -615,6 +617,7 @@ namespace PRIBELIO
                             }
                             break;
                         case "Fitting:":
+                            fittingRead[side] = true;
                             ValtarenFitting.FitData fit = hearingAid[side].fitData;
                             fit.numBands = Int(values[0]);
                             ParseBands(fit, values.Skip(1).ToArray());
@@ -647,8 +650,9 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Clears the document, keeping the lines and the licence, and runs one parser. A parser
-        /// error is kept in Program.dex and thrown on.
+        /// Clears the document, keeping the lines and the licence, and runs one parser. A side
+        /// with a product but no fitting in the file is fitted from its audiogram. A parser error
+        /// is kept in Program.dex and thrown on.
         /// </summary>
         private bool Parse(int version, Action parser)
         {
@@ -658,9 +662,14 @@ namespace PRIBELIO
                 LoadDefaults();
                 fileLines.AddRange(lines);
                 fileData.version = version;
+                fittingRead = new bool[2];
                 parser();
                 for (int side = 0; side < 2; side++)
                 {
+                    if (!fittingRead[side])
+                    {
+                        CalculateFittingData(side, true);
+                    }
                     hearingAidModel[side] = new HearingAidModel(hearingAid[side]);
                 }
                 return true;
@@ -727,6 +736,7 @@ namespace PRIBELIO
                         }
                         break;
                     case "Fitting:":
+                        fittingRead[side] = true;
                         ha.fitData.numBands = Int(values[0]);
                         ha.fitData.hlLevel = Int(values[1]);
                         ha.fitData.ICLThreshold = Double(values[2]);
