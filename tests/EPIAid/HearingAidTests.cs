@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using PRIBELIO;
-using SoundDesign.COMMIFNet;
 using WeldeTec;
 using Xunit;
 using HearingAid = PRIBELIO.HearingAid;
