@@ -113,6 +113,15 @@ namespace PRIBELIO
             ProductList = Products.PRIBELIO_ProductList;
             installedSoftware = FindInstalledSoftware();
 
+            // Visit files are saved into the local data folder.
+            try
+            {
+                Directory.CreateDirectory(Constants.LOCAL_PRIBELIO_DATA_FOLDER);
+            }
+            catch (Exception)
+            {
+            }
+
             Doc = new PRIBELIODoc();
             if (!m_bStandAloneMode && !IsValidDataFile(m_commandLineInputFile))
             {
