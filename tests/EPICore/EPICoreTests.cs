@@ -206,7 +206,8 @@ namespace EPI.Tests
         }
 
         // Format 3: a "ZCRM Data:" line without middle names and side labels; each ear's MedRx
-        // line ends with its test date (field 23) and the later date is the visit's.
+        // line ends with its test date (field 23) and the later date is the visit's. A side
+        // without a fitting line is fitted from its audiogram.
         [Fact]
         public void Format3LoadsThroughTheView()
         {
@@ -216,10 +217,10 @@ namespace EPI.Tests
             {
                 "ZCRM Data:,C-3,Tom,Hill,2/2/1940,Sue,Park,HC3",
                 "Left HA:," + Trezio.description + ",1,2,SN3",
-                "Right HA:,NONE,-1,-1,VALTAREN",
+                "Right HA:," + Trezio.description + ",0,1,SN4",
                 "Left PTA:," + Values(16, i => 40),
                 "Left MedRx:,,40,40,45,50,55,60,60,65,70,70,,U,U,U,U,U,U,U,U,U,U,5/6/2019",
-                "Right MedRx:,,10,,,,,,,,,,,U,,,,,,,,,,7/8/2019",
+                "Right MedRx:,,10,,,,,,,,,50,,U,,,,,,,,,U,7/8/2019",
                 "Left Fitting:,2,500,1000,2000,50,52,90,92,15,16,2,2,1,1",
                 "Left AFC:," + Values(192, i => i),
             });
@@ -236,6 +237,9 @@ namespace EPI.Tests
             Assert.Equal(10, Program.Doc.medRx[1].naAirConductionData_11s125[1]);
             Assert.Equal(new double[] { 15, 16 }, ha.fitData.Gain.Take(2));
             Assert.Equal(191, ha.afcCoefficients[2][63]);
+            ValtarenFitting.FitData right = Program.Doc.hearingAid[1].fitData;
+            Assert.Equal(Trezio.numChannelsForFitting, right.numBands);
+            Assert.InRange(right.Gain[right.numBands - 1], 10.0, 80.0);   // for the 50 dB loss at 6 kHz
         }
 
         // Save, then open the saved file again: the same visit (View.SaveFile and View.LoadFile, as
