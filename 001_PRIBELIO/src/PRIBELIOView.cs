@@ -2008,10 +2008,10 @@ namespace PRIBELIO
         {
             // Device events can arrive on enumeration threads, so the handler re-invokes itself on
             // the UI thread before touching controls. The NOAHLink handlers below follow the same
-            // pattern. It does not wait: the Load handler joins the first enumeration.
+            // pattern.
             if (InvokeRequired)
             {
-                this.BeginInvoke(new EventHandler(ConnectionsChanged), new object[] { sender, e });
+                this.Invoke(new EventHandler(ConnectionsChanged), new object[] { sender, e });
                 return;
             }
 
@@ -2424,10 +2424,16 @@ namespace PRIBELIO
 
             // A stopped WMI service only produces a warning; loading continues.
             ServiceController noahScheduleService = new ServiceController();
-            // Mono has no service control (setting the name already throws) and detects devices
-            // without WMI, so there is nothing to warn about.
-            ServiceControllerStatus wmiStatus;
-            try { noahScheduleService.ServiceName = "Windows Management Instrumentation"; wmiStatus = noahScheduleService.Status; } catch (NotImplementedException) { wmiStatus = ServiceControllerStatus.Running; }
+            ServiceControllerStatus wmiStatus = ServiceControllerStatus.Stopped;
+            try
+            {
+                noahScheduleService.ServiceName = "Windows Management Instrumentation";
+                wmiStatus = noahScheduleService.Status;
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no service control: go on as when the service is not running.
+            }
             if (wmiStatus != ServiceControllerStatus.Running)
             {
                 MessageBox.Show("Windows Management Instrumentation service not running. USB device detection will not function.",

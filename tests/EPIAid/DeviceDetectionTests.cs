@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using PRIBELIO;
 using PRIBELIO.Connections;
@@ -15,6 +16,8 @@ namespace EPI.Tests
         [Fact]
         public void KnownDevicesComeFromTheBenchWithTheirDrivers()
         {
+            // Without a UI thread's context the events are raised on the enumerating thread
+            SynchronizationContext.SetSynchronizationContext(null);
             Program.USBDevices = new USB();
             USBDetection detection = new USBDetection();
             List<USBDevice> oldDrivers = new List<USBDevice>();

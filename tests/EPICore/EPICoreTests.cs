@@ -288,6 +288,8 @@ namespace EPI.Tests
             Assert.Equal("Ann", Program.Doc.fileData.sCustomerFirstName);
             Assert.Equal(ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA, Program.m_exitValue);
 
+            // Without Load: under Mono it warns of the missing WMI service in a modal box
+            Program.View.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), Program.View, "PRIBELIOView_Load");
             Program.View.Show();
             ComboBox gender = Field<ComboBox>(Program.View, "Gender");
             gender.SelectedItem = "MALE";
