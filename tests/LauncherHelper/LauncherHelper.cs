@@ -49,7 +49,7 @@ namespace EPI.Tests
 
         private static void Handle(string folder, HttpListenerContext ctx)
         {
-            string local = Path.Combine(folder, ctx.Request.Url.AbsolutePath.TrimStart('/'));
+            string local = Path.Combine(folder, Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath).TrimStart('/'));
             byte[] reply = new byte[0];
             ctx.Response.StatusCode = 404;
             if (ctx.Request.HttpMethod == "GET" && File.Exists(local))
