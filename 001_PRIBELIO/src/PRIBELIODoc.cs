@@ -20,7 +20,7 @@ namespace PRIBELIO
     ///    0  LORMEVEX File Version:,6,EPI Version:,major.minor.build
     ///    1  ZCRM2 Data:,ID,First,Middle,Last,BirthDate,HCFirst,HCMiddle,HCLast,HCLicense,Gender
     ///    then pairs of lines "Label:,Left|Right,values": HA Config (product,link,tip,serial,
-    ///    calibration date,chip), PTA Audiogram (16), MedRx AC/BC/UCL/MCL (11 levels, 11 types),
+    ///    calibration date,chip,firmware), PTA Audiogram (16), MedRx AC/BC/UCL/MCL (11 levels, 11 types),
     ///    MedRx Speech, Fitting, Fitting Bands, Fitting Firmware;
     ///   22  Test Info:,HCFirst,HCMiddle,HCLast,HCLicense,AudiogramDate
     ///    then pairs of AFC, Data Log and Settings lines.
@@ -478,7 +478,7 @@ namespace PRIBELIO
             PackSides("HA Config:", side =>
             {
                 HearingAid ha = hearingAid[side];
-                return new string[] { ha.Product.description, Text(ha.link), Text(ha.tip), ha.serialNumber, ha.calibrationDate, ha.chipType.ToString() };
+                return new string[] { ha.Product.description, Text(ha.link), Text(ha.tip), ha.serialNumber, ha.calibrationDate, ha.chipType.ToString(), ha.Product.fwVersion.ToString() };
             });
             PackSides("PTA Audiogram:", side => Levels(hearingAid[side].ptaAudiogram));
             PackSides("MedRx AC:", side => Levels(medRx[side].naAirConductionData_11s125).Concat(medRx[side].saAirConductionDataType_11s125));
@@ -770,12 +770,14 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// product, link, tip, serial number[, calibration date[, chip]]. The aid takes the
-        /// product's tables for the link and tip; a product not in the list is no product.
+        /// product, link, tip, serial number[, calibration date[, chip[, firmware]]]. The aid takes
+        /// the product's tables for the link and tip; the firmware picks among a product's
+        /// versions; a product not in the list is no product.
         /// </summary>
         private void ParseConfig(int side, string[] values)
         {
-            haProduct product = Program.ProductList.Find(p => p.description == values[0]) ?? ZH.NoProduct;
+            haProduct product = Program.ProductList.Find(p => p.description == values[0] && values.Length > 6 && p.fwVersion.ToString() == values[6]) ??
+                Program.ProductList.Find(p => p.description == values[0]) ?? ZH.NoProduct;
             HearingAid ha = new HearingAid(ZH.NoProduct, side);
             hearingAid[side] = ha;
             ha.ChangeConfig(product, Int(values[1]), Int(values[2]), true);

@@ -137,6 +137,15 @@ namespace EPI.Tests
             Assert.Equal(Int32.MinValue, read.medRx[0].naAirConductionData_11s125[0]);
             Assert.Equal("FEMALE", read.fileData.sCustomerGender);
             Assert.Equal(6, read.fileData.version);
+
+            // A later firmware version of a product comes back as that version, not as the first of its name
+            haProduct newest = Products.PRIBELIO_ProductList.Last(p => p.description == Trezio.description);
+            Assert.NotSame(Trezio, newest);
+            doc.hearingAid[0].ChangeConfig(newest, 0, 1, true);
+            read = Program.Doc = new PRIBELIODoc();
+            read.fileLines.AddRange(PackedText(doc).Split('\n'));
+            Assert.True(read.ParseFile6());
+            Assert.Same(newest, read.hearingAid[0].Product);
         }
 
         // Format 4 (no version line, Test Info on line 19) and format 5 (version line, speech
