@@ -33,12 +33,31 @@ namespace EPI.Tests
         {
             if (Program.View != null)
             {
+                UnhookFromZHCOMMIF(Program.View);
                 Program.View.Dispose();
                 Program.View = null;
             }
             Environment.ExitCode = 0;
             Program.devMode = false;
             Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// The View hooks ZHCOMMIF's static NOAHlink events in its constructor. EPI builds one View
+        /// a process, these tests several: each one's handlers go with it, so that no later
+        /// NOAHlink search reaches a disposed View.
+        /// </summary>
+        internal static void UnhookFromZHCOMMIF(object view)
+        {
+            foreach (FieldInfo field in typeof(ZHCOMMIF).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            {
+                Delegate handlers = (Delegate)field.GetValue(null);
+                foreach (Delegate handler in handlers.GetInvocationList().Where(h => h.Target == view))
+                {
+                    handlers = Delegate.Remove(handlers, handler);
+                }
+                field.SetValue(null, handlers);
+            }
         }
 
         private static haProduct Trezio
