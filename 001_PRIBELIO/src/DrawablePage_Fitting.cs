@@ -231,7 +231,10 @@ namespace PRIBELIO
             Invalidate();
         }
 
-        protected override bool IsInputKey(Keys keyData)
+        /// <summary>
+        /// Up, Down, Left, Right and Tab adjust, select and switch sides (OnKeyDown).
+        /// </summary>
+        private static bool IsFittingKey(Keys keyData)
         {
             switch (keyData)
             {
@@ -242,7 +245,26 @@ namespace PRIBELIO
                 case Keys.Tab:
                     return true;
             }
-            return base.IsInputKey(keyData);
+            return false;
+        }
+
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return IsFittingKey(keyData) || base.IsInputKey(keyData);
+        }
+
+        /// <summary>
+        /// In fitting mode the page's keys reach it also while one of its buttons holds the focus
+        /// (the page hands its focus on to them), before they move the focus or switch the tab.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (SideFittingMode && IsFittingKey(keyData))
+            {
+                OnKeyDown(new KeyEventArgs(keyData));
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)

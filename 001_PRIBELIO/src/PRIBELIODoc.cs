@@ -289,7 +289,7 @@ namespace PRIBELIO
                 ValtarenFitting.ICLThreshCalc(fit.FW_OSPL90, ha.link == 1, fit, ha.tip, ha.chipType);
             }
             ComputeFirmware(ha);
-            hearingAidModel[side] = new HearingAidModel(ha);
+            hearingAidModel[side].Update(ha);
         }
 
         /// <summary>
