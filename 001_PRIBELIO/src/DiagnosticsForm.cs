@@ -34,10 +34,18 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// One row per property: its name and the left and right values.
+        /// One row per property: its name and the left and right values. The battery is read from
+        /// each aid that is open.
         /// </summary>
         private static string[][] Rows()
         {
+            foreach (HearingAid a in Program.Doc.hearingAid)
+            {
+                if (a.handle > 0)
+                {
+                    WeldeTec.ZH.zTestBatteryVoltage(a.handle);
+                }
+            }
             Func<HearingAid, string>[] values =
             {
                 a => a.isValid ? "Yes" : "No",
@@ -49,11 +57,10 @@ namespace PRIBELIO
                 a => a.batteryVoltage.ToString("0.00") + " V" + (a.batteryVoltageSafe ? "" : " (low)"),
                 a => HearingAid.GetTipByValue(a.tip),
                 a => HearingAid.GetLinkByValue(a.link),
-                a => a.featureAFC ? "Yes" : "No",
                 a => a.dataLogEnabled ? "Yes" : "No",
                 a => a.settingsEnabled ? "Yes" : "No"
             };
-            string[] names = { "Detected", "Product", "Serial Number", "Calibration Date", "Chip Type", "Chip ID", "Battery", "Tip", "Link", "AFC", "Data Log", "Settings" };
+            string[] names = { "Detected", "Product", "Serial Number", "Calibration Date", "Chip Type", "Chip ID", "Battery", "Tip", "Link", "Data Log", "Settings" };
             string[][] rows = new string[names.Length][];
             for (int i = 0; i < names.Length; i++)
             {

@@ -39,7 +39,7 @@ namespace PRIBELIO
         private static readonly string[] tipNames = new string[] { "OPEN", "FOAM", "CLOSED" };
         private static readonly string[] linkNames = new string[] { "STD", "PWR" };
 
-        private int handle = -1;
+        internal int handle = -1;
 
         public bool isMuted = false;
         /// <summary>
