@@ -1093,11 +1093,11 @@ namespace WeldeTec
 
             if (serialNumbers != null && products != null)
             {
-                // Both arrays must have at least two entries. An ear without a product keeps the
-                // empty marker.
+                // Both arrays must have at least two entries. An ear without a product (null or
+                // NoProduct) keeps the empty marker.
                 for (int i = 0; i < 2; i++)
                 {
-                    if (products[i] != null)
+                    if (products[i] != null && products[i] != NoProduct)
                     {
                         double[] serNumBinIndiv = new double[2];
                         serNum = serialNumbers[i] == null ? null : String.Copy(serialNumbers[i]);

@@ -35,5 +35,22 @@ namespace EPI.Tests
                 Assert.Equal("1.05 V (low)", battery.SubItems[2].Text);
             }
         }
+
+        [Fact]
+        public void RemoteGetsTheOneAidsSerialAndAnEmptyOtherSide()
+        {
+            AidBench.Write(true, false, "charger = yes", "charger.remote = ready");
+            bool lockout;
+            Program.Doc.hearingAid[0].OpenConnection(true, out lockout);
+            Assert.True(ZH.OpenCharger() && ZH.OpenRemote());
+
+            // Each side's serial number and product, as the View passes them
+            HearingAid[] aids = Program.Doc.hearingAid;
+            Assert.True(ZH.WriteSerialNumbersToRemote(aids.Select(a => a.serialNumber).ToArray(), aids.Select(a => a.Product).ToArray()));
+            int[] sn = ZH.charger.getChargerSerialNumbers();
+            int left = (sn[0] << 24) | (sn[1] << 16) | (sn[2] << 8) | sn[3], right = (sn[4] << 24) | (sn[5] << 16) | (sn[6] << 8) | sn[7];
+            Assert.Equal("001", new string(new[] { (char)(((left >> 13) & 0x3F) + 48), (char)(((left >> 7) & 0x3F) + 48), (char)(((left >> 1) & 0x3F) + 48) }));
+            Assert.Equal(0x0fffff, right);
+        }
     }
 }
