@@ -3,7 +3,7 @@
 // byte 0xB005, then the aid's persistent data from 0xC000), a RAM copy of that data loaded at every
 // boot, and MDSP/uDSP data memory. A Wolverine aid takes command packets of 20-bit words over I2C
 // (after the 0xA5 mode byte, firmware 3550 and later) or SDA and answers them (SimAidCommands.cs);
-// a Voyageur aid only keeps 32-byte pages over SDA. State lives per process.
+// a Voyageur aid keeps and answers 32-byte pages over SDA. State lives per process.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -171,6 +171,8 @@ namespace SoundDesign.COMMIFNet
         }
 
         private static readonly string[] groups = { "cfg", "cal", "fit", "en", "afir", "log" };
+        private static readonly double[] MicCal = { -37, -36.5, -36, -35.5, -35, -35, -34.5, -34, -34, -33.5, -33, -33.5, -34, -35, -36, -38 };
+        private static readonly double[] RcvrCal = { 108, 110, 112, 114, 116, 117, 118, 118, 117, 116, 114, 112, 110, 107, 104, 100 };
 
         /// <summary>Writes the factory data from the bench into RAM and EEPROM.</summary>
         private void Manufacture(string p)
@@ -190,12 +192,10 @@ namespace SoundDesign.COMMIFNet
             R("cfg.magsw")[0] = 1;
             R("cfg.nrramp")[0] = 0x20000;   // 0.25
             for (int i = 0; i < 20; i++) R("cfg.userswitch")[i] = -1;
-            double[] mic = { -37, -36.5, -36, -35.5, -35, -35, -34.5, -34, -34, -33.5, -33, -33.5, -34, -35, -36, -38 };
-            double[] rcvr = { 108, 110, 112, 114, 116, 117, 118, 118, 117, 116, 114, 112, 110, 107, 104, 100 };
             for (int i = 0; i < 16; i++)
             {
-                R("cal.mic")[i] = (int)(mic[i] * 256);
-                R("cal.rcvr")[i] = (int)((rcvr[i] + 0.25 * Side) * 256);
+                R("cal.mic")[i] = (int)(MicCal[i] * 256);
+                R("cal.rcvr")[i] = (int)((RcvrCal[i] + 0.25 * Side) * 256);
             }
             R("cal.tcoil")[0] = 0x20000;    // 0.5 in Q18
             for (int i = 0; i < FitIndexes; i++)
@@ -234,7 +234,7 @@ namespace SoundDesign.COMMIFNet
             lock (sync)
             {
                 if (Chip == ChipType.CT_WOLVERINE) Boot();
-                else { Halted = false; TestAccess = false; }
+                else { Halted = false; TestAccess = false; voyPta = false; }
             }
         }
 
@@ -257,12 +257,14 @@ namespace SoundDesign.COMMIFNet
             return w;
         }
 
-        /// <summary>dd/mm/yy as BCD year and month with the day in the low nibble (or the raw word as 0x...).</summary>
-        internal static int EncodeCalDate(string s)
+        /// <summary>dd/mm/yy as BCD year and month with the day in the low nibble (Voyageur: day less 1
+        /// in the high nibble, then BCD month and year), or the raw word as 0x...</summary>
+        internal static int EncodeCalDate(string s, bool voyageur = false)
         {
             if (s.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) return int.Parse(s.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             string[] d = s.Split('/');
             int day = int.Parse(d[0], CultureInfo.InvariantCulture), m = int.Parse(d[1], CultureInfo.InvariantCulture), y = int.Parse(d[2], CultureInfo.InvariantCulture) % 100;
+            if (voyageur) return (((day - 1) & 0xF) << 16) | ((m / 10) << 12) | ((m % 10) << 8) | ((y / 10) << 4) | (y % 10);
             return ((y / 10) << 16) | ((y % 10) << 12) | ((m / 10) << 8) | ((m % 10) << 4) | (day & 0xF);
         }
 
@@ -352,24 +354,39 @@ namespace SoundDesign.COMMIFNet
         }
 
         // ----- Voyageur: 32-byte pages addressed by the command of the preamble -----
+        // A command ending in 0 reads a page; one ending in 2 writes the page that the command 2 less
+        // reads or, sent without a page, runs an action (0x04B2 enters PTA mode, 0x08B2 reboots).
+        // The ICL page written by 0x0072 holds a control word and the threshold, which 0x1070 reads.
+        // The status (0x00B0) and battery (0x00D0) pages are made when they are read. A page never
+        // written reads as zeros, so the AFC scale (word 3 of 0x0080) is 0: coefficients keep their
+        // top 20 bits.
 
         private readonly Dictionary<int, byte[]> voyPages = new Dictionary<int, byte[]>();
         private int voyReadCommand;
+        private bool voyPta;
 
         private void ManufactureVoyageur(string p, int fw)
         {
-            byte[] id = new byte[32];
-            int hw = Bench.GetInt(p + "hw", 0);
             long chip = Bench.GetLong(p + "chipid", 0x1236789A + Side);
-            id[0] = (byte)(hw >> 12); id[1] = (byte)(hw >> 4); id[2] = (byte)((hw << 4) | ((fw >> 16) & 0xF));
-            id[3] = (byte)(fw >> 8); id[4] = (byte)fw;
-            for (int i = 0; i < 10; i++)   // 40-bit chip id from the low nibble of byte 12 on
+            // ID page: hardware and firmware version, the 40-bit chip id from word 5, option bits in word 7
+            voyPages[0x10C0] = VoyWords(Bench.GetInt(p + "hw", 0), fw, 0, 0, 0, (int)(chip >> 20), (int)chip, Bench.GetInt(p + "features", 0));
+            voyPages[0x00C0] = VoyWords(EncodeSerial(Bench.Get(p + "serial", Side == 0 ? "L00001" : "R00001"), Bench.GetInt(p + "side", Side), false));
+            voyPages[0x08C0] = VoyWords(EncodeCalDate(Bench.Get(p + "caldate", "01/01/24"), true));
+            voyPages[0x1A90] = VoyWords(Bench.GetInt(p + "tip", 1));
+            for (int n = 0; n < 3; n++)   // mic sensitivity, then receiver calibration in two pages
             {
-                int nib = (int)((chip >> (4 * (9 - i))) & 0xF), g = 25 + i;
-                id[g >> 1] |= (byte)((g & 1) == 0 ? nib << 4 : nib);
+                int[] w = new int[8];
+                for (int i = 0; i < 8; i++) w[i] = (int)((n == 0 ? MicCal[i] : RcvrCal[8 * n - 8 + i] + 0.25 * Side) * 256);
+                voyPages[n == 0 ? 0x48C0 : 0x18C0 + 0x800 * n] = VoyWords(w);
             }
-            voyPages[0x10C0] = id;
             FwVersion = fw;
+        }
+
+        private static byte[] VoyWords(params int[] words)
+        {
+            byte[] b = new byte[32];
+            for (int i = 0; i < words.Length; i++) PutWord(b, 20 * i, words[i]);
+            return b;
         }
 
         private void VoyageurSda(int pre, byte[] outData, int bits, byte[] r)
@@ -382,13 +399,19 @@ namespace SoundDesign.COMMIFNet
                 case 1:   // write page
                     page = new byte[32];
                     Array.Copy(outData, 3, page, 0, Math.Min(32, Math.Max(0, Math.Min(outData.Length - 3, bits / 8))));
-                    voyPages[cmd] = page;
+                    voyPages[cmd - 2] = page;
                     break;
-                case 3:   // short command: selects the page that the next read returns
-                    voyReadCommand = cmd;
+                case 3:   // short command: selects the page that the next read returns, or runs an action
+                    if ((cmd & 0xF) == 0) voyReadCommand = cmd;
+                    else if (cmd == 0x04B2) voyPta = true;
+                    else if (cmd == 0x08B2) Reboot();
                     break;
                 case 4:   // read page
-                    if (voyPages.TryGetValue(voyReadCommand, out page)) Array.Copy(page, 0, r, 3, Math.Min(32, r.Length - 3));
+                    if (voyReadCommand == 0x00B0) page = VoyWords(voyPta ? 0x2000 : 0);
+                    else if (voyReadCommand == 0x00D0) page = VoyWords((int)Math.Min(255, Math.Round(Battery * 255 / 1.5)));
+                    else if (voyReadCommand == 0x1070) page = voyPages.TryGetValue(0x0070, out page) ? VoyWords(GetWord(page, 20)) : null;
+                    else voyPages.TryGetValue(voyReadCommand, out page);
+                    if (page != null) Array.Copy(page, 0, r, 3, Math.Min(32, r.Length - 3));
                     break;
             }
         }

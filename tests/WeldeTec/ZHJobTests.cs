@@ -230,6 +230,51 @@ namespace EPI.Tests
         }
 
         [Fact]
+        public void AVoyageurAidTellsItsConfigAndKeepsWhatIsWritten()
+        {
+            // A CLAREZA16 on firmware 1496 with the AFC, NL1 and tip options
+            Bench(false, "left.chip = Voyageur", "left.fw = 1496", "left.hw = 5", "left.features = 0x52000", "left.caldate = 05/03/24", "left.battery = 1.1");
+            int h = Open(0);
+            Assert.False(ZH.zIsWolverine(h));
+            ZH.zSetConfig(h, 0, 0, HATip.CLOSED, 0, "", "");
+            ZH.zGetConfig(h);
+            HearingAid ha = ZH.hearingAid[0];
+            Assert.Equal("CLAREZA16", ha.product.description);
+            Assert.Equal("AB12CD", ha.serialNumber);
+            Assert.Equal(0, ha.side);
+            Assert.Equal("05/03/2024", ha.calibrationDate);
+            Assert.Equal(HATip.CLOSED, ha.tip);
+            Assert.False(ZH.zTestBatteryVoltage(h));
+            Assert.Equal(1.1, ha.batteryVoltage, 2);
+            double[] micSens = new double[16], rcvr = new double[16], retspl = new double[16], coupler = new double[16];
+            ZH.zGetCalibration(h, micSens, rcvr, retspl, coupler);
+            Assert.All(rcvr, r => Assert.InRange(r, 90, 130));
+
+            double[] audiogram = new double[16], read = new double[16];
+            for (int i = 0; i < 16; i++)
+                audiogram[i] = 10 + 3 * i;
+            ZH.zSetAudiogram(h, audiogram);
+            ZH.zGetAudiogram(h, read);
+            Assert.Equal(audiogram, read);
+
+            ValtarenFitting.FitData fit = new ValtarenFitting.FitData(), back = new ValtarenFitting.FitData();
+            ZH.zComputeFitting(FittingRuleTests.SlopingLoss(30, 65), 16, ha.tip, false, fit);
+            ZH.zSetFitting(h, fit, 0, true);
+            ZH.zVerifyFitting(h, fit, 0);
+            ZH.zGetFitting(h, back, 0);
+            Assert.Equal(fit.FW_OSPL90, back.FW_OSPL90);
+            Assert.Equal(fit.ICLThreshold, back.ICLThreshold);
+
+            int[][] afc = ha.product.defaultAFC[0];
+            ZH.zSetAFC(h, afc[0], afc[1], afc[2]);
+            ZH.zVerifyAFC(h, afc[0], afc[1], afc[2]);
+            ZH.zSetSettings(h, "Mute", null);
+            ZH.zTrainAFC(h);
+            ZH.zGetConfig(h);
+            Assert.Equal("AB12CD", ha.serialNumber);
+        }
+
+        [Fact]
         public void DataLogIsReadAndCleared()
         {
             Bench(false);
