@@ -67,10 +67,17 @@ namespace SoundDesign.COMMIFNet
                 ManufactureVoyageur(p, fw);
                 return;
             }
-            // Firmware image: a pattern derived from the version, with the version word at 0xB005.
+            // Firmware image: a pattern derived from the version, with the version word at 0xB005 and
+            // the block descriptor table at byte 3 (count, checksum, code checksum; descriptors of
+            // three words from byte 11, 8 bytes apart): one block, the code from byte 0x20 up to the
+            // version word, loaded from the EEPROM to program memory address 0.
             uint x = (uint)fw * 2654435761u;
             for (int i = 0; i < DataAddress; i++) { x = x * 1103515245u + 12345u; Eeprom[i] = (byte)(x >> 24); }
             SetWordAt(Eeprom, FwVersionAddress, fw);
+            int codeWords = (FwVersionAddress - 0x20) * 8 / 20, codeSum = 0;
+            for (int i = 0; i < codeWords; i++) codeSum += GetWord(Eeprom, 0x20 * 8 + 20 * i);
+            int[] desc = { 0x10000 | codeWords, 0x20, 0x80000 }, head = { 1, desc[0] + desc[1] + desc[2], codeSum };
+            for (int i = 0; i < 3; i++) { PutWord(Eeprom, 3 * 8 + 20 * i, head[i]); PutWord(Eeprom, 11 * 8 + 20 * i, desc[i]); }
             Manufacture(p);
             Boot();
         }

@@ -145,6 +145,18 @@ namespace EPI.Tests
         }
 
         [Fact]
+        public void TargetAnalysisReadsTheImageTheAidCameWith()
+        {
+            // An aid of its own on this bench, whose image no other test has replaced
+            ZHJobTests.Bench(false, "left.serial = AT3800");
+            FirmwareDataFiles(Path.Combine(work, "Data", "3800"));
+            ZH.zReadEEPROMMain("AnalyzeBaseline", "", 3800, null, 0);
+            string target = Path.Combine(work, "aid");
+            ZH.zReadEEPROMMain("AnalyzeTarget", target, 0, null, 0);
+            Assert.Contains("No differences in GFW", File.ReadAllText(target + "_Report.txt"));
+        }
+
+        [Fact]
         public void FirmwareUpdateIsMadeFromTwoDumpsAndKeepsTheAidsData()
         {
             ZHJobTests.Bench(false);
