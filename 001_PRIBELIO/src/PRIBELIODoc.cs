@@ -292,9 +292,15 @@ namespace PRIBELIO
             hearingAidModel[side].Update(ha);
         }
 
+        private static Preferences Prefs
+        {
+            get { return Program.View != null ? Program.View.UserPreferences : new Preferences(); }
+        }
+
         /// <summary>
         /// The hearing loss of one ear for the prescription: the MedRx air conduction thresholds
-        /// with a response, else the aid's audiogram, else no loss.
+        /// with a response, else the aid's audiogram, else no loss; with the Use BC for Rx
+        /// preference, the MedRx bone conduction thresholds with a response too.
         /// </summary>
         private ValtarenFitting.HLData HearingLoss(int side)
         {
@@ -320,7 +326,15 @@ namespace PRIBELIO
                     }
                 }
             }
-            return (freqs.Count == 0) ? new ValtarenFitting.HLData() : new ValtarenFitting.HLData(freqs.ToArray(), levels.ToArray());
+            ValtarenFitting.HLData loss = (freqs.Count == 0) ? new ValtarenFitting.HLData() : new ValtarenFitting.HLData(freqs.ToArray(), levels.ToArray());
+            if (Prefs.UseBCforRx)
+            {
+                int[] bc = m.nBoneCondData_11inc125;
+                int[] heard = Enumerable.Range(0, medRxFreqs.Length).Where(i => bc[i] != Int32.MinValue && !(m.sBoneCondDataType_11inc125[i] ?? "").Contains("N")).ToArray();
+                loss.BCFreqs = heard.Select(i => medRxFreqs[i]).ToArray();
+                loss.BC = heard.Select(i => (double)bc[i]).ToArray();
+            }
+            return loss;
         }
 
         private static void ComputeFirmware(HearingAid ha)

@@ -14,12 +14,15 @@ namespace WeldeTec
     public class ValtarenFitting
     {
         /// <summary>
-        /// Hearing loss: thresholds HL (dB HL) at the audiometric frequencies Freqs (Hz, rising).
+        /// Hearing loss: thresholds HL (dB HL) at the audiometric frequencies Freqs (Hz, rising),
+        /// and bone conduction thresholds BC at BCFreqs (none when empty).
         /// </summary>
         public class HLData
         {
             public double[] Freqs = new double[] { 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
             public double[] HL = new double[10];
+            public double[] BCFreqs = new double[0];
+            public double[] BC = new double[0];
 
             public HLData() { }
 
@@ -90,7 +93,8 @@ namespace WeldeTec
 
         /// <summary>
         /// Prescribes numChan bands from the hearing loss. Gain for a 65 dB SPL input follows NAL-R
-        /// (0.05 x the sum of the 0.5/1/2 kHz losses + 0.31 x the loss + a frequency constant); the
+        /// (0.05 x the sum of the 0.5/1/2 kHz losses + 0.31 x the loss + a frequency constant, plus
+        /// a quarter of the air-bone gap where bone conduction thresholds are given); the
         /// compression ratio grows with the loss, the knee sits at the band level of 50 dB SPL speech,
         /// and the output is limited at 95 dB + 0.3 x the loss.
         /// </summary>
@@ -108,7 +112,8 @@ namespace WeldeTec
                 double f = dataOut.Freqs[b];
                 double hl = Math.Max(0, Interp(dataIn.Freqs, dataIn.HL, f));
                 double cr = Math.Min(3, 1 + 0.015 * hl);
-                double gain65 = Math.Max(0, x + 0.31 * hl + Interp(nalFreqs, nalK, f));
+                double gap = dataIn.BC.Length == 0 ? 0 : Math.Max(0, hl - Interp(dataIn.BCFreqs, dataIn.BC, f));
+                double gain65 = Math.Max(0, x + 0.31 * hl + Interp(nalFreqs, nalK, f) + 0.25 * gap);
                 // Band level of speech relative to its overall level
                 double speech = -4 * Math.Max(0, Math.Log(f / 500, 2)) - 10 * Math.Log10(numChan / 4.0);
                 double mpo = 95 + 0.3 * hl;

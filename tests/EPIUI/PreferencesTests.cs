@@ -1,17 +1,63 @@
 using System;
 using System.IO;
+using System.Linq;
 using PRIBELIO;
+using WeldeTec;
 using Xunit;
 
 namespace EPI.Tests
 {
+    // The fitting options are read from the View's preferences, so those tests build the View as
+    // EPI.exe builds it (Program.Start).
+    [Collection("EPIProgram")]
     public class PreferencesTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "epiui-prefs-" + Guid.NewGuid().ToString("N"));
+        private readonly PRIBELIODoc doc = Program.Doc;
 
         public void Dispose()
         {
+            if (Program.View != null)
+            {
+                EPICoreTests.UnhookFromZHCOMMIF(Program.View);
+                Program.View.Dispose();
+                Program.View = null;
+            }
+            Program.Doc = doc;
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// EPI started, its preferences with both fitting options off, and a left aid fitted to
+        /// air conduction thresholds of 60 dB HL with bone conduction at 20 dB HL.
+        /// </summary>
+        private static Preferences StartWithConductiveLoss()
+        {
+            Assert.Equal(-1, Program.Start(new string[0]));
+            Preferences preferences = Program.View.UserPreferences;
+            preferences.UseBCforRx = false;
+            preferences.DefaultICLThreshold = false;
+            PRIBELIODoc.MedRxData left = Program.Doc.medRx[0];
+            for (int i = 1; i < 11; i++)
+            {
+                left.naAirConductionData_11s125[i] = 60;
+                left.saAirConductionDataType_11s125[i] = "U";
+                left.nBoneCondData_11inc125[i] = 20;
+                left.sBoneCondDataType_11inc125[i] = "U";
+            }
+            Program.Doc.hearingAid[0].ChangeConfig(Products.PRIBELIO_ProductList.First(p => p != ZH.NoProduct && p.isSupported && p.bandToChannelMapping != null), 0, 1, true);
+            return preferences;
+        }
+
+        [Fact]
+        public void UseBCforRxAddsAQuarterOfTheAirBoneGapToThePrescribedGain()
+        {
+            Preferences preferences = StartWithConductiveLoss();
+            ValtarenFitting.FitData fit = Program.Doc.hearingAid[0].fitData;
+            double airOnly = fit.Gain[4];
+            preferences.UseBCforRx = true;
+            Program.Doc.CalculateFittingData(0, true);     // as an accepted audiogram re-prescribes
+            Assert.Equal(airOnly + 10, fit.Gain[4], 6);
         }
 
         [Fact]
