@@ -61,6 +61,23 @@ namespace EPI.Tests
         }
 
         [Fact]
+        public void WithoutDefaultICLThresholdTheFittingKeepsItsThreshold()
+        {
+            Preferences preferences = StartWithConductiveLoss();
+            ValtarenFitting.FitData fit = Program.Doc.hearingAid[0].fitData;
+            fit.adjustedICLThreshold = 64;                  // as read from the aid
+            Program.Doc.CalculateFittingData(0, true);
+            Assert.True(fit.useAdjustedICLThreshold);       // the aid is sent the kept threshold
+            Assert.Equal(64, fit.adjustedICLThreshold);
+            Assert.NotEqual(64, fit.ICLThreshold);
+
+            preferences.DefaultICLThreshold = true;
+            Program.Doc.CalculateFittingData(0, true);
+            Assert.False(fit.useAdjustedICLThreshold);
+            Assert.Equal(fit.ICLThreshold, fit.adjustedICLThreshold);
+        }
+
+        [Fact]
         public void SavedPreferencesAreReadBackAtTheNextStart()
         {
             string path = Path.Combine(folder, "EPI_Prefs.txt");
