@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Linq;
 using System.Windows.Forms;
 using CommonUI;
 
@@ -8,7 +9,8 @@ namespace PRIBELIO
 {
     /// <summary>
     /// One side's fitting: the output curves of Program.Doc.hearingAidModel[side] (Ort rows and
-    /// Ost) over the display points, with a marker per display channel. In fitting mode the Up and
+    /// Ost) over the display points, with a marker per display channel; the Fitting preferences
+    /// add the audiogram and the product's fit range in dB SPL. In fitting mode the Up and
     /// Down keys move the selected channel's ORT by 1 dB, Left and Right select a channel and Tab
     /// hands the focus to the other side. The view wires the events of the two sides to each
     /// other; a handler never raises the event it answers, so nothing echoes back and forth.
@@ -404,20 +406,22 @@ namespace PRIBELIO
 
                 int points = model.Ort[0].Length;
                 double[] f = model.DisplayFreqs;
-                if (f != null && f.Length >= points && f[0] > 0 && f[points - 1] > f[0])
+                bool frequencyAxis = f != null && f.Length >= points && f[0] > 0 && f[points - 1] > f[0];
+                Func<double, float> freqX = freq => chart.Left + (float)(chart.Width * Math.Log(freq / f[0]) / Math.Log(f[points - 1] / f[0]));
+                if (frequencyAxis)
                 {
                     foreach (int tick in new int[] { 250, 500, 1000, 2000, 4000, 8000 })
                     {
                         if (tick >= f[0] && tick <= f[points - 1])
                         {
-                            float x = chart.Left + (float)(chart.Width * Math.Log(tick / f[0]) / Math.Log(f[points - 1] / f[0]));
+                            float x = freqX(tick);
                             g.DrawLine(Pens.LightGray, x, chart.Top, x, chart.Bottom);
                             g.DrawString(tick < 1000 ? tick.ToString() : (tick / 1000) + "k", font, Brushes.Black, x - 10, chart.Bottom + 4);
                         }
                     }
                 }
-                Func<int, double, PointF> at = (i, level) => new PointF(PointX(chart, model, i),
-                    chart.Bottom - chart.Height * (float)((Math.Max(minLevel, Math.Min(maxLevel, level)) - minLevel) / (maxLevel - minLevel)));
+                Func<double, float> levelY = level => chart.Bottom - chart.Height * (float)((Math.Max(minLevel, Math.Min(maxLevel, level)) - minLevel) / (maxLevel - minLevel));
+                Func<int, double, PointF> at = (i, level) => new PointF(PointX(chart, model, i), levelY(level));
 
                 // ORT rows in the side colour, lighter for the higher rows; OST dashed in grey.
                 for (int row = 0; row < model.Ort.Length; row++)
@@ -429,6 +433,45 @@ namespace PRIBELIO
                     using (Pen ost = new Pen(Color.Gray, 1.5f) { DashStyle = DashStyle.Dash })
                     {
                         DrawCurve(g, ost, model.Ost[0], at);
+                    }
+                }
+
+                // Audiogram and fit range in dB SPL: dB HL plus the RETSPL of the aid's calibration.
+                if (prefs.Audiogram && frequencyAxis)
+                {
+                    PRIBELIODoc.MedRxData medRx = Program.Doc.medRx[side];
+                    PointF? previous = null;
+                    for (int i = 0; i < medRx.naAirConductionData_11s125.Length; i++)
+                    {
+                        double freq = PRIBELIODoc.medRxFreqs[i];
+                        int cal = Array.IndexOf(PRIBELIODoc.ptaFreqs, freq);
+                        string type = medRx.saAirConductionDataType_11s125[i];
+                        if (medRx.naAirConductionData_11s125[i] == Int32.MinValue || string.IsNullOrEmpty(type) || cal < 0 || freq < f[0] || freq > f[points - 1])
+                        {
+                            previous = null;
+                            continue;
+                        }
+                        PointF point = new PointF(freqX(freq), levelY(medRx.naAirConductionData_11s125[i] + hearingAid.retspl[cal]));
+                        if (previous.HasValue && !type.EndsWith("N"))
+                        {
+                            using (Pen line = new Pen(sideColor, 1f))
+                            {
+                                g.DrawLine(line, previous.Value, point);
+                            }
+                        }
+                        DrawSymbol.AirConduction(g, point, type, PageSide, chart.Width / 100f);
+                        previous = type.EndsWith("N") ? (PointF?)null : point;
+                    }
+                }
+                int[][] fitRange = hearingAid.Product.fitRange;
+                if (prefs.FitRange && frequencyAxis && fitRange != null && fitRange[1].Max() > fitRange[0].Min() && 1000 >= f[0] && 1000 <= f[points - 1])
+                {
+                    // The product's fitting range at 1 kHz over all its hearing levels
+                    double retspl = hearingAid.retspl[Array.IndexOf(PRIBELIODoc.ptaFreqs, 1000.0)];
+                    float top = levelY(fitRange[1].Max() + retspl);
+                    using (Brush shade = new SolidBrush(Color.FromArgb(60, sideColor)))
+                    {
+                        g.FillRectangle(shade, freqX(1000) - 6, top, 12, levelY(fitRange[0].Min() + retspl) - top);
                     }
                 }
 
