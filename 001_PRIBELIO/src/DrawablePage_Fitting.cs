@@ -10,7 +10,8 @@ namespace PRIBELIO
     /// <summary>
     /// One side's fitting: the output curves of Program.Doc.hearingAidModel[side] (Ort rows and
     /// Ost) over the display points, with a marker per display channel; the Fitting preferences
-    /// add the audiogram and the product's fit range in dB SPL. In fitting mode the Up and
+    /// add the gain curve, the audiogram and the product's fit range in dB SPL, and the
+    /// compression and expansion ratios. In fitting mode the Up and
     /// Down keys move the selected channel's ORT by 1 dB, Left and Right select a channel and Tab
     /// hands the focus to the other side. The view wires the events of the two sides to each
     /// other; a handler never raises the event it answers, so nothing echoes back and forth.
@@ -361,9 +362,12 @@ namespace PRIBELIO
             return chart.Left + chart.Width * i / last;
         }
 
+        /// <summary>
+        /// Rows of compression and expansion ratios go below the frequency axis.
+        /// </summary>
         private RectangleF Chart
         {
-            get { return ChartArea(ClientRectangle, 70, 30); }
+            get { return ChartArea(ClientRectangle, 70, 30 + (Prefs.ShowCompressionRatio ? 14 : 0) + (Prefs.ShowExpansionRatio ? 14 : 0)); }
         }
 
         protected override void PaintPage(Graphics g)
@@ -373,7 +377,8 @@ namespace PRIBELIO
             Preferences prefs = Prefs;
             RectangleF chart = Chart;
             Color sideColor = side == 0 ? Colors.ZBlue : Colors.ZRed;
-            const int minLevel = 20, maxLevel = 140;
+            // Gain curves (dB) take the axis down to 0.
+            int minLevel = prefs.Gain ? 0 : 20, maxLevel = 140;
             g.SmoothingMode = SmoothingMode.AntiAlias;
 
             using (Font font = new Font(Font.FontFamily, 8f))
@@ -435,6 +440,11 @@ namespace PRIBELIO
                         DrawCurve(g, ost, model.Ost[0], at);
                     }
                 }
+                WeldeTec.ValtarenFitting.FitData fit = hearingAid.fitData;
+                if (prefs.Gain)
+                {
+                    DrawCurve(g, new Pen(sideColor, 1.5f) { DashStyle = DashStyle.Dot }, fit.Gain.Take(points).ToArray(), at);
+                }
 
                 // Audiogram and fit range in dB SPL: dB HL plus the RETSPL of the aid's calibration.
                 if (prefs.Audiogram && frequencyAxis)
@@ -477,6 +487,7 @@ namespace PRIBELIO
 
                 // One marker per display channel, at the middle of its adjustment range.
                 float onePercentXSize = chart.Width / 100f;
+                float crY = chart.Bottom + 18, erY = crY + (prefs.ShowCompressionRatio ? 14 : 0), ratioX = float.MinValue;
                 Color[] curveColors = { sideColor, ControlPaint.Light(sideColor), ControlPaint.LightLight(sideColor), Color.White, Color.White };
                 for (int channel = 0; channel < model.DisplayPointChannels; channel++)
                 {
@@ -487,6 +498,19 @@ namespace PRIBELIO
                     }
                     int point = range[range.Length / 2];
                     PointF center = at(point, Convert.ToDouble(model.Ort[0][point]));
+                    // Channels closer than a value's width leave theirs out.
+                    if (center.X - ratioX >= 26)
+                    {
+                        ratioX = center.X;
+                        if (prefs.ShowCompressionRatio)
+                        {
+                            g.DrawString(fit.CompRatio[point].ToString("0.##"), font, Brushes.Black, center.X - 10, crY);
+                        }
+                        if (prefs.ShowExpansionRatio)
+                        {
+                            g.DrawString(fit.ExpRatio[point].ToString("0.##"), font, Brushes.Gray, center.X - 10, erY);
+                        }
+                    }
                     if (channel == selectedChannel)
                     {
                         DrawSymbol.Marker(g, center, prefs.SelectedMarkerShape, prefs.SelectedMarkerColors, curveColors, prefs.SelectedMarkerSize, true, onePercentXSize);
@@ -501,10 +525,22 @@ namespace PRIBELIO
                     }
                 }
 
+                if (prefs.ShowCompressionRatio)
+                {
+                    g.DrawString("CR", font, Brushes.Black, chart.Left - 42, crY);
+                }
+                if (prefs.ShowExpansionRatio)
+                {
+                    g.DrawString("ER", font, Brushes.Gray, chart.Left - 42, erY);
+                }
                 if (prefs.Legend)
                 {
                     g.DrawString("ORT", font, sideBrush, chart.Right - 60, chart.Top + 4);
                     g.DrawString("OST", font, Brushes.Gray, chart.Right - 60, chart.Top + 16);
+                    if (prefs.Gain)
+                    {
+                        g.DrawString("Gain", font, sideBrush, chart.Right - 60, chart.Top + 28);
+                    }
                 }
             }
         }
