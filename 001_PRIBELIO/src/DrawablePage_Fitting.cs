@@ -164,23 +164,18 @@ namespace PRIBELIO
             model.Update(hearingAid);
             Program.m_exitValue = ReturnCode.PRIBELIO_DATA_TO_SAVE;
             Invalidate();
-            if (Prefs.AutomaticSendFit)
+            if (Preferences.Current.AutomaticSendFit)
             {
                 Send();
             }
             return true;
         }
 
-        private static Preferences Prefs
-        {
-            get { return Program.View != null ? Program.View.UserPreferences : new Preferences(); }
-        }
-
         private void fitButton_Click()
         {
             bool entering = fitButton.Checked;
             // A fitting started without AFC training gets a warning, unless the user turned it off.
-            if (entering && !Prefs.AfcWarning && !Program.Doc.bIsAFCDone(side))
+            if (entering && !Preferences.Current.AfcWarning && !Program.Doc.bIsAFCDone(side))
             {
                 MessageBox.Show("AFC training has not been done for the " + (side == 0 ? "left" : "right") + " hearing aid.",
                     Program.AppName + " - Fitting", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -367,14 +362,14 @@ namespace PRIBELIO
         /// </summary>
         private RectangleF Chart
         {
-            get { return ChartArea(ClientRectangle, 70, 30 + (Prefs.ShowCompressionRatio ? 14 : 0) + (Prefs.ShowExpansionRatio ? 14 : 0)); }
+            get { return ChartArea(ClientRectangle, 70, 30 + (Preferences.Current.ShowCompressionRatio ? 14 : 0) + (Preferences.Current.ShowExpansionRatio ? 14 : 0)); }
         }
 
         protected override void PaintPage(Graphics g)
         {
             HearingAid hearingAid = Program.Doc.hearingAid[side];
             HearingAidModel model = Program.Doc.hearingAidModel[side];
-            Preferences prefs = Prefs;
+            Preferences prefs = Preferences.Current;
             RectangleF chart = Chart;
             Color sideColor = side == 0 ? Colors.ZBlue : Colors.ZRed;
             // Gain curves (dB) take the axis down to 0.

@@ -279,7 +279,7 @@ namespace PRIBELIO
 
             ValtarenFitting.FitData fit = ha.fitData;
             // Without the Default ICL Threshold preference the threshold the fitting holds is kept.
-            fit.useAdjustedICLThreshold = !Prefs.DefaultICLThreshold;
+            fit.useAdjustedICLThreshold = !Preferences.Current.DefaultICLThreshold;
             if (adaptiveProcessing || fit.numBands != product.numChannelsForFitting || product.bandToChannelMapping.numBands != fit.numBands)
             {
                 ZH.zCalculateProductSpecificFitting(ha, HearingLoss(side), fit);
@@ -292,11 +292,6 @@ namespace PRIBELIO
             }
             ComputeFirmware(ha);
             hearingAidModel[side].Update(ha);
-        }
-
-        private static Preferences Prefs
-        {
-            get { return Program.View != null ? Program.View.UserPreferences : new Preferences(); }
         }
 
         /// <summary>
@@ -329,7 +324,7 @@ namespace PRIBELIO
                 }
             }
             ValtarenFitting.HLData loss = (freqs.Count == 0) ? new ValtarenFitting.HLData() : new ValtarenFitting.HLData(freqs.ToArray(), levels.ToArray());
-            if (Prefs.UseBCforRx)
+            if (Preferences.Current.UseBCforRx)
             {
                 int[] bc = m.nBoneCondData_11inc125;
                 int[] heard = Enumerable.Range(0, medRxFreqs.Length).Where(i => bc[i] != Int32.MinValue && !(m.sBoneCondDataType_11inc125[i] ?? "").Contains("N")).ToArray();

@@ -47,6 +47,15 @@ namespace PRIBELIO
         /// </summary>
         internal double FittingSliderPercentPosition { get; set; } = 50.0;
 
+        /// <summary>
+        /// The View's preferences, read at paint or event time; the defaults before the View is
+        /// built.
+        /// </summary>
+        internal static Preferences Current
+        {
+            get { return Program.View != null ? Program.View.UserPreferences : new Preferences(); }
+        }
+
         private static PropertyInfo[] Stored
         {
             get { return typeof(Preferences).GetProperties(BindingFlags.Instance | BindingFlags.NonPublic); }
