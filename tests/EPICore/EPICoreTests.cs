@@ -31,12 +31,7 @@ namespace EPI.Tests
 
         public void Dispose()
         {
-            if (Program.View != null)
-            {
-                UnhookFromZHCOMMIF(Program.View);
-                Program.View.Dispose();
-                Program.View = null;
-            }
+            DisposeView();
             Environment.ExitCode = 0;
             Program.devMode = false;
             Directory.Delete(dir, true);
@@ -44,20 +39,26 @@ namespace EPI.Tests
 
         /// <summary>
         /// The View hooks ZHCOMMIF's static NOAHlink events in its constructor. EPI builds one View
-        /// a process, these tests several: each one's handlers go with it, so that no later
-        /// NOAHlink search reaches a disposed View.
+        /// a process, the tests several: each one's handlers go with it, so that no later NOAHlink
+        /// search reaches a disposed View.
         /// </summary>
-        internal static void UnhookFromZHCOMMIF(object view)
+        internal static void DisposeView()
         {
+            if (Program.View == null)
+            {
+                return;
+            }
             foreach (FieldInfo field in typeof(ZHCOMMIF).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
             {
                 Delegate handlers = (Delegate)field.GetValue(null);
-                foreach (Delegate handler in handlers.GetInvocationList().Where(h => h.Target == view))
+                foreach (Delegate handler in handlers.GetInvocationList().Where(h => h.Target == Program.View))
                 {
                     handlers = Delegate.Remove(handlers, handler);
                 }
                 field.SetValue(null, handlers);
             }
+            Program.View.Dispose();
+            Program.View = null;
         }
 
         private static haProduct Trezio

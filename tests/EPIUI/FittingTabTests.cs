@@ -23,9 +23,7 @@ namespace EPI.Tests
 
         public void Dispose()
         {
-            EPICoreTests.UnhookFromZHCOMMIF(Program.View);
-            Program.View.Dispose();
-            Program.View = null;
+            EPICoreTests.DisposeView();
         }
 
         // The page shows the fitting read from the aid, not the prescription computed on the way.

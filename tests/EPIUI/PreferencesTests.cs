@@ -17,12 +17,7 @@ namespace EPI.Tests
 
         public void Dispose()
         {
-            if (Program.View != null)
-            {
-                EPICoreTests.UnhookFromZHCOMMIF(Program.View);
-                Program.View.Dispose();
-                Program.View = null;
-            }
+            EPICoreTests.DisposeView();
             Program.Doc = doc;
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
