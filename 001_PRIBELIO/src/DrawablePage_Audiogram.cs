@@ -171,16 +171,18 @@ namespace PRIBELIO
                 PRIBELIODoc.MedRxData medRx = Program.Doc.medRx[side];
                 bool editAir = InManualEntry && entrySide == side && !entryBone;
                 bool editBone = InManualEntry && entrySide == side && entryBone;
-                DrawRow(g, chart, side, false, editAir ? entryValues : medRx.naAirConductionData_11s125, editAir ? entryTypes : medRx.saAirConductionDataType_11s125, onePercentXSize);
-                DrawRow(g, chart, side, true, editBone ? entryValues : medRx.nBoneCondData_11inc125, editBone ? entryTypes : medRx.sBoneCondDataType_11inc125, onePercentXSize);
+                Func<int, int, PointF?> at = (i, level) => i < Frequencies.Length ? new PointF(FrequencyX(chart, i), LevelY(chart, Math.Max(MinLevel, Math.Min(MaxLevel, level)))) : (PointF?)null;
+                DrawRow(g, side, false, editAir ? entryValues : medRx.naAirConductionData_11s125, editAir ? entryTypes : medRx.saAirConductionDataType_11s125, onePercentXSize, at);
+                DrawRow(g, side, true, editBone ? entryValues : medRx.nBoneCondData_11inc125, editBone ? entryTypes : medRx.sBoneCondDataType_11inc125, onePercentXSize, at);
             }
         }
 
         /// <summary>
-        /// Draws one row of thresholds; air conduction points that both respond are joined.
-        /// Values of Int32.MinValue are empty.
+        /// Draws one row of thresholds at the points that at gives for index and level (none: not
+        /// drawn); air conduction points that both respond are joined. Values of Int32.MinValue
+        /// are empty.
         /// </summary>
-        private static void DrawRow(Graphics g, RectangleF chart, int side, bool bone, int[] values, string[] types, float onePercentXSize)
+        internal static void DrawRow(Graphics g, int side, bool bone, int[] values, string[] types, float onePercentXSize, Func<int, int, PointF?> at)
         {
             if (values == null || types == null)
             {
@@ -190,14 +192,15 @@ namespace PRIBELIO
             PointF? previous = null;
             using (Pen line = new Pen(side == 0 ? Colors.ZBlue : Colors.ZRed, 1.5f))
             {
-                for (int i = 0; i < Math.Min(Frequencies.Length, Math.Min(values.Length, types.Length)); i++)
+                for (int i = 0; i < Math.Min(values.Length, types.Length); i++)
                 {
-                    if (values[i] == Int32.MinValue || string.IsNullOrEmpty(types[i]))
+                    PointF? located = (values[i] == Int32.MinValue || string.IsNullOrEmpty(types[i])) ? null : at(i, values[i]);
+                    if (!located.HasValue)
                     {
                         previous = null;
                         continue;
                     }
-                    PointF point = new PointF(FrequencyX(chart, i), LevelY(chart, Math.Max(MinLevel, Math.Min(MaxLevel, values[i]))));
+                    PointF point = located.Value;
                     if (bone)
                     {
                         DrawSymbol.BoneConduction(g, point, types[i], ear, onePercentXSize);

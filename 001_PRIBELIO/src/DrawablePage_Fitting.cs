@@ -445,28 +445,12 @@ namespace PRIBELIO
                 if (prefs.Audiogram && frequencyAxis)
                 {
                     PRIBELIODoc.MedRxData medRx = Program.Doc.medRx[side];
-                    PointF? previous = null;
-                    for (int i = 0; i < medRx.naAirConductionData_11s125.Length; i++)
+                    DrawablePage_Audiogram.DrawRow(g, side, false, medRx.naAirConductionData_11s125, medRx.saAirConductionDataType_11s125, chart.Width / 100f, (i, level) =>
                     {
                         double freq = PRIBELIODoc.medRxFreqs[i];
                         int cal = Array.IndexOf(PRIBELIODoc.ptaFreqs, freq);
-                        string type = medRx.saAirConductionDataType_11s125[i];
-                        if (medRx.naAirConductionData_11s125[i] == Int32.MinValue || string.IsNullOrEmpty(type) || cal < 0 || freq < f[0] || freq > f[points - 1])
-                        {
-                            previous = null;
-                            continue;
-                        }
-                        PointF point = new PointF(freqX(freq), levelY(medRx.naAirConductionData_11s125[i] + hearingAid.retspl[cal]));
-                        if (previous.HasValue && !type.EndsWith("N"))
-                        {
-                            using (Pen line = new Pen(sideColor, 1f))
-                            {
-                                g.DrawLine(line, previous.Value, point);
-                            }
-                        }
-                        DrawSymbol.AirConduction(g, point, type, PageSide, chart.Width / 100f);
-                        previous = type.EndsWith("N") ? (PointF?)null : point;
-                    }
+                        return (cal < 0 || freq < f[0] || freq > f[points - 1]) ? (PointF?)null : new PointF(freqX(freq), levelY(level + hearingAid.retspl[cal]));
+                    });
                 }
                 int[][] fitRange = hearingAid.Product.fitRange;
                 if (prefs.FitRange && frequencyAxis && fitRange != null && fitRange[1].Max() > fitRange[0].Min() && 1000 >= f[0] && 1000 <= f[points - 1])
