@@ -156,10 +156,7 @@ namespace PRIBELIO
             // Every fitting band the display channel covers moves by the same step.
             foreach (int band in model.DisplayPtsToAdjRange(channel))
             {
-                if (band < hearingAid.fittingChannels)
-                {
-                    Program.Doc.SetORT(side, band, (int)hearingAid.ort[0][band] + delta, 0, true);
-                }
+                Program.Doc.SetORT(side, band, (int)hearingAid.ort[0][band] + delta, 0, true);
             }
             model.Update(hearingAid);
             Program.m_exitValue = ReturnCode.PRIBELIO_DATA_TO_SAVE;

@@ -280,7 +280,7 @@ namespace PRIBELIO
             ValtarenFitting.FitData fit = ha.fitData;
             // Without the Default ICL Threshold preference the threshold the fitting holds is kept.
             fit.useAdjustedICLThreshold = !Preferences.Current.DefaultICLThreshold;
-            if (adaptiveProcessing || fit.numBands != product.numChannelsForFitting || product.bandToChannelMapping.numBands != fit.numBands)
+            if (adaptiveProcessing || product.bandToChannelMapping.numBands != fit.numBands)
             {
                 ZH.zCalculateProductSpecificFitting(ha, HearingLoss(side), fit);
             }

@@ -92,7 +92,8 @@ namespace WeldeTec
         private static readonly double[] nalK = { -17, -8, -3, 1, 1, -1, -2, -2, -2, -2 };
 
         /// <summary>
-        /// Prescribes numChan bands from the hearing loss. Gain for a 65 dB SPL input follows NAL-R
+        /// Prescribes for numChan fitting channels, on as many bands (fewer than 16 channels group
+        /// the 16 bands, see Bands), from the hearing loss. Gain for a 65 dB SPL input follows NAL-R
         /// (0.05 x the sum of the 0.5/1/2 kHz losses + 0.31 x the loss + a frequency constant, plus
         /// a quarter of the air-bone gap where bone conduction thresholds are given); the
         /// compression ratio grows with the loss, the knee sits at the band level of 50 dB SPL speech,
@@ -105,9 +106,9 @@ namespace WeldeTec
             double sum3 = Interp(dataIn.Freqs, dataIn.HL, 500) + Interp(dataIn.Freqs, dataIn.HL, 1000) + Interp(dataIn.Freqs, dataIn.HL, 2000);
             double x = 0.05 * Math.Min(Math.Max(sum3, 0), 180);
 
-            dataOut.SetBands(numChan);
+            dataOut.SetBands(Bands(numChan));
             dataOut.hlLevel = sum3 / 3 >= 70 ? 0 : (sum3 / 3 >= 40 ? 1 : 2);
-            for (int b = 0; b < numChan; b++)
+            for (int b = 0; b < dataOut.numBands; b++)
             {
                 double f = dataOut.Freqs[b];
                 double hl = Math.Max(0, Interp(dataIn.Freqs, dataIn.HL, f));
@@ -115,7 +116,7 @@ namespace WeldeTec
                 double gap = dataIn.BC.Length == 0 ? 0 : Math.Max(0, hl - Interp(dataIn.BCFreqs, dataIn.BC, f));
                 double gain65 = Math.Max(0, x + 0.31 * hl + Interp(nalFreqs, nalK, f) + 0.25 * gap);
                 // Band level of speech relative to its overall level
-                double speech = -4 * Math.Max(0, Math.Log(f / 500, 2)) - 10 * Math.Log10(numChan / 4.0);
+                double speech = -4 * Math.Max(0, Math.Log(f / 500, 2)) - 10 * Math.Log10(dataOut.numBands / 4.0);
                 double mpo = 95 + 0.3 * hl;
 
                 dataOut.IRT[b] = 50 + speech;
@@ -170,17 +171,18 @@ namespace WeldeTec
 
         /// <summary>
         /// The inverse of Compute_FW_Fit: spreads the firmware channels read from the aid back over
-        /// numChan bands, so that Compute_FW_Fit gives the same firmware values again.
+        /// the bands of numChan fitting channels, so that Compute_FW_Fit gives the same firmware
+        /// values again.
         /// </summary>
         public static void Compute_FW_Fit_Inv(FitData fitData, int numChan, int tip, ChipType chip)
         {
-            int nfw = FWChannels(numChan, numChan, chip);
+            int nb = Bands(numChan), nfw = FWChannels(numChan, nb, chip);
             bool tipInEQ = chip != ChipType.cipv2 && numChan != 32;
 
-            fitData.SetBands(numChan);
+            fitData.SetBands(nb);
             for (int c = 0; c < nfw; c++)
             {
-                int b0 = productConstants.FirstBand(c, nfw, numChan), b1 = Math.Max(b0 + 1, productConstants.FirstBand(c + 1, nfw, numChan));
+                int b0 = productConstants.FirstBand(c, nfw, nb), b1 = Math.Max(b0 + 1, productConstants.FirstBand(c + 1, nfw, nb));
                 double t = tipInEQ ? 0 : TipCorrection(tip, (fitData.Freqs[b0] + fitData.Freqs[b1 - 1]) / 2);
                 double recip = fitData.FW_CompRatioRecip[c];
                 for (int b = b0; b < b1; b++)
@@ -270,6 +272,15 @@ namespace WeldeTec
                 fitData.FW_OSPL50[b] = Q(Output(50, fitData.IRT[b], fitData.IST[b], ort, recip, fitData.ExpRatio[b]), chip, 256);
                 fitData.FW_OSPL90[b] = Q(Output(90, fitData.IRT[b], fitData.IST[b], ort, recip, fitData.ExpRatio[b]), chip, 256);
             }
+        }
+
+        /// <summary>
+        /// Bands of a fitting of numChan fitting channels: one a channel, and the 16 bands that
+        /// fewer channels group (the products' C4_B16 maps).
+        /// </summary>
+        private static int Bands(int numChan)
+        {
+            return Math.Max(16, numChan);
         }
 
         private static int FWChannels(int numChan, int numBands, ChipType chip)

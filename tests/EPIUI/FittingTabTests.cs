@@ -8,14 +8,14 @@ namespace EPI.Tests
 {
     /// <summary>
     /// The Fitting tab of the View that EPI's start builds, after Read Data on the simulated bench
-    /// (a TREZIO32 on the left).
+    /// (a TREZIO32 on the left unless a test puts another aid there).
     /// </summary>
     [Collection("ZH")]
     public class FittingTabTests : IDisposable
     {
-        public FittingTabTests()
+        private static void StartAndRead(params string[] left)
         {
-            AidBench.Write(true, false);
+            AidBench.Write(true, false, left);
             Assert.Equal(-1, Program.Start(new string[0]));
             typeof(PRIBELIOView).GetMethod("readDataFromHearingAidsToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Program.View, new object[] { null, EventArgs.Empty });
@@ -30,6 +30,7 @@ namespace EPI.Tests
         [Fact]
         public void ReadDataShowsTheAidsFitting()
         {
+            StartAndRead();
             HearingAid read = Program.Doc.hearingAid[0];
             Assert.Equal(new HearingAidModel(read).Ort[0], Program.Doc.hearingAidModel[0].Ort[0]);
         }
@@ -38,13 +39,44 @@ namespace EPI.Tests
         [Fact]
         public void FittingKeysReachThePageFromItsButtons()
         {
-            DrawablePage_Fitting left = (DrawablePage_Fitting)((DrawablePage_SplitContainer)Program.View.Controls.Find("fittingPanel", true)[0]).LeftPage;
+            StartAndRead();
+            DrawablePage_Fitting left = LeftPage();
             left.SetFittingMode(true);
             double before = Program.Doc.hearingAidModel[0].Ort[0][0];
-            Control button = (Control)typeof(DrawablePage_Fitting).GetField("fitButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(left);
-            Message keyDown = Message.Create(IntPtr.Zero, 0x100, (IntPtr)Keys.Up, IntPtr.Zero);   // WM_KEYDOWN
-            button.PreProcessMessage(ref keyDown);
+            Press(left, Keys.Up);
             Assert.Equal(before + 1, Program.Doc.hearingAidModel[0].Ort[0][0]);
+        }
+
+        // A RIAZO4 fits its 16 bands in 4 channels: a channel's step moves its 4 bands, and a
+        // recalculation that keeps the fitting (another product of that kind) keeps the step.
+        [Fact]
+        public void AFourChannelProductIsAdjustedByChannel()
+        {
+            StartAndRead("left.hw = 10", "left.fw = 3120");
+            DrawablePage_Fitting left = LeftPage();
+            left.SetFittingMode(true);
+            double[] before = (double[])Program.Doc.hearingAidModel[0].Ort[0].Clone();
+            Press(left, Keys.Right, Keys.Right, Keys.Up);
+            Program.Doc.CalculateFittingData(0, false);
+            double[] after = Program.Doc.hearingAidModel[0].Ort[0];
+            for (int b = 0; b < 16; b++)
+                Assert.Equal(before[b] + (b / 4 == 2 ? 1 : 0), after[b], 6);
+        }
+
+        // The keys go to the page's Fitting Mode button, which holds the focus in fitting mode
+        private static void Press(DrawablePage_Fitting page, params Keys[] keys)
+        {
+            Control button = (Control)typeof(DrawablePage_Fitting).GetField("fitButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            foreach (Keys key in keys)
+            {
+                Message keyDown = Message.Create(IntPtr.Zero, 0x100, (IntPtr)key, IntPtr.Zero);   // WM_KEYDOWN
+                button.PreProcessMessage(ref keyDown);
+            }
+        }
+
+        private static DrawablePage_Fitting LeftPage()
+        {
+            return (DrawablePage_Fitting)((DrawablePage_SplitContainer)Program.View.Controls.Find("fittingPanel", true)[0]).LeftPage;
         }
     }
 }

@@ -19,7 +19,6 @@ namespace EPI.Tests
         [Theory]
         [InlineData(32, HATip.OPEN, 32)]
         [InlineData(16, HATip.CLOSED, 10)]
-        [InlineData(4, HATip.FOAM, 4)]
         public void FirmwareFitReadBackGivesTheSameFirmwareFit(int bands, int tip, int channels)
         {
             ValtarenFitting.FitData fit = new ValtarenFitting.FitData();

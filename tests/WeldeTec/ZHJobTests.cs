@@ -205,6 +205,27 @@ namespace EPI.Tests
             Assert.Equal(fit.ICLThreshold, fit.adjustedICLThreshold);
         }
 
+        // A 4-channel product groups the 16 bands of its band map into its channels. A Voyageur
+        // holds no ORT: the gain read back follows from its OSPL50/90, IRT and IST (whole dB).
+        [Theory]
+        [InlineData("Wolverine", 10, 3120, 0, 0.01)]
+        public void AChangedFourChannelFittingIsWhatIsReadBack(string chip, int hw, int fw, int features, double within)
+        {
+            Bench(false, "left.chip = " + chip, "left.hw = " + hw, "left.fw = " + fw, "left.features = " + features);
+            int h = Open(0);
+            ZH.zGetConfig(h);
+            Assert.Equal("RIAZO4", ZH.hearingAid[0].product.description);
+            ValtarenFitting.FitData fit = new ValtarenFitting.FitData(), read = new ValtarenFitting.FitData();
+            ZH.zCalculateProductSpecificFitting(ZH.hearingAid[0], FittingRuleTests.SlopingLoss(30, 65), fit);
+            for (int b = 4; b < 8; b++)
+                fit.Gain[b] -= 5;
+            ZH.zSetFitting(h, fit, 0, true);
+            ZH.zGetFitting(h, read, 0);
+            for (int b = 0; b < 16; b++)
+                Assert.InRange(read.Gain[b] - fit.Gain[b], -within, within);
+            ZH.zVerifyFitting(h, read, 0);
+        }
+
         [Fact]
         public void AfcIsSetReadVerifiedAndTrained()
         {
