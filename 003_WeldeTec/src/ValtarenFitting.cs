@@ -172,7 +172,8 @@ namespace WeldeTec
         /// <summary>
         /// The inverse of Compute_FW_Fit: spreads the firmware channels read from the aid back over
         /// the bands of numChan fitting channels, so that Compute_FW_Fit gives the same firmware
-        /// values again.
+        /// values again. A Voyageur (cipv2) holds no ORT and no compression ratio: they follow from
+        /// its OSPL50 and OSPL90 on its IRT, IST and expansion ratio (FW_ExpRatio, 1:1 when 0).
         /// </summary>
         public static void Compute_FW_Fit_Inv(FitData fitData, int numChan, int tip, ChipType chip)
         {
@@ -184,6 +185,26 @@ namespace WeldeTec
             {
                 int b0 = productConstants.FirstBand(c, nfw, nb), b1 = Math.Max(b0 + 1, productConstants.FirstBand(c + 1, nfw, nb));
                 double t = tipInEQ ? 0 : TipCorrection(tip, (fitData.Freqs[b0] + fitData.Freqs[b1 - 1]) / 2);
+                if (chip == ChipType.cipv2)
+                {
+                    // Inputs of 50 and 90 dB SPL lie s50 and s90 dB above the knee (below when negative)
+                    double irt = fitData.FW_IRT[c], er = fitData.FW_ExpRatio[c] > 0 ? fitData.FW_ExpRatio[c] : 1;
+                    double s50 = Math.Min(50, fitData.FW_IST[c]) - irt, s90 = Math.Min(90, fitData.FW_IST[c]) - irt;
+                    double y50 = fitData.FW_OSPL50[c], y90 = fitData.FW_OSPL90[c];
+                    double est = s50 < 0 ? (s90 < 0 ? y90 - s90 * er : y50 - s50 * er) : y50 - s50 * (s90 > s50 ? (y90 - y50) / (s90 - s50) : 1);
+                    // The ORT is whole dB: the one near the estimate for which a ratio (1/CR, 0 to 1)
+                    // gives both outputs within half a dB; the ratio is the middle of those
+                    double lo = 1, hi = 0;
+                    for (int k = 0; k < 3 && lo > hi; k++)
+                    {
+                        double o = fitData.FW_ORT[c] = Math.Round(est) + (k == 2 ? -1 : k);
+                        lo = 0;
+                        hi = 1;
+                        Ratios(o, s50, y50, er, ref lo, ref hi);
+                        Ratios(o, s90, y90, er, ref lo, ref hi);
+                    }
+                    fitData.FW_CompRatioRecip[c] = (lo + hi) / 2;
+                }
                 double recip = fitData.FW_CompRatioRecip[c];
                 for (int b = b0; b < b1; b++)
                 {
@@ -272,6 +293,21 @@ namespace WeldeTec
                 fitData.FW_OSPL50[b] = Q(Output(50, fitData.IRT[b], fitData.IST[b], ort, recip, fitData.ExpRatio[b]), chip, 256);
                 fitData.FW_OSPL90[b] = Q(Output(90, fitData.IRT[b], fitData.IST[b], ort, recip, fitData.ExpRatio[b]), chip, 256);
             }
+        }
+
+        /// <summary>
+        /// Narrows lo..hi to the ratios (1/CR) with which a knee output o gives output y within half
+        /// a dB for an input s dB above the knee; below the knee (s negative) o must give it alone.
+        /// </summary>
+        private static void Ratios(double o, double s, double y, double er, ref double lo, ref double hi)
+        {
+            if (s >= 0)
+            {
+                lo = Math.Max(lo, (y - 0.5 - o) / s);
+                hi = Math.Min(hi, (y + 0.5 - o) / s);
+            }
+            else if (Math.Abs(o + s * er - y) > 0.5)
+                lo = hi + 1;
         }
 
         /// <summary>

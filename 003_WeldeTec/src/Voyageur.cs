@@ -222,6 +222,8 @@ namespace WeldeTec
             Voyageur.VoyReadIrtIst(ear, fitData);
             Voyageur.VoyReadICL(ear, fitData);
             fitData.adjustedICLThreshold = fitData.ICLThreshold;
+            for (int c = 0; c < 16; c++)
+                fitData.FW_ExpRatio[c] = ZHModel.hearingAid[(int)ear].product.defaultExpRatio;
             ValtarenFitting.Compute_FW_Fit_Inv(fitData, ZHModel.hearingAid[(int)ear].product.numChannelsForFitting,
                 ZHModel.hearingAid[(int)ear].tip, ChipType.cipv2);
         }

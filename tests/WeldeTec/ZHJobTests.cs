@@ -209,6 +209,7 @@ namespace EPI.Tests
         // holds no ORT: the gain read back follows from its OSPL50/90, IRT and IST (whole dB).
         [Theory]
         [InlineData("Wolverine", 10, 3120, 0, 0.01)]
+        [InlineData("Voyageur", 1, 1496, 0x52000, 1)]
         public void AChangedFourChannelFittingIsWhatIsReadBack(string chip, int hw, int fw, int features, double within)
         {
             Bench(false, "left.chip = " + chip, "left.hw = " + hw, "left.fw = " + fw, "left.features = " + features);
