@@ -17,18 +17,20 @@ namespace PRIBELIO
 
     /// <summary>
     /// A gang adjustment made on one fitting page, for the other page to repeat: the display
-    /// channel and the change in dB.
+    /// channel, the change in dB and whether it moves the kneepoint rather than the ORT.
     /// </summary>
     internal class GangAdjustEventArgs : EventArgs
     {
-        internal GangAdjustEventArgs(int channel, int delta)
+        internal GangAdjustEventArgs(int channel, int delta, bool kneepoint)
         {
             Channel = channel;
             Delta = delta;
+            Kneepoint = kneepoint;
         }
 
         internal int Channel { get; private set; }
         internal int Delta { get; private set; }
+        internal bool Kneepoint { get; private set; }
     }
 
     internal class FittingModeChangeEventArgs : EventArgs

@@ -12,8 +12,9 @@ namespace PRIBELIO
     /// Ost) over the display points, with a marker per display channel; the Fitting preferences
     /// add the gain curve, the audiogram and the product's fit range in dB SPL, and the
     /// compression and expansion ratios. In fitting mode the Up and
-    /// Down keys move the selected channel's ORT by 1 dB, Left and Right select a channel and Tab
-    /// hands the focus to the other side. The view wires the events of the two sides to each
+    /// Down keys move the selected channel's ORT by 1 dB, with the Adjust Kneepoints preference
+    /// Shift+Up and Shift+Down its compression kneepoint (IRT), Left and Right select a channel
+    /// and Tab hands the focus to the other side. The view wires the events of the two sides to each
     /// other; a handler never raises the event it answers, so nothing echoes back and forth.
     /// </summary>
     internal class DrawablePage_Fitting : DrawablePage
@@ -118,7 +119,7 @@ namespace PRIBELIO
         {
             if (SideFittingMode)
             {
-                ApplyAdjustment(e.Channel, e.Delta);
+                ApplyAdjustment(e.Channel, e.Delta, e.Kneepoint);
             }
         }
 
@@ -134,18 +135,18 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Moves the selected channel's ORT in fitting mode and passes it to the other side when
-        /// ganged.
+        /// Moves the selected channel's ORT (or its kneepoint) in fitting mode and passes it to the
+        /// other side when ganged.
         /// </summary>
-        internal void Adjust(int delta)
+        internal void Adjust(int delta, bool kneepoint = false)
         {
-            if (SideFittingMode && ApplyAdjustment(selectedChannel, delta) && Ganged && GangAdjust != null)
+            if (SideFittingMode && ApplyAdjustment(selectedChannel, delta, kneepoint) && Ganged && GangAdjust != null)
             {
-                GangAdjust(this, new GangAdjustEventArgs(selectedChannel, delta));
+                GangAdjust(this, new GangAdjustEventArgs(selectedChannel, delta, kneepoint));
             }
         }
 
-        private bool ApplyAdjustment(int channel, int delta)
+        private bool ApplyAdjustment(int channel, int delta, bool kneepoint)
         {
             HearingAid hearingAid = Program.Doc.hearingAid[side];
             HearingAidModel model = Program.Doc.hearingAidModel[side];
@@ -156,7 +157,14 @@ namespace PRIBELIO
             // Every fitting band the display channel covers moves by the same step.
             foreach (int band in model.DisplayPtsToAdjRange(channel))
             {
-                Program.Doc.SetORT(side, band, (int)hearingAid.ort[0][band] + delta, 0, true);
+                if (kneepoint)
+                {
+                    Program.Doc.SetIRT(side, band, delta);
+                }
+                else
+                {
+                    Program.Doc.SetORT(side, band, (int)hearingAid.ort[0][band] + delta, 0, true);
+                }
             }
             model.Update(hearingAid);
             Program.m_exitValue = ReturnCode.PRIBELIO_DATA_TO_SAVE;
@@ -227,7 +235,7 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Up, Down, Left, Right and Tab adjust, select and switch sides (OnKeyDown).
+        /// Up, Down (with Shift too), Left, Right and Tab adjust, select and switch sides (OnKeyDown).
         /// </summary>
         private static bool IsFittingKey(Keys keyData)
         {
@@ -235,6 +243,8 @@ namespace PRIBELIO
             {
                 case Keys.Up:
                 case Keys.Down:
+                case Keys.Shift | Keys.Up:
+                case Keys.Shift | Keys.Down:
                 case Keys.Left:
                 case Keys.Right:
                 case Keys.Tab:
@@ -268,10 +278,12 @@ namespace PRIBELIO
             switch (e.KeyCode)
             {
                 case Keys.Up:
-                    Adjust(1);
-                    break;
                 case Keys.Down:
-                    Adjust(-1);
+                    // With Shift the kneepoint moves, and only with the Adjust Kneepoints preference
+                    if (!e.Shift || Preferences.Current.AdjustKneepoints)
+                    {
+                        Adjust(e.KeyCode == Keys.Up ? 1 : -1, e.Shift);
+                    }
                     break;
                 case Keys.Left:
                 case Keys.Right:

@@ -387,6 +387,25 @@ namespace PRIBELIO
         }
 
         /// <summary>
+        /// Moves the compression kneepoint (IRT, dB SPL) of one fitting band by delta along its
+        /// compression slope, up to its IST: the outputs above the knee stay, and the gain at the
+        /// knee changes by the move times 1/CR - 1.
+        /// </summary>
+        public void SetIRT(int side, int channel, int delta)
+        {
+            HearingAid ha = hearingAid[side];
+            ValtarenFitting.FitData fit = ha.fitData;
+            if (channel < 0 || channel >= fit.numBands || ha.Product == ZH.NoProduct)
+            {
+                return;
+            }
+            double move = Math.Min(delta, fit.IST[channel] - fit.IRT[channel]);
+            fit.IRT[channel] += move;
+            fit.Gain[channel] += move * (1 / fit.CompRatio[channel] - 1);
+            ComputeFirmware(ha);
+        }
+
+        /// <summary>
         /// The largest stable gain of each fitting band: the AFC gain margin at the band's
         /// frequency (PRIBELIOView.CalculateGainMarginAndFigureOfMerit fills it).
         /// </summary>

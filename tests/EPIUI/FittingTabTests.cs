@@ -47,6 +47,22 @@ namespace EPI.Tests
             Assert.Equal(before + 1, Program.Doc.hearingAidModel[0].Ort[0][0]);
         }
 
+        // Shift+Up moves the selected channel's kneepoint, only with the Adjust Kneepoints preference
+        [Fact]
+        public void ShiftUpMovesTheKneepointWithTheAdjustKneepointsPreference()
+        {
+            StartAndRead();
+            DrawablePage_Fitting left = LeftPage();
+            left.SetFittingMode(true);
+            WeldeTec.ValtarenFitting.FitData fit = Program.Doc.hearingAid[0].fitData;
+            double irt = fit.IRT[0];
+            Press(left, Keys.Shift | Keys.Up);
+            Assert.Equal(irt, fit.IRT[0]);
+            Program.View.UserPreferences.AdjustKneepoints = true;
+            Press(left, Keys.Shift | Keys.Up);
+            Assert.Equal(irt + 1, fit.IRT[0]);
+        }
+
         // A RIAZO4 fits its 16 bands in 4 channels: a channel's step moves its 4 bands, and a
         // recalculation that keeps the fitting (another product of that kind) keeps the step.
         [Fact]
