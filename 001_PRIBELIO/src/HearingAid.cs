@@ -119,7 +119,10 @@ namespace PRIBELIO
         }
         public bool dataLogEnabled { get { return chipType == ChipType.CHIP_WOLVERINE; } }
         public bool settingsEnabled { get { return chipType == ChipType.CHIP_WOLVERINE; } }
-        public int fittingChannels { get { return product.numChannelsForFitting; } }
+        /// <summary>
+        /// Fitting channels as SetORT counts them: the bands of the fitting (16 on a 4-channel product).
+        /// </summary>
+        public int fittingChannels { get { return fitData.numBands; } }
         /// <summary>
         /// ORT per fitting channel; row 0 is the fitting held in fitData.
         /// </summary>

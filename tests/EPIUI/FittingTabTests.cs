@@ -47,6 +47,20 @@ namespace EPI.Tests
             Assert.Equal(before + 1, Program.Doc.hearingAidModel[0].Ort[0][0]);
         }
 
+        // The AFC analysis brings every band of a 4-channel fitting within the gain limits
+        [Fact]
+        public void AfcAnalysisLimitsEveryBandOfAFourChannelProduct()
+        {
+            StartAndRead("left.hw = 10", "left.fw = 3120");
+            HearingAid ha = Program.Doc.hearingAid[0];
+            for (int b = 0; b < 16; b++)
+                ha.fitData.Gain[b] = 100;
+            ha.isAFCTrgCurrent = true;
+            Program.View.CalculateGainMarginAndFigureOfMerit(0);
+            for (int b = 0; b < 16; b++)
+                Assert.True(ha.fitData.Gain[b] <= ha.maxGain[b] - ha.tipGainDeltaFromFoamTable[b], "band " + b);
+        }
+
         // Shift+Up moves the selected channel's kneepoint, only with the Adjust Kneepoints preference
         [Fact]
         public void ShiftUpMovesTheKneepointWithTheAdjustKneepointsPreference()
