@@ -138,7 +138,7 @@ namespace PRIBELIO
         /// Moves the selected channel's ORT (or its kneepoint) in fitting mode and passes it to the
         /// other side when ganged.
         /// </summary>
-        internal void Adjust(int delta, bool kneepoint = false)
+        internal void Adjust(int delta, bool kneepoint)
         {
             if (SideFittingMode && ApplyAdjustment(selectedChannel, delta, kneepoint) && Ganged && GangAdjust != null)
             {
