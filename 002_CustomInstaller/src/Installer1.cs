@@ -89,6 +89,7 @@ namespace CustomInstaller
                 {
                     isInstalled = (int)installed != 0;
                 }
+                regSoftware.Close();
             }
             
             return isInstalled;
