@@ -3,6 +3,8 @@ using System.IO;
 using System.Windows.Forms;
 using System.Net;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 
 namespace wPRIBELIO
 {
@@ -45,7 +47,7 @@ namespace wPRIBELIO
 
             Environment.ExitCode = ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA;
 
-            if (File.Exists(ApplicationConstants.INSTALLER))
+            if (File.Exists(ApplicationConstants.INSTALLER) && IsSignedByOwnPublisher(ApplicationConstants.INSTALLER))
             {
                 DialogResult dr;
                 dr = MessageBox.Show("A new version of " + AppName + " is available for install.\n" +
@@ -133,12 +135,15 @@ namespace wPRIBELIO
             {
                 mainss.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                File.Delete(filename);
+                MessageBox.Show("The application " + ApplicationConstants.APPLICATION_PATH + " could not be started.\n" + ex.Message,
+                    AppName + " - Start Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
-            string[] data = firstline.Split(',');
+            string[] data = (firstline ?? "").Split(',');
             if (data.Length >= 4 && data[2] == AppName + " Version:")
             {
                 Version DataFileVersion = new Version(data[3]);
@@ -218,6 +223,54 @@ namespace wPRIBELIO
                 appClient.CancelAsync();
 
             Application.Exit();
+        }
+
+        //An installer runs only when its Authenticode signature is valid and made by the publisher that signed this launcher
+        static bool IsSignedByOwnPublisher(string file)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo { pcwszFilePath = Path.GetFullPath(file) };
+            WinTrustData trustData = new WinTrustData { pFile = Marshal.AllocHGlobal(Marshal.SizeOf(fileInfo)) };
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, trustData.pFile, false);
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, trustData) == 0 &&
+                    X509Certificate.CreateFromSignedFile(file).Subject == X509Certificate.CreateFromSignedFile(Application.ExecutablePath).Subject;
+            }
+            catch
+            {
+                //Without Authenticode (no wintrust.dll) or with an unsigned file nothing is trusted
+                return false;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(trustData.pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(trustData.pFile);
+            }
+        }
+
+        static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        class WinTrustFileInfo
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            public string pcwszFilePath;
+            public IntPtr hFile, pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        class WinTrustData
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustData));
+            public IntPtr pPolicyCallbackData, pSIPClientData;
+            public int dwUIChoice = 2, fdwRevocationChecks = 0, dwUnionChoice = 1; //No UI, no revocation check, a file
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData, pwszURLReference;
+            public int dwProvFlags, dwUIContext;
         }
 
         static string AppName

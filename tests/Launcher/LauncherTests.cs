@@ -81,5 +81,23 @@ namespace EPI.Tests
 
             Assert.True(File.Exists(Path.Combine(dir, "work", "visit.pribelio")));
         }
+
+        [Fact]
+        public void EmptyDataFileIsPassedOnWithoutACrash()
+        {
+            File.WriteAllText(Path.Combine(dir, "srv", "Download", "visit.pribelio"), "");
+
+            Assert.Equal(241, RunLauncher(241));
+        }
+
+        [Fact]
+        public void UnsignedInstallerIsNotOffered()
+        {
+            string installer = Path.Combine(dir, "work", "EPI_Setup.msi");
+            File.WriteAllText(installer, "not a signed installer");
+
+            Assert.Equal(242, RunLauncher(242));
+            Assert.True(File.Exists(installer));
+        }
     }
 }
