@@ -741,6 +741,7 @@ namespace WeldeTec
                     EEData.Add(Convert.ToByte(ln.Substring(8 * b, 8), 2));
                 }
             }
+            srDmp.Close();
         }
 
         /// <summary>
@@ -931,6 +932,9 @@ namespace WeldeTec
             {
                 reportSW.WriteLine("\nNo differences were found\n");
             }
+            srDmp.Close();
+            if (showBaseline)
+                srB.Close();
         }
 
         /// <summary>
@@ -999,6 +1003,7 @@ namespace WeldeTec
             {
                 reportSW.WriteLine("\nNo memory differences were found\n");
             }
+            srDmp.Close();
         }
 
         /// <summary>
@@ -1080,36 +1085,39 @@ namespace WeldeTec
                 }
 
                 XYEntryList.AddRange(mdspYEntries);
+                mdspYEntries.Clear();
                 srLST.Close();
             }
 
             // The first listing's PMEM section adds Y-bus entries at unoffset addresses. The 17
-            // characters from "0x" hold the address and value fields. The first line without "0x"
-            // ends the scan.
-            StreamReader srPLST = new StreamReader(dataDir + fname[0]);
-            while (!srPLST.EndOfStream)
+            // characters from "0x" hold "address ? value", three fields as in the X and Y data
+            // lines. The first line without "0x", or without those three fields, ends the scan.
+            using (StreamReader srPLST = new StreamReader(dataDir + fname[0]))
             {
-                string l = srPLST.ReadLine();
-                if (l == "PMEM")
+                while (!srPLST.EndOfStream)
                 {
-                    srPLST.ReadLine();
-                    srPLST.ReadLine();
-                    srPLST.ReadLine();
-                    srPLST.ReadLine();
-                    while (!srPLST.EndOfStream)
+                    string l = srPLST.ReadLine();
+                    if (l == "PMEM")
                     {
-                        l = srPLST.ReadLine();
-                        if (!l.Contains("0x"))
-                            return;
+                        srPLST.ReadLine();
+                        srPLST.ReadLine();
+                        srPLST.ReadLine();
+                        srPLST.ReadLine();
+                        while (!srPLST.EndOfStream)
+                        {
+                            l = srPLST.ReadLine();
+                            if (!l.Contains("0x"))
+                                return;
 
-                        int idx = l.IndexOf("0x");
-                        string[] sArray = l.Substring(idx, 17).Split(' ');
-                        if (sArray.Length < 2)
-                            return;
+                            int idx = l.IndexOf("0x");
+                            string[] sArray = l.Substring(idx, 17).Split(' ');
+                            if (sArray.Length < 3)
+                                return;
 
-                        XYEntryList.Add(new XYMemEntry("Y", Convert.ToInt32(sArray[0], 16), Convert.ToInt32(sArray[2], 16)));
+                            XYEntryList.Add(new XYMemEntry("Y", Convert.ToInt32(sArray[0], 16), Convert.ToInt32(sArray[2], 16)));
+                        }
+                        return;
                     }
-                    return;
                 }
             }
 
@@ -1166,6 +1174,7 @@ namespace WeldeTec
                     XYDataList.Add(new XYMemLayout(d, MDSPBlockAddress, eeBlockAddress, iLen));
                 }
             }
+            srEEPromLayout.Close();
         }
 
         /// <summary>
@@ -1193,6 +1202,9 @@ namespace WeldeTec
                     unSortedUserData.Add(new UserDataEntry(sArray[1], Convert.ToInt32(valueStr, 16), 1));
                 }
             }
+            srFWData.Close();
+            if (unSortedUserData.Count == 0)
+                return;
 
             // Sorting by address makes each entry's successor its upper bound.
             unSortedUserData.Sort(delegate(UserDataEntry p, UserDataEntry q) { return p.address.CompareTo(q.address); }); ;
