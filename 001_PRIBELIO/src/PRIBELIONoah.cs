@@ -403,13 +403,13 @@ namespace PRIBELIO
                     // If a patient is already set in Noah, use this patient
                     if (moduleAPI != null)
                     {
-                        // An existing Noah patient is kept; only when none is set is the user
-                        // asked to pick one.
+                        // An existing Noah patient is kept; only when none is set, and setPatient
+                        // asks for it, is the user asked to pick one.
                         if (moduleAPI.CurrentPatient != null)
                         {
                             newSessionData = (int)NoahUpdateState.OldPatientSet;
                         }
-                        else if (Program.Noah.SetPatientInNoah())
+                        else if (setPatient && Program.Noah.SetPatientInNoah())
                         {
                             Program.m_exitValue = ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA;
                         }
@@ -786,9 +786,6 @@ namespace PRIBELIO
                 {
                     Program.View.LoadFile(AppConst.PRIBELIO_NOAH_DATA_FILE, false, false);
                     fittingAvailable = false;
-                    // Resetting to 1900-01-01 makes any later audiogram count as newer on the next
-                    // load.
-                    lastFittingDateTime = new DateTime(1900, 01, 01);
                 }
                 // With no fitting loaded, lastFittingDateTime stays at 1900-01-01, so any
                 // available audiogram is applied.
@@ -853,6 +850,10 @@ namespace PRIBELIO
                     lastAudiogramDateTime = new DateTime(1900, 01, 01);
 
                 }
+                // Resetting to 1900-01-01 makes any later audiogram count as newer on the next
+                // load; an audiogram older than the fitting is dropped with it.
+                audiogramAvailable = false;
+                lastFittingDateTime = new DateTime(1900, 01, 01);
                 // Saving and then reloading the data file refreshes the view from the merged data.
                 Program.View.SaveFile(AppConst.PRIBELIO_NOAH_DATA_FILE);
                 Program.View.LoadFile(AppConst.PRIBELIO_NOAH_DATA_FILE, false, false);
@@ -937,9 +938,9 @@ namespace PRIBELIO
                         if (buffer.Length > 10)
                         {
                             File.WriteAllBytes(AppConst.PRIBELIO_NOAH_DATA_FILE, buffer);
+                            lastFittingDateTime = action.CreateDate;
+                            fittingAvailable = true;
                         }
-                        lastFittingDateTime = action.CreateDate;
-                        fittingAvailable = true;
                     }
                 }
             }

@@ -182,6 +182,54 @@ namespace EPI.Tests
             Assert.Equal(new[] { "L123", "R456" }, Field<string[]>(noah, "selectedSerialNumbers"));
         }
 
+        // A session's fitting stays when its audiogram is older; a later session whose fitting
+        // holds no data (4 bytes) loads no fitting, not the data file that the earlier one left.
+        [Fact]
+        public void LoadSession_KeepsANewerFitting_AndLoadsNoEmptyOne()
+        {
+            Program.devMode = true;
+            Assert.Equal(-1, Program.Start(new string[0]));
+            try
+            {
+                Program.Doc.medRx[0].naAirConductionData_11s125[1] = 55;
+                Program.Doc.medRx[0].saAirConductionDataType_11s125[1] = "U";
+                Program.Doc.PackFile6();
+                byte[] fitting = Encoding.UTF8.GetBytes(string.Join("\r\n", Program.Doc.fileLines));
+                PRIBELIONoah noah = NewNoah();
+                Assert.True(noah.RegisterToNoah4(false));
+                Func<int, int, int, int, XElement, XElement> action = (id, module, code, daysAgo, data) => new XElement("Action", new XAttribute("Id", id),
+                    new XAttribute("Code", code), new XAttribute("Format", code == 1 ? 500 : 1), new XAttribute("ModuleId", module),
+                    new XAttribute("CreateDate", DateTime.Today.AddDays(-daysAgo)), data);
+                XDocument seeded = XDocument.Load(store);
+                seeded.Root.Add(new XAttribute("Patient", 1), new XElement("Patient", new XAttribute("Id", 1), new XAttribute("FirstName", "Ann"), new XAttribute("LastName", "Doe"),
+                    new XElement("Session", new XAttribute("Id", 1), new XAttribute("CreateDate", DateTime.Today.AddDays(-5)),
+                        action(1, 11403265, 1, 5, new XElement("PublicData", XElement.Parse(Audiogram("http://www.himsa.com/Measurement/Audiogram")))),
+                        action(2, FittingModuleID, 131, 1, new XElement("PrivateData", Convert.ToBase64String(fitting)))),
+                    new XElement("Session", new XAttribute("Id", 2), new XAttribute("CreateDate", DateTime.Today),
+                        action(3, FittingModuleID, 131, 0, new XElement("PrivateData", Convert.ToBase64String(new byte[4]))))));
+                seeded.Save(store);
+                MakeFolderFor(Constants.PRIBELIO_NOAH_DATA_FILE);
+                MakeFolderFor(Path.Combine(Constants.PRIBELIO_DLL_FOLDER, "ConvertedData.xml"));
+                foreach (string file in new[] { Constants.PRIBELIO_NOAH_DATA_FILE, Path.Combine(Constants.PRIBELIO_DLL_FOLDER, "ConvertedData.xml") })
+                    if (!File.Exists(file))
+                        made.Add(Path.GetFullPath(file));
+                Assert.Equal(ConnectRes.Success, noah.moduleAPI.Connect(FittingModuleID, noah, false, true));
+
+                Program.Doc = new PRIBELIODoc();
+                Assert.True(noah.LoadSession(1));
+                Assert.Equal(55, Program.Doc.medRx[0].naAirConductionData_11s125[1]);   // the fitting's, not the audiogram's 20
+
+                Program.Doc = new PRIBELIODoc();
+                Assert.True(noah.LoadSession(2));
+                Assert.Equal(Int32.MinValue, Program.Doc.medRx[0].naAirConductionData_11s125[1]);
+            }
+            finally
+            {
+                Program.devMode = false;
+                EPICoreTests.DisposeView();
+            }
+        }
+
         // EPI.exe dummy /r registers the module with Noah and dummy /un unregisters it.
         [Fact]
         public void RegisterAndUnregister_ThroughEpiExe()
