@@ -927,14 +927,15 @@ namespace PRIBELIO
             Rectangle screenBounds;
             Bitmap screenBitmap;
 
-            screenBounds = new Rectangle(SystemInformation.WorkingArea.X,
-                                         SystemInformation.WorkingArea.Y,
+            screenBounds = new Rectangle(0,
+                                         0,
                                          this.Width,
                                          this.Height);
             screenBitmap = new System.Drawing.Bitmap(this.Width, this.Height);
 
             this.DrawToBitmap(screenBitmap, screenBounds);
             e.Graphics.DrawImage(screenBitmap, e.MarginBounds);
+            screenBitmap.Dispose();
         }
 
         #endregion File Menu Events
@@ -1296,6 +1297,10 @@ namespace PRIBELIO
                 if (!hearingAid.isMuted)
                 {
                     hearingAid.isMuted = hearingAid.SetSettings("Mute", hearingAid.settings);
+                    if (hearingAid.isTinnitusMaskerFeatured)
+                    {
+                        hearingAid.SetSettings("disableTinnitusMasking", hearingAid.settings);
+                    }
                     if (hearingAid.isMuted)
                     {
                         DisplayStatus(StatusAction.Done, " ");
@@ -1304,6 +1309,10 @@ namespace PRIBELIO
                 else
                 {
                     hearingAid.isMuted = !hearingAid.SetSettings("Unmute", hearingAid.settings);
+                    if (hearingAid.isTinnitusMaskerFeatured)
+                    {
+                        hearingAid.SetSettings("enableTinnitusMasking", hearingAid.settings);
+                    }
                     if (!hearingAid.isMuted)
                     {
                         DisplayStatus(StatusAction.Done, " ");
@@ -1363,10 +1372,9 @@ namespace PRIBELIO
             string sFirstName = Program.Doc.fileData.sCustomerFirstName;
             string sCustomerID = Program.Doc.fileData.sCustomerID;
 
-            SelectFile(!Program.m_bStandAloneMode);
-
-            // Handle the importing of data whenever PRIBELIO is not running standalone.
-            if (!Program.m_bStandAloneMode)
+            // Handle the importing of data whenever PRIBELIO is not running standalone and a file
+            // was loaded.
+            if (SelectFile(!Program.m_bStandAloneMode) && !Program.m_bStandAloneMode)
             {
                 PRIBELIODoc.FileData tempFileData = new PRIBELIODoc.FileData();
                 tempFileData = Program.Doc.fileData;
@@ -1654,10 +1662,13 @@ namespace PRIBELIO
                 dataFilePath = Constants.LOCAL_PRIBELIO_DATA_FOLDER + dataFilePath + " - " +
                     now.ToString("yyMMdd") + "." + Program.AppDataFileExtension;
             }
-            this.SaveFile(dataFilePath);
-
+            if (!this.SaveFile(dataFilePath))
+            {
+                MessageBox.Show("The data could not be saved to " + dataFilePath, Program.AppName + " - Save Data",
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             // Tell the user where the data was saved.
-            if (displaySavedFile)
+            else if (displaySavedFile)
             {
                 string message = string.Empty;
 
@@ -2633,12 +2644,13 @@ namespace PRIBELIO
         {
             // Show the most recent test date of the two sides
             string testDate;
-            // With both dates present, the later one is shown, and the right date on a tie.
-            // DateTime.Parse throws FormatException for a date it cannot read.
+            // With both dates present, the later one is shown, and the right date on a tie. A
+            // date that cannot be read counts as the earliest; ParseFile3 passes it over too.
             if (!string.IsNullOrEmpty(sLeftSideTestDate) && !string.IsNullOrEmpty(sRightSideTestDate))
             {
-                DateTime leftDate = DateTime.Parse(sLeftSideTestDate);
-                DateTime rightDate = DateTime.Parse(sRightSideTestDate);
+                DateTime leftDate, rightDate;
+                DateTime.TryParse(sLeftSideTestDate, out leftDate);
+                DateTime.TryParse(sRightSideTestDate, out rightDate);
                 testDate = (leftDate > rightDate) ? sLeftSideTestDate : sRightSideTestDate;
             }
             else if (!string.IsNullOrEmpty(sLeftSideTestDate))
@@ -2734,14 +2746,15 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Loads a visit file. preview asks the user before parsing, except in devMode. import
-        /// takes a snapshot of the current file data before reading and passes it to ClassCopy
-        /// after parsing, for version and the customer's first and last names.
+        /// Loads a visit file; true when it was loaded. preview asks the user before parsing, except
+        /// in devMode, and a declined file leaves the file data as it was. import takes a snapshot
+        /// of the current file data before reading and passes it to ClassCopy after parsing, for
+        /// version and the customer's first and last names.
         /// </summary>
-        public void LoadFile(string pathName, bool preview, bool import)
+        public bool LoadFile(string pathName, bool preview, bool import)
         {
             PRIBELIODoc.FileData savedFileData = new PRIBELIODoc.FileData();
-            if (import)
+            if (import || preview)
             {
                 Program.Doc.ClassCopy(savedFileData, Program.Doc.fileData, null);
             }
@@ -2796,7 +2809,7 @@ namespace PRIBELIO
             if (Program.Doc.fileData.version == 0)
             {
                 MessageBox.Show("An incorrect file format has been detected.", Program.Doc.m_szPribelioErrorCaption);
-                return;
+                return false;
             }
 
             // Version 1 is rejected here. Version 2 passes this check, but no parser below handles
@@ -2806,7 +2819,7 @@ namespace PRIBELIO
                 MessageBox.Show("The " + Program.AppName + " data file\n" + pathName + "\nis File Version " +
                     Program.Doc.fileData.version.ToString() + " which is not supported.", Program.AppName + " - File Version Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
+                return false;
             }
 
             fileName = Path.GetFileName(pathName);
@@ -2815,7 +2828,8 @@ namespace PRIBELIO
             {
                 if (preview && !PreviewFileData())
                 {
-                    return;
+                    Program.Doc.ClassCopy(Program.Doc.fileData, savedFileData, null);
+                    return false;
                 }
             }
 
@@ -2837,7 +2851,7 @@ namespace PRIBELIO
                         parsed = Program.Doc.ParseFile6();
                         break;
                     default:
-                        return;
+                        return false;
                 }
             }
             catch
@@ -2852,7 +2866,7 @@ namespace PRIBELIO
                     }
                     MessageBox.Show("There was an error while loading the " + Program.AppName + " data file.", Program.Doc.m_szPribelioErrorCaption,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    return;
+                    return false;
                 }
             }
 
@@ -2869,25 +2883,27 @@ namespace PRIBELIO
             UpdateHearingAidGUI(0);
             UpdateHearingAidGUI(1);
             UpdateGUITabs();
+            return true;
         }
 
         /// <summary>
         /// PackFile6 runs before writing, so a saved file carries whatever that call packs into
-        /// fileLines, not the lines last read by LoadFile.
+        /// fileLines, not the lines last read by LoadFile. False when the file could not be written.
         /// </summary>
-        public void SaveFile(string pathName)
+        public bool SaveFile(string pathName)
         {
             Program.Doc.PackFile6();
-            // A failed write gives no message. The Recover menu is enabled only after the
-            // temporary file has been written in full.
+            // A failed write gives no message here; the caller decides. The Recover menu is
+            // enabled only after the temporary file has been written in full.
             try
             {
-                StreamWriter streamWriter = new StreamWriter(pathName);
-                for (int i = 0; i < Program.Doc.fileLines.Count; i++)
+                using (StreamWriter streamWriter = new StreamWriter(pathName))
                 {
-                    streamWriter.WriteLine(Program.Doc.fileLines[i]);
+                    for (int i = 0; i < Program.Doc.fileLines.Count; i++)
+                    {
+                        streamWriter.WriteLine(Program.Doc.fileLines[i]);
+                    }
                 }
-                streamWriter.Close();
 
                 if (pathName == Constants.PRIBELIO_TEMP_DATA_FILE)
                 {
@@ -2896,10 +2912,12 @@ namespace PRIBELIO
             }
             catch
             {
+                return false;
             }
+            return true;
         }
 
-        private void SelectFile(bool import)
+        private bool SelectFile(bool import)
         {
             string selectedFile;
             OpenFileDialog openDialog = new OpenFileDialog();
@@ -2927,10 +2945,10 @@ namespace PRIBELIO
             }
             else
             {
-                return;
+                return false;
             }
 
-            LoadFile(selectedFile, true, import);
+            return LoadFile(selectedFile, true, import);
         }
 
         public void DumpData()
@@ -3714,7 +3732,7 @@ namespace PRIBELIO
                     }
                     else
                     {
-                        child = child.GetChildAtPoint(clientPoint);
+                        child = child.GetChildAtPoint(child.PointToClient(cursorPosition));
                     }
                 }
 

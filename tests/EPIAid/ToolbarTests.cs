@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PRIBELIO;
 using WeldeTec;
@@ -16,6 +17,7 @@ namespace EPI.Tests
     {
         public void Dispose()
         {
+            EPICoreTests.DisposeView();
             ZH.zClose(0);
             Program.Programmer = -1;
         }
@@ -34,6 +36,35 @@ namespace EPI.Tests
                 Assert.Equal("1.30 V", battery.SubItems[1].Text);
                 Assert.Equal("1.05 V (low)", battery.SubItems[2].Text);
             }
+        }
+
+        // Mute on the right aid, as on the left, turns its tinnitus masker off, and unmute on again
+        [Fact]
+        public void MuteRightTurnsTheTinnitusMaskerOffAndOn()
+        {
+            AidBench.Write(false, true);
+            Assert.Equal(-1, Program.Start(new string[0]));
+            bool lockout;
+            HearingAid right = Program.Doc.hearingAid[1];
+            Assert.Equal(HearingAid.OpenStatus.OK, right.OpenConnection(true, out lockout));
+            Assert.True(right.isTinnitusMaskerFeatured);
+            right.SetSettings("enableTinnitusMasking", right.settings);
+            Func<double> masker = () =>
+            {
+                double[] enables = new double[128];
+                ZH.zCommand(ZH.zOpen(1, new int[2], AidBench.DSP), "get_zaps_enables", new double[128], enables);
+                return enables[14];
+            };
+            Assert.Equal(1, masker());
+            MethodInfo click = typeof(PRIBELIOView).GetMethod("muteHAToolStripButton_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            object button = typeof(PRIBELIOView).GetField("muteRightHAToolStripButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Program.View);
+
+            click.Invoke(Program.View, new[] { button, EventArgs.Empty });
+            Assert.True(right.isMuted);
+            Assert.Equal(0, masker());
+            click.Invoke(Program.View, new[] { button, EventArgs.Empty });
+            Assert.False(right.isMuted);
+            Assert.Equal(1, masker());
         }
 
         [Fact]
