@@ -751,6 +751,8 @@ namespace PRIBELIO
             cb.Positions = positions.ToArray();
             pgb.InterpolationColors = cb;
             g.FillEllipse(pgb, rect);
+            pgb.Dispose();
+            pathGradient.Dispose();
         }
 
         internal static void Triangle(Graphics g, Color[] gradientColors, PointF centerPoint, bool orientUp, float sizeMultiplier, float onePercentXSize)
@@ -843,6 +845,7 @@ namespace PRIBELIO
             cb.Positions = positions.ToArray();
             pgb.InterpolationColors = cb;
             g.FillRectangle(pgb, rect);
+            pgb.Dispose();
         }
         #endregion
 
