@@ -51,6 +51,19 @@ namespace EPI.Tests
             Assert.Equal(fit.FW_EQ, read.FW_EQ);
         }
 
+        // A product's band map has its channels, as on the product's other firmware
+        [Theory]
+        [InlineData("RIAZO8", 3120u)]
+        [InlineData("RIAZO16", 2800u)]
+        [InlineData("RIAZO16", 3120u)]
+        [InlineData("POTENZ16", 3120u)]
+        public void AProductsBandMapHasItsChannels(string name, uint fw)
+        {
+            haProduct p = Products.ProductList.Find(x => x.description == name && x.fwVersion == fw);
+            Assert.Equal(p.numChannels, p.bandToChannelMapping.numChannels);
+            Assert.Equal(p.numChannelsForFitting, p.bandToChannelMapping.numBands);
+        }
+
         [Fact]
         public void MoreLossGetsMoreGainMoreCompressionAndTheOpenTipLessLowGain()
         {
