@@ -179,6 +179,11 @@ namespace WeldeTec
         internal static void VoyGetAudiogram(EarType ear, double[] audiogram)
         {
             byte[] b = new byte[128];
+            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            {
+                Voyageur.VoyGetConfig(ear);
+            }
+
             if( ZHModel.hearingAid[(int)ear].featureAFC )
                 Voyageur.VoyShortRead(ear, 0x0890, b);
             else
