@@ -994,7 +994,8 @@ namespace WeldeTec
                 settings[7] = din[0];
 
                 //Tinnitus Masker Enable(1) / Disable(0)
-                settings[8] = din[1];
+                WolCommand(ear, "get_zaps_enables", dout, din);
+                settings[8] = din[14];
             }
         }
 
@@ -2091,7 +2092,8 @@ namespace WeldeTec
                 {
                     if ((cRec.outSections[i].format == -12) || (cRec.outSections[i].format == -11))
                     {
-                        out_to_aid += 1;
+                        // A timestamp takes two words, the terminator one.
+                        out_to_aid += (cRec.outSections[i].format == -11) ? 2 : 1;
                     }
                     else
                     {

@@ -135,6 +135,9 @@ namespace WeldeTec
                 }
             }
 
+            if (regKey32Bit != null) regKey32Bit.Close();
+            if (regKey64Bit != null) regKey64Bit.Close();
+
             // When neither key exists, the previous value of ZH.NOAHLinkInstalled is returned
             // unchanged.
             return ZH.NOAHLinkInstalled;
@@ -186,7 +189,9 @@ namespace WeldeTec
         {
             // Disable NOAHlink until PowerOn event received.
             NoahLinkDisconnectStart(this, new EventArgs());
-            // Clearing the connection first raises the change event before the driver logout runs.
+            // Clearing the connection first raises the change event before the driver logout runs;
+            // the login is cleared before it so that the event reports it gone.
+            this.NoahLinkLoggedIn = false;
             this.NoahLinkConnected = false;
             ZH.NLC.LogoutQuiet(ZH.nlHandle);
             ZH.NLP.nlStatus = ConnectStatusEnum.Disconnected;
@@ -397,7 +402,7 @@ namespace WeldeTec
                 catch (Exception ex)
                 {
                     NoahLinkConnected = false;
-                    throw new Exception("NOAHlink could not be initialized.\nInner Exception: " + ex.Message, ex.InnerException);
+                    throw new Exception("NOAHlink could not be initialized.\nInner Exception: " + ex.Message, ex);
                 }
             }
         }
@@ -560,8 +565,8 @@ namespace WeldeTec
                 this.tmr.Enabled = false;
                 this.timeout = false;
             }
-            // When the loop ends by timeout, status codes 1 to 5 become exceptions. Any other
-            // nonzero status falls through and its payload is still returned.
+            // When the loop ends by timeout, status codes 1 to 5 become their own exceptions and
+            // any other nonzero status a general one.
             if (!done)
             {
                 if (result[2] == 1)
@@ -584,6 +589,7 @@ namespace WeldeTec
                 {
                     throw new ZHEx.NoahLinkException("NOAHlink - An I2C communication failure occurred.\nI2C bus was not ready");
                 }
+                throw new ZHEx.NoahLinkException("NOAHlink - An I2C communication failure occurred.\nThe read did not complete (status " + result[2] + ").");
             }
             // The first three bytes of the result are a header that holds the status at index 2. A
             // 512-byte result yields a 509-byte payload.
@@ -607,8 +613,8 @@ namespace WeldeTec
                 NLI2C2[index].EnableIO(ZH.nlHandle, 0);
                 NLI2C2[index].GetInputBuffer(ZH.nlHandle, out inbuffer);
                 // This batch is numbered 1, and the loop below re-executes batch 1 until the
-                // status byte at index 2 is zero or the timer fires. The whole result is returned,
-                // header included.
+                // status byte at index 2 is zero or the timer fires, which throws. The whole
+                // result is returned, header included.
                 NLI2C2[index].EndMultiCmd(ZH.nlHandle, 0, out result);
 
                 this.timeout = false;
@@ -628,6 +634,10 @@ namespace WeldeTec
                     this.tmr.Enabled = false;
                     this.timeout = false;
                 }
+                if (!done)
+                {
+                    throw new ZHEx.NoahLinkException("NOAHlink - An I2C communication failure occurred.\nThe read did not complete (status " + result[2] + ").");
+                }
                 return result;
             }
             else
@@ -644,9 +654,9 @@ namespace WeldeTec
                 byte[] result = new byte[512];
                 NLI2C2[index].BeginMultiCmd(1);
                 NLI2C2[index].EnableIO(ZH.nlHandle, 1);
-                // The bit count comes from the full length of outdata, and nbytes is not used on
-                // this path.
-                NLI2C2[index].SendData(ZH.nlHandle, (byte)0, outdata.Length * 8, ref outdata);
+                // Lengths are given to the driver in bits: nbytes of outdata are sent, as on the
+                // other interface.
+                NLI2C2[index].SendData(ZH.nlHandle, (byte)0, nbytes * 8, ref outdata);
                 NLI2C2[index].EnableIO(ZH.nlHandle, 0);
                 NLI2C2[index].EndMultiCmd(ZH.nlHandle, 1, out result);
                 return;

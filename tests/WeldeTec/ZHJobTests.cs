@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using SoundDesign.COMMIFNet;
 using WeldeTec;
 using Xunit;
@@ -235,7 +236,13 @@ namespace EPI.Tests
             ZH.zGetConfig(h);
             int[][] defaults = ZH.hearingAid[0].product.defaultAFC[0];
             int[] front = (int[])defaults[0].Clone(), both = (int[])defaults[2].Clone();
+            Func<double> clock = () => DateTime.Now.Hour * 10000 + DateTime.Now.Minute * 100 + DateTime.Now.Second;
+            double before = clock();
             ZH.zSetAFC(h, front, null, both);
+            // The filter's time stamp goes out whole over I2C: its second word is the time of day
+            double[] stamped = new double[128];
+            ZH.zCommand(h, "get_gc_omni", new double[128], stamped);
+            Assert.InRange(stamped[65], before, clock());
 
             int[] f = new int[64], r = new int[64], b = new int[64];
             ZH.zGetAFC(h, f, r, b);
@@ -276,6 +283,13 @@ namespace EPI.Tests
             for (int i = 0; i < 16; i++)
                 audiogram[i] = 10 + 3 * i;
             ZH.zSetAudiogram(h, audiogram);
+            ZH.zGetAudiogram(h, read);
+            Assert.Equal(audiogram, read);
+            // A new session reads the audiogram before anything else
+            ZH.zClose(h);
+            ZH.hearingAid[0] = new HearingAid(Products.ProductList[0], 0);
+            h = Open(0);
+            read = new double[16];
             ZH.zGetAudiogram(h, read);
             Assert.Equal(audiogram, read);
 
@@ -334,6 +348,21 @@ namespace EPI.Tests
             Assert.Equal("Party", preset);
             Assert.Equal(2, prompt);
             Assert.Equal(new[] { 1, -1, 0, 0 }, btvtm);
+        }
+
+        [Fact]
+        public void TheTinnitusMaskerEnableIsReadOnFirmware4200()
+        {
+            ZHBench.Write(new List<string>(Aid("left", 50, 4200, 131092, "SZ42AB")) { "programmer.dsp = yes" }.ToArray());
+            int h = Open(0);
+            ZH.zGetConfig(h);
+            Assert.Equal("SENZA32", ZH.hearingAid[0].product.description);
+            double[] settings = new double[53];
+            ZH.zGetSettings(h, settings);
+            Assert.Equal(0, settings[8]);
+            ZH.zSetSettings(h, "enableTinnitusMasking", settings);
+            ZH.zGetSettings(h, settings);
+            Assert.Equal(1, settings[8]);
         }
 
         [Fact]
@@ -397,6 +426,14 @@ namespace EPI.Tests
                 Assert.Equal((int)ProgrammerType.COMM_USB, ZH.programmer);
                 ZH.zGetConfig(h);
                 Assert.Equal("AB12CD", ZH.hearingAid[0].serialNumber);
+
+                // Only nbytes go out: the mode byte at the head of a longer buffer
+                ZHCOMMIF link = (ZHCOMMIF)typeof(ZH).GetField("ZHComm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                byte[] mode = new byte[512];
+                mode[0] = 0xA5;
+                link.WriteI2C(EarType.Left, mode, 1);
+                // No aid answers on the right: the read fails once the wait is over
+                Assert.Throws<ZHEx.NoahLinkException>(() => link.ReadI2C(EarType.Right, 10));
                 ZH.zClose(h);
 
                 ZHBench.Write("noahlink = no");
