@@ -85,7 +85,7 @@ namespace WeldeTec
             if (!System.IO.Directory.Exists(COMMIF_path))
                 throw new System.IO.DirectoryNotFoundException("The COMMIF directory could not be located. Is Sound Design COMMIF installed?");
 
-            COMMIF_path += args.Name.Substring(0,args.Name.IndexOf(",")) + ".dll";            
+            COMMIF_path += args.Name.Split(',')[0] + ".dll";            
             try
             {
                 inAssembly = Assembly.LoadFrom(COMMIF_path);
