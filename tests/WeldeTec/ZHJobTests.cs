@@ -242,7 +242,8 @@ namespace EPI.Tests
             // The filter's time stamp goes out whole over I2C: its second word is the time of day
             double[] stamped = new double[128];
             ZH.zCommand(h, "get_gc_omni", new double[128], stamped);
-            Assert.InRange(stamped[65], before, clock());
+            double after = clock();
+            Assert.True(before <= after ? stamped[65] >= before && stamped[65] <= after : stamped[65] >= before || stamped[65] <= after);
 
             int[] f = new int[64], r = new int[64], b = new int[64];
             ZH.zGetAFC(h, f, r, b);
