@@ -10,7 +10,7 @@ using HearingAid = PRIBELIO.HearingAid;
 namespace EPI.Tests
 {
     /// <summary>
-    /// The Diagnostics and Write Serial Numbers to Remote buttons after a detect, against the bench.
+    /// The Diagnostics, Write Serial Numbers to Remote and mute buttons after a detect, against the bench.
     /// </summary>
     [Collection("ZH")]
     public class ToolbarTests : IDisposable
