@@ -140,7 +140,7 @@ namespace WeldeTec
 
             // The chip ID joins its two config words. The high word is shifted by 20 so that it
             // sits just above the 20-bit low word.
-            ZH.hearingAid[(int)ear].chipID = ((ulong)((int)data_in[8] & 0xFFFFF) << 20) | (ulong)((int)data_in[9] & 0xFFFFF);
+            ZH.hearingAid[(int)ear].chipID = ((ulong)(uint)((int)data_in[8] & 0xFFFFF) << 20) | (uint)((int)data_in[9] & 0xFFFFF);
             // Tip bit 4 carries the link flag that WolSetConfig adds as link << 4. It is stripped
             // so that tip holds only the tip type.
             if ((ZH.hearingAid[(int)ear].tip & 16) == 16)
