@@ -8,7 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace wPRIBELIO
 {
-    //An enum like class to store the used return vlaues
+    //An enum like class to store the used return values
     internal static class ReturnCode
     {
         public static int INVALID_PRIBELIO_DATA_FILE = 241;
@@ -123,9 +123,9 @@ namespace wPRIBELIO
             string firstline = sr.ReadLine();
             sr.Close();
 
-            Process mainss = new Process();
-            mainss.StartInfo.FileName = ApplicationConstants.APPLICATION_PATH;
-            mainss.StartInfo.Arguments = filename + " /v";
+            Process mainApplication = new Process();
+            mainApplication.StartInfo.FileName = ApplicationConstants.APPLICATION_PATH;
+            mainApplication.StartInfo.Arguments = filename + " /v";
 
             //The application must be running in order for
             //Screenshots to be taken. The time the user should
@@ -133,7 +133,7 @@ namespace wPRIBELIO
             //Therefore the application is run pre-emptively.
             try
             {
-                mainss.Start();
+                mainApplication.Start();
             }
             catch (Exception ex)
             {
@@ -146,34 +146,34 @@ namespace wPRIBELIO
             string[] data = (firstline ?? "").Split(',');
             if (data.Length >= 4 && data[2] == AppName + " Version:")
             {
-                Version DataFileVersion = new Version(data[3]);
+                Version dataFileVersion = new Version(data[3]);
                 
-                Version Application;
-                FileVersionInfo ff = FileVersionInfo.GetVersionInfo(ApplicationConstants.APPLICATION_PATH);
+                Version applicationVersion;
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(ApplicationConstants.APPLICATION_PATH);
                 
-                Application = new Version(ff.FileMajorPart,ff.FileMinorPart,ff.FileBuildPart);
+                applicationVersion = new Version(versionInfo.FileMajorPart,versionInfo.FileMinorPart,versionInfo.FileBuildPart);
 
                 bool update = false;
 
 
-                if (DataFileVersion.Major > Application.Major)
+                if (dataFileVersion.Major > applicationVersion.Major)
                     update = true;
-                else if (DataFileVersion.Major == Application.Major)
-                    if (DataFileVersion.Minor > Application.Minor)
+                else if (dataFileVersion.Major == applicationVersion.Major)
+                    if (dataFileVersion.Minor > applicationVersion.Minor)
                         update = true;
-                    else if (DataFileVersion.Minor == Application.Minor)
-                        if (DataFileVersion.Build > Application.Build)
+                    else if (dataFileVersion.Minor == applicationVersion.Minor)
+                        if (dataFileVersion.Build > applicationVersion.Build)
                             update = true;
 
                 if (update)
                 {
                     //An update is available
 
-                    string msiFile = upload.Replace("Upload", "Application");
+                    string msiFolder = upload.Replace("Upload", "Application");
 
-                    string msiName = AppName + "_Setup_" + DataFileVersion.Major.ToString() + "_" + DataFileVersion.Minor.ToString() + "_" + DataFileVersion.Build.ToString() + ".msi";
+                    string msiName = AppName + "_Setup_" + dataFileVersion.Major.ToString() + "_" + dataFileVersion.Minor.ToString() + "_" + dataFileVersion.Build.ToString() + ".msi";
 
-                    Uri target = new Uri(msiFile + msiName);
+                    Uri target = new Uri(msiFolder + msiName);
                     try
                     {
                         appClient.DownloadFileAsync(target, ApplicationConstants.INSTALLER);
@@ -186,13 +186,13 @@ namespace wPRIBELIO
 
             
 
-            mainss.WaitForExit();
+            mainApplication.WaitForExit();
 
-            Environment.ExitCode = mainss.ExitCode;
+            Environment.ExitCode = mainApplication.ExitCode;
 
-            bool deleteFile = (mainss.ExitCode == ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA);
+            bool deleteFile = (mainApplication.ExitCode == ReturnCode.NO_CHANGE_TO_PRIBELIO_DATA);
 
-            if (mainss.ExitCode == ReturnCode.PRIBELIO_DATA_TO_SAVE)
+            if (mainApplication.ExitCode == ReturnCode.PRIBELIO_DATA_TO_SAVE)
             {
                 try
                 {
