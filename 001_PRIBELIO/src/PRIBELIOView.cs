@@ -41,7 +41,7 @@ namespace PRIBELIO
         private const int NOAHLINK_NOT_RESPONDING = -2147215607;
         private const int NOAHLINK_HEADER_NOT_VALID = -2147215606;
 
-        internal Progress pI;
+        internal Progress progressIndicator;
         /// <summary>
         /// Set false around hearing aid operations and configuration changes, then set back to
         /// true.
@@ -3583,11 +3583,11 @@ namespace PRIBELIO
 
         internal static void DisplayStatus(StatusAction action, string data)
         {
-            if (Program.View.pI == null)
+            if (Program.View.progressIndicator == null)
             {
-                Program.View.pI = new Progress();
+                Program.View.progressIndicator = new Progress();
             }
-            DisplayStatus(Program.View.pI, action, data);
+            DisplayStatus(Program.View.progressIndicator, action, data);
         }
 
         /// <summary>
@@ -3634,15 +3634,15 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Starting always creates a new Progress in pI; stopping acts on the one already there.
+        /// Starting always creates a new Progress in progressIndicator; stopping acts on the one already there.
         /// </summary>
         internal static void DisplayCircle(bool state)
         {
             if (state)
             {
-                Program.View.pI = new Progress();
+                Program.View.progressIndicator = new Progress();
             }
-            Program.View.pI.DisplayCircle(state);
+            Program.View.progressIndicator.DisplayCircle(state);
         }
 
         internal static void DisplayCircle(ref Progress progressBox, bool state)
