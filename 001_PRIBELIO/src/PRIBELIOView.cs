@@ -1694,7 +1694,7 @@ namespace PRIBELIO
         /// </summary>
         private void sendDataToHearingAidsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool AudiogramStatus, detectLockout;
+            bool status, detectLockout;
             HearingAid.OpenStatus hresult;
             string message, side;
             haProduct writeProduct, readProduct;
@@ -1762,15 +1762,15 @@ namespace PRIBELIO
                 writeProduct = hearingAid.Product;
 
                 DisplayStatus(StatusAction.Append, ", Sending Audiogram");
-                AudiogramStatus = hearingAid.SendDataToHearingAid(true, false, false, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(true, false, false, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
                 }
                 DisplayStatus(StatusAction.Append, ", Fitting");
-                AudiogramStatus = hearingAid.SendDataToHearingAid(false, true, false, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(false, true, false, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
@@ -1806,8 +1806,8 @@ namespace PRIBELIO
                 // Default AFC coefficients were put in place above when there was no source
                 // product, or when coefficient count, power type or tip differ, since coefficients
                 // belong to one product and tip.
-                AudiogramStatus = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
@@ -1826,21 +1826,21 @@ namespace PRIBELIO
 
                 // Verify that the data were written correctly
                 DisplayStatus(StatusAction.Append, ", Verifying Audiogram");
-                AudiogramStatus = hearingAid.VerifyHearingAidData(true, false, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.VerifyHearingAidData(true, false, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
                 }
                 DisplayStatus(StatusAction.Append, ", Fitting");
-                AudiogramStatus = hearingAid.VerifyHearingAidData(false, true, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.VerifyHearingAidData(false, true, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
                 }
-                AudiogramStatus = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
