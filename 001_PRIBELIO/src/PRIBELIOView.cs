@@ -1983,15 +1983,15 @@ namespace PRIBELIO
             {
                 if (useSelectedHearingAids)
                 {
-                    string[] serialNumber = new string[2];
-                    haProduct[] haProduct = new haProduct[2];
+                    string[] serialNumbers = new string[2];
+                    haProduct[] products = new haProduct[2];
                     for (int side = 0; side < 2; side++)
                     {
-                        serialNumber[side] = Program.Doc.hearingAid[side].serialNumber;
-                        haProduct[side] = Program.Doc.hearingAid[side].Product;
+                        serialNumbers[side] = Program.Doc.hearingAid[side].serialNumber;
+                        products[side] = Program.Doc.hearingAid[side].Product;
                     }
 
-                    ZH.WriteSerialNumbersToRemote(serialNumber, haProduct);
+                    ZH.WriteSerialNumbersToRemote(serialNumbers, products);
                 }
                 else
                 {
