@@ -2455,10 +2455,10 @@ namespace PRIBELIO
             ThreadStart enumDevice = new ThreadStart(usbDetect.FindKnownDevices);
             // Enumeration runs on a foreground thread that is joined. The form therefore waits
             // until known devices are found, before any NOAHLink rescan can start.
-            Thread enumTherad = new Thread(enumDevice);
-            enumTherad.IsBackground = false;
-            enumTherad.Start();
-            enumTherad.Join();
+            Thread enumThread = new Thread(enumDevice);
+            enumThread.IsBackground = false;
+            enumThread.Start();
+            enumThread.Join();
 
             if (userPreferences.NLScanOnStart)
             {
