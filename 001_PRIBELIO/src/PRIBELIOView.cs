@@ -2434,12 +2434,12 @@ namespace PRIBELIO
             }
 
             // A stopped WMI service only produces a warning; loading continues.
-            ServiceController noahScheduleService = new ServiceController();
+            ServiceController wmiService = new ServiceController();
             ServiceControllerStatus wmiStatus = ServiceControllerStatus.Stopped;
             try
             {
-                noahScheduleService.ServiceName = "Windows Management Instrumentation";
-                wmiStatus = noahScheduleService.Status;
+                wmiService.ServiceName = "Windows Management Instrumentation";
+                wmiStatus = wmiService.Status;
             }
             catch (NotImplementedException)
             {
