@@ -1033,8 +1033,8 @@ namespace PRIBELIO
             HearingAid.OpenStatus hresult;
             string message;
             string sSelectedSide;
-            int localTipValue;
-            haProduct detectedProduct;
+            int previousTip;
+            haProduct previousProduct;
             bool bAdaptiveProcessing = false;
 
             DisplayCircle(true);
@@ -1059,8 +1059,8 @@ namespace PRIBELIO
                 HearingAid hearingAid = Program.Doc.hearingAid[loop];
                 // Product and tip are taken before opening, so they can be compared with what the
                 // aid reports once it is open.
-                localTipValue = hearingAid.tip;
-                detectedProduct = hearingAid.Product;
+                previousTip = hearingAid.tip;
+                previousProduct = hearingAid.Product;
 
 
                 DisplayStatus(StatusAction.Append, sSelectedSide + ": ");
@@ -1101,9 +1101,9 @@ namespace PRIBELIO
                         Program.Doc.ClearSettings(loop);
 
                         // If the product or tip has changed, the fitting must be recalculated
-                        if (detectedProduct.description != hearingAid.Product.description || localTipValue != hearingAid.tip)
+                        if (previousProduct.description != hearingAid.Product.description || previousTip != hearingAid.tip)
                         {
-                            bAdaptiveProcessing = Program.Doc.EvalFitRecalculation(detectedProduct, hearingAid.Product);
+                            bAdaptiveProcessing = Program.Doc.EvalFitRecalculation(previousProduct, hearingAid.Product);
 
                             // Recalculate hearing aid tables to scale the fitting to the custom tip.  This will adjust the ORT, MPO, etc ...
                             Program.Doc.CalculateFittingData(loop, bAdaptiveProcessing);
