@@ -2468,15 +2468,15 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Runs only when newSessionData equals 5. It is reset to -1 so the branch runs once.
-        /// Without a NOAH connection, the program exits with NO_CHANGE.
+        /// Runs only when newSessionData equals NewPatientSet. It is reset to -1 so the branch runs
+        /// once. Without a NOAH connection, the program exits with NO_CHANGE.
         /// </summary>
         private void CompleteLaunchFromNoah()
         {
             // Handle the prepopulation of appropriate PRIBELIO data
             // If this is in response to handling a new session, need to load from the NOAH data file
             // otherwise from the visit file.
-            if (Program.Noah.newSessionData == 5)
+            if (Program.Noah.newSessionData == (int)NoahUpdateState.NewPatientSet)
             {
                 Program.Noah.newSessionData = -1;
                 Program.Noah.ConnectToNoah(true, true);
