@@ -1376,15 +1376,13 @@ namespace PRIBELIO
             // was loaded.
             if (SelectFile(!Program.m_bStandAloneMode) && !Program.m_bStandAloneMode)
             {
-                PRIBELIODoc.FileData tempFileData = new PRIBELIODoc.FileData();
-                tempFileData = Program.Doc.fileData;
+                PRIBELIODoc.FileData tempFileData = Program.Doc.fileData;
                 // Import is offered only when the trimmed first and last names match exactly, case
                 // included. The middle name is not compared.
                 if ((String.Compare(sFirstName.Trim(), tempFileData.sCustomerFirstName.Trim(), StringComparison.Ordinal) == 0) &&
                     (String.Compare(sLastName.Trim(), tempFileData.sCustomerLastName.Trim(), StringComparison.Ordinal) == 0))
                 {
-                    DialogResult result = DialogResult.No;
-                    result = MessageBox.Show("The data read from the file can be imported into this record.\n\nContinue?", 
+                    DialogResult result = MessageBox.Show("The data read from the file can be imported into this record.\n\nContinue?", 
                         Program.AppName + " - Import Data", MessageBoxButtons.YesNo);
                     if (result == System.Windows.Forms.DialogResult.Yes)
                     {
@@ -1609,8 +1607,7 @@ namespace PRIBELIO
             else
             {
                 // Build a temporary operational file using customer's last an first names in the fully qualified file name.
-                DateTime now = new DateTime();
-                now = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // A name part still equal to its placeholder counts as missing.
                 if (!string.IsNullOrEmpty(Program.View.PatientLastName) && string.Compare(Program.View.PatientLastName, "Last") != 0)
                 {
@@ -2363,7 +2360,6 @@ namespace PRIBELIO
             // Anything else spills over onto the right side.
             DrawablePage currentFittingMasterWindow;
             TabPage currentFittingTabPage = Program.View.GetTab(TabType.Fitting);
-            currentFittingMasterWindow = ((DrawablePage_SplitContainer)currentFittingTabPage.Controls[0]).LeftPage;
             DrawablePage_SplitContainer current = ((DrawablePage_SplitContainer)currentFittingTabPage.Controls[0]);
             currentFittingMasterWindow = current.LeftPage;
             sideOffset = 0;
