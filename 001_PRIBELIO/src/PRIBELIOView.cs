@@ -1376,18 +1376,18 @@ namespace PRIBELIO
             // was loaded.
             if (SelectFile(!Program.m_bStandAloneMode) && !Program.m_bStandAloneMode)
             {
-                PRIBELIODoc.FileData tempFileData = Program.Doc.fileData;
+                PRIBELIODoc.FileData fileData = Program.Doc.fileData;
                 // Import is offered only when the trimmed first and last names match exactly, case
                 // included. The middle name is not compared.
-                if ((String.Compare(sFirstName.Trim(), tempFileData.sCustomerFirstName.Trim(), StringComparison.Ordinal) == 0) &&
-                    (String.Compare(sLastName.Trim(), tempFileData.sCustomerLastName.Trim(), StringComparison.Ordinal) == 0))
+                if ((String.Compare(sFirstName.Trim(), fileData.sCustomerFirstName.Trim(), StringComparison.Ordinal) == 0) &&
+                    (String.Compare(sLastName.Trim(), fileData.sCustomerLastName.Trim(), StringComparison.Ordinal) == 0))
                 {
                     DialogResult result = MessageBox.Show("The data read from the file can be imported into this record.\n\nContinue?", 
                         Program.AppName + " - Import Data", MessageBoxButtons.YesNo);
                     if (result == System.Windows.Forms.DialogResult.Yes)
                     {
                         // All imported data will have the server customer's ID overlayed on it.
-                        tempFileData.sCustomerID = sCustomerID;
+                        fileData.sCustomerID = sCustomerID;
 
                         // Just save the imported data in the Server visit file.
                         this.SaveVisitData(false);
@@ -1398,7 +1398,7 @@ namespace PRIBELIO
                 {
                     string message = "There is a mismatch in the customer information.\n\n";
                     message += "Server Customer Name:\t" + sLastName + "," + sFirstName + "\n";
-                    message += "File Customer Name:\t\t" + tempFileData.sCustomerLastName + "," + tempFileData.sCustomerFirstName + "\n";
+                    message += "File Customer Name:\t\t" + fileData.sCustomerLastName + "," + fileData.sCustomerFirstName + "\n";
                     message += "\nThe data cannot be imported.";
 
                     MessageBox.Show(message, Program.AppName + " - Import Data", MessageBoxButtons.OK);
