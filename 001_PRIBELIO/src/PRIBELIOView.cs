@@ -1874,7 +1874,7 @@ namespace PRIBELIO
         /// Wired to SelectionChangeCommitted, which fires only for user choices. Selections made in
         /// code through ActiveProgrammer therefore do not come back here.
         /// </summary>
-        private void activeProgrammerComboBox_SelectedValueChanged(object sender, EventArgs e)
+        private void activeProgrammerComboBox_SelectionChangeCommitted(object sender, EventArgs e)
         {
             ActiveProgrammer = ((KeyValuePair<BasicDevice, string>)activeProgrammerComboBox.SelectedItem).Key;
         }
@@ -4380,7 +4380,7 @@ namespace PRIBELIO
             this.activeProgrammerComboBox.Name = "activeProgrammerComboBox";
             this.activeProgrammerComboBox.Size = new System.Drawing.Size(95, 21);
             this.activeProgrammerComboBox.TabIndex = 11;
-            this.activeProgrammerComboBox.SelectionChangeCommitted += new System.EventHandler(this.activeProgrammerComboBox_SelectedValueChanged);
+            this.activeProgrammerComboBox.SelectionChangeCommitted += new System.EventHandler(this.activeProgrammerComboBox_SelectionChangeCommitted);
             // 
             // toolStrip1
             // 
