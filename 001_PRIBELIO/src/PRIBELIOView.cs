@@ -1359,7 +1359,7 @@ namespace PRIBELIO
 
         }
 
-        private void onlinehelpToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void onlineHelpToolStripMenuItem_Click(object sender, EventArgs e)
         {
             Help.ShowHelp(null, Constants.WEB_HELP_PAGE_URL);
         }
@@ -4081,7 +4081,7 @@ namespace PRIBELIO
             this.onlineHelpToolStripMenuItem.Name = "onlineHelpToolStripMenuItem";
             this.onlineHelpToolStripMenuItem.Size = new System.Drawing.Size(162, 22);
             this.onlineHelpToolStripMenuItem.Text = "Online Help";
-            this.onlineHelpToolStripMenuItem.Click += new System.EventHandler(this.onlinehelpToolStripMenuItem1_Click);
+            this.onlineHelpToolStripMenuItem.Click += new System.EventHandler(this.onlineHelpToolStripMenuItem_Click);
             // 
             // aboutPRIBELIOToolStripMenuItem
             // 
