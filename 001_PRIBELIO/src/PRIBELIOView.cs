@@ -602,8 +602,8 @@ namespace PRIBELIO
                 }
                 else if (e.TabPage.Controls[0] is DrawablePage_SplitContainer)
                 {
-                    DrawablePage_SplitContainer loopControl = (DrawablePage_SplitContainer)e.TabPage.Controls[0];
-                    DrawablePage[] pageArray = loopControl.AllPages;
+                    DrawablePage_SplitContainer container = (DrawablePage_SplitContainer)e.TabPage.Controls[0];
+                    DrawablePage[] pageArray = container.AllPages;
                     foreach (DrawablePage page in pageArray)
                     {
                         page.CreateCurveGraphics();
