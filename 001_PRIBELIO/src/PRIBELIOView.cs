@@ -1119,10 +1119,10 @@ namespace PRIBELIO
 
         private void enterAudiogramToolStripButton_Click(object sender, EventArgs e)
         {
-            EnterAudiogram f = new EnterAudiogram();
-            f.ShowDialog(this);
+            EnterAudiogram dialog = new EnterAudiogram();
+            dialog.ShowDialog(this);
             // A form shown with ShowDialog is not disposed when it closes, so it is disposed here.
-            f.Dispose();
+            dialog.Dispose();
         }
 
         /// <summary>
