@@ -41,7 +41,7 @@ namespace PRIBELIO
         private const int NOAHLINK_NOT_RESPONDING = -2147215607;
         private const int NOAHLINK_HEADER_NOT_VALID = -2147215606;
 
-        internal Progress pI;
+        internal Progress progressIndicator;
         /// <summary>
         /// Set false around hearing aid operations and configuration changes, then set back to
         /// true.
@@ -602,8 +602,8 @@ namespace PRIBELIO
                 }
                 else if (e.TabPage.Controls[0] is DrawablePage_SplitContainer)
                 {
-                    DrawablePage_SplitContainer loopControl = (DrawablePage_SplitContainer)e.TabPage.Controls[0];
-                    DrawablePage[] pageArray = loopControl.AllPages;
+                    DrawablePage_SplitContainer container = (DrawablePage_SplitContainer)e.TabPage.Controls[0];
+                    DrawablePage[] pageArray = container.AllPages;
                     foreach (DrawablePage page in pageArray)
                     {
                         page.CreateCurveGraphics();
@@ -1033,8 +1033,8 @@ namespace PRIBELIO
             HearingAid.OpenStatus hresult;
             string message;
             string sSelectedSide;
-            int localTipValue;
-            haProduct detectedProduct;
+            int previousTip;
+            haProduct previousProduct;
             bool bAdaptiveProcessing = false;
 
             DisplayCircle(true);
@@ -1059,8 +1059,8 @@ namespace PRIBELIO
                 HearingAid hearingAid = Program.Doc.hearingAid[loop];
                 // Product and tip are taken before opening, so they can be compared with what the
                 // aid reports once it is open.
-                localTipValue = hearingAid.tip;
-                detectedProduct = hearingAid.Product;
+                previousTip = hearingAid.tip;
+                previousProduct = hearingAid.Product;
 
 
                 DisplayStatus(StatusAction.Append, sSelectedSide + ": ");
@@ -1101,9 +1101,9 @@ namespace PRIBELIO
                         Program.Doc.ClearSettings(loop);
 
                         // If the product or tip has changed, the fitting must be recalculated
-                        if (detectedProduct.description != hearingAid.Product.description || localTipValue != hearingAid.tip)
+                        if (previousProduct.description != hearingAid.Product.description || previousTip != hearingAid.tip)
                         {
-                            bAdaptiveProcessing = Program.Doc.EvalFitRecalculation(detectedProduct, hearingAid.Product);
+                            bAdaptiveProcessing = Program.Doc.EvalFitRecalculation(previousProduct, hearingAid.Product);
 
                             // Recalculate hearing aid tables to scale the fitting to the custom tip.  This will adjust the ORT, MPO, etc ...
                             Program.Doc.CalculateFittingData(loop, bAdaptiveProcessing);
@@ -1119,10 +1119,10 @@ namespace PRIBELIO
 
         private void enterAudiogramToolStripButton_Click(object sender, EventArgs e)
         {
-            EnterAudiogram f = new EnterAudiogram();
-            f.ShowDialog(this);
+            EnterAudiogram dialog = new EnterAudiogram();
+            dialog.ShowDialog(this);
             // A form shown with ShowDialog is not disposed when it closes, so it is disposed here.
-            f.Dispose();
+            dialog.Dispose();
         }
 
         /// <summary>
@@ -1359,7 +1359,7 @@ namespace PRIBELIO
 
         }
 
-        private void onlinehelpToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void onlineHelpToolStripMenuItem_Click(object sender, EventArgs e)
         {
             Help.ShowHelp(null, Constants.WEB_HELP_PAGE_URL);
         }
@@ -1376,20 +1376,18 @@ namespace PRIBELIO
             // was loaded.
             if (SelectFile(!Program.m_bStandAloneMode) && !Program.m_bStandAloneMode)
             {
-                PRIBELIODoc.FileData tempFileData = new PRIBELIODoc.FileData();
-                tempFileData = Program.Doc.fileData;
+                PRIBELIODoc.FileData fileData = Program.Doc.fileData;
                 // Import is offered only when the trimmed first and last names match exactly, case
                 // included. The middle name is not compared.
-                if ((String.Compare(sFirstName.Trim(), tempFileData.sCustomerFirstName.Trim(), StringComparison.Ordinal) == 0) &&
-                    (String.Compare(sLastName.Trim(), tempFileData.sCustomerLastName.Trim(), StringComparison.Ordinal) == 0))
+                if ((String.Compare(sFirstName.Trim(), fileData.sCustomerFirstName.Trim(), StringComparison.Ordinal) == 0) &&
+                    (String.Compare(sLastName.Trim(), fileData.sCustomerLastName.Trim(), StringComparison.Ordinal) == 0))
                 {
-                    DialogResult result = DialogResult.No;
-                    result = MessageBox.Show("The data read from the file can be imported into this record.\n\nContinue?", 
+                    DialogResult result = MessageBox.Show("The data read from the file can be imported into this record.\n\nContinue?", 
                         Program.AppName + " - Import Data", MessageBoxButtons.YesNo);
                     if (result == System.Windows.Forms.DialogResult.Yes)
                     {
                         // All imported data will have the server customer's ID overlayed on it.
-                        tempFileData.sCustomerID = sCustomerID;
+                        fileData.sCustomerID = sCustomerID;
 
                         // Just save the imported data in the Server visit file.
                         this.SaveVisitData(false);
@@ -1400,7 +1398,7 @@ namespace PRIBELIO
                 {
                     string message = "There is a mismatch in the customer information.\n\n";
                     message += "Server Customer Name:\t" + sLastName + "," + sFirstName + "\n";
-                    message += "File Customer Name:\t\t" + tempFileData.sCustomerLastName + "," + tempFileData.sCustomerFirstName + "\n";
+                    message += "File Customer Name:\t\t" + fileData.sCustomerLastName + "," + fileData.sCustomerFirstName + "\n";
                     message += "\nThe data cannot be imported.";
 
                     MessageBox.Show(message, Program.AppName + " - Import Data", MessageBoxButtons.OK);
@@ -1609,8 +1607,7 @@ namespace PRIBELIO
             else
             {
                 // Build a temporary operational file using customer's last an first names in the fully qualified file name.
-                DateTime now = new DateTime();
-                now = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // A name part still equal to its placeholder counts as missing.
                 if (!string.IsNullOrEmpty(Program.View.PatientLastName) && string.Compare(Program.View.PatientLastName, "Last") != 0)
                 {
@@ -1694,7 +1691,7 @@ namespace PRIBELIO
         /// </summary>
         private void sendDataToHearingAidsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool AudiogramStatus, detectLockout;
+            bool status, detectLockout;
             HearingAid.OpenStatus hresult;
             string message, side;
             haProduct writeProduct, readProduct;
@@ -1762,15 +1759,15 @@ namespace PRIBELIO
                 writeProduct = hearingAid.Product;
 
                 DisplayStatus(StatusAction.Append, ", Sending Audiogram");
-                AudiogramStatus = hearingAid.SendDataToHearingAid(true, false, false, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(true, false, false, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
                 }
                 DisplayStatus(StatusAction.Append, ", Fitting");
-                AudiogramStatus = hearingAid.SendDataToHearingAid(false, true, false, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(false, true, false, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
@@ -1806,8 +1803,8 @@ namespace PRIBELIO
                 // Default AFC coefficients were put in place above when there was no source
                 // product, or when coefficient count, power type or tip differ, since coefficients
                 // belong to one product and tip.
-                AudiogramStatus = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
@@ -1826,21 +1823,21 @@ namespace PRIBELIO
 
                 // Verify that the data were written correctly
                 DisplayStatus(StatusAction.Append, ", Verifying Audiogram");
-                AudiogramStatus = hearingAid.VerifyHearingAidData(true, false, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.VerifyHearingAidData(true, false, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
                 }
                 DisplayStatus(StatusAction.Append, ", Fitting");
-                AudiogramStatus = hearingAid.VerifyHearingAidData(false, true, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.VerifyHearingAidData(false, true, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
                 }
-                AudiogramStatus = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
-                if (!AudiogramStatus)
+                status = hearingAid.SendDataToHearingAid(false, false, true, false, 0);
+                if (!status)
                 {
                     DisplayStatus(StatusAction.Append, ": Failed. ");
                     continue;
@@ -1877,7 +1874,7 @@ namespace PRIBELIO
         /// Wired to SelectionChangeCommitted, which fires only for user choices. Selections made in
         /// code through ActiveProgrammer therefore do not come back here.
         /// </summary>
-        private void activeProgrammerComboBox_SelectedValueChanged(object sender, EventArgs e)
+        private void activeProgrammerComboBox_SelectionChangeCommitted(object sender, EventArgs e)
         {
             ActiveProgrammer = ((KeyValuePair<BasicDevice, string>)activeProgrammerComboBox.SelectedItem).Key;
         }
@@ -1983,15 +1980,15 @@ namespace PRIBELIO
             {
                 if (useSelectedHearingAids)
                 {
-                    string[] serialNumber = new string[2];
-                    haProduct[] haProduct = new haProduct[2];
+                    string[] serialNumbers = new string[2];
+                    haProduct[] products = new haProduct[2];
                     for (int side = 0; side < 2; side++)
                     {
-                        serialNumber[side] = Program.Doc.hearingAid[side].serialNumber;
-                        haProduct[side] = Program.Doc.hearingAid[side].Product;
+                        serialNumbers[side] = Program.Doc.hearingAid[side].serialNumber;
+                        products[side] = Program.Doc.hearingAid[side].Product;
                     }
 
-                    ZH.WriteSerialNumbersToRemote(serialNumber, haProduct);
+                    ZH.WriteSerialNumbersToRemote(serialNumbers, products);
                 }
                 else
                 {
@@ -2363,7 +2360,6 @@ namespace PRIBELIO
             // Anything else spills over onto the right side.
             DrawablePage currentFittingMasterWindow;
             TabPage currentFittingTabPage = Program.View.GetTab(TabType.Fitting);
-            currentFittingMasterWindow = ((DrawablePage_SplitContainer)currentFittingTabPage.Controls[0]).LeftPage;
             DrawablePage_SplitContainer current = ((DrawablePage_SplitContainer)currentFittingTabPage.Controls[0]);
             currentFittingMasterWindow = current.LeftPage;
             sideOffset = 0;
@@ -2434,12 +2430,12 @@ namespace PRIBELIO
             }
 
             // A stopped WMI service only produces a warning; loading continues.
-            ServiceController noahScheduleService = new ServiceController();
+            ServiceController wmiService = new ServiceController();
             ServiceControllerStatus wmiStatus = ServiceControllerStatus.Stopped;
             try
             {
-                noahScheduleService.ServiceName = "Windows Management Instrumentation";
-                wmiStatus = noahScheduleService.Status;
+                wmiService.ServiceName = "Windows Management Instrumentation";
+                wmiStatus = wmiService.Status;
             }
             catch (NotImplementedException)
             {
@@ -2455,10 +2451,10 @@ namespace PRIBELIO
             ThreadStart enumDevice = new ThreadStart(usbDetect.FindKnownDevices);
             // Enumeration runs on a foreground thread that is joined. The form therefore waits
             // until known devices are found, before any NOAHLink rescan can start.
-            Thread enumTherad = new Thread(enumDevice);
-            enumTherad.IsBackground = false;
-            enumTherad.Start();
-            enumTherad.Join();
+            Thread enumThread = new Thread(enumDevice);
+            enumThread.IsBackground = false;
+            enumThread.Start();
+            enumThread.Join();
 
             if (userPreferences.NLScanOnStart)
             {
@@ -2468,15 +2464,15 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Runs only when newSessionData equals 5. It is reset to -1 so the branch runs once.
-        /// Without a NOAH connection, the program exits with NO_CHANGE.
+        /// Runs only when newSessionData equals NewPatientSet. It is reset to -1 so the branch runs
+        /// once. Without a NOAH connection, the program exits with NO_CHANGE.
         /// </summary>
         private void CompleteLaunchFromNoah()
         {
             // Handle the prepopulation of appropriate PRIBELIO data
             // If this is in response to handling a new session, need to load from the NOAH data file
             // otherwise from the visit file.
-            if (Program.Noah.newSessionData == 5)
+            if (Program.Noah.newSessionData == (int)NoahUpdateState.NewPatientSet)
             {
                 Program.Noah.newSessionData = -1;
                 Program.Noah.ConnectToNoah(true, true);
@@ -3583,11 +3579,11 @@ namespace PRIBELIO
 
         internal static void DisplayStatus(StatusAction action, string data)
         {
-            if (Program.View.pI == null)
+            if (Program.View.progressIndicator == null)
             {
-                Program.View.pI = new Progress();
+                Program.View.progressIndicator = new Progress();
             }
-            DisplayStatus(Program.View.pI, action, data);
+            DisplayStatus(Program.View.progressIndicator, action, data);
         }
 
         /// <summary>
@@ -3634,15 +3630,15 @@ namespace PRIBELIO
         }
 
         /// <summary>
-        /// Starting always creates a new Progress in pI; stopping acts on the one already there.
+        /// Starting always creates a new Progress in progressIndicator; stopping acts on the one already there.
         /// </summary>
         internal static void DisplayCircle(bool state)
         {
             if (state)
             {
-                Program.View.pI = new Progress();
+                Program.View.progressIndicator = new Progress();
             }
-            Program.View.pI.DisplayCircle(state);
+            Program.View.progressIndicator.DisplayCircle(state);
         }
 
         internal static void DisplayCircle(ref Progress progressBox, bool state)
@@ -4085,7 +4081,7 @@ namespace PRIBELIO
             this.onlineHelpToolStripMenuItem.Name = "onlineHelpToolStripMenuItem";
             this.onlineHelpToolStripMenuItem.Size = new System.Drawing.Size(162, 22);
             this.onlineHelpToolStripMenuItem.Text = "Online Help";
-            this.onlineHelpToolStripMenuItem.Click += new System.EventHandler(this.onlinehelpToolStripMenuItem1_Click);
+            this.onlineHelpToolStripMenuItem.Click += new System.EventHandler(this.onlineHelpToolStripMenuItem_Click);
             // 
             // aboutPRIBELIOToolStripMenuItem
             // 
@@ -4384,7 +4380,7 @@ namespace PRIBELIO
             this.activeProgrammerComboBox.Name = "activeProgrammerComboBox";
             this.activeProgrammerComboBox.Size = new System.Drawing.Size(95, 21);
             this.activeProgrammerComboBox.TabIndex = 11;
-            this.activeProgrammerComboBox.SelectionChangeCommitted += new System.EventHandler(this.activeProgrammerComboBox_SelectedValueChanged);
+            this.activeProgrammerComboBox.SelectionChangeCommitted += new System.EventHandler(this.activeProgrammerComboBox_SelectionChangeCommitted);
             // 
             // toolStrip1
             // 
