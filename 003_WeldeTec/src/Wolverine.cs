@@ -652,12 +652,12 @@ namespace WeldeTec
 
                 for (int i = 0, j = 0; i < 32; i++, j++)
                 {
-                    DoubleToFixed((double)fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
                     FixedToDouble(tmp, -4, out rnd);
                     if (rnd != din[j])
                         throw new Exception("ERR_VERIFY_FAILED: The Compression Ratio values could not be verified");
 
-                    DoubleToFixed((double)fitData.FW_ExpRatio[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ExpRatio[i], -4, out tmp, out tmpP1);
                     FixedToDouble(tmp, -4, out rnd);
                     if (rnd != din[j + 32])
                         throw new Exception("ERR_VERIFY_FAILED: The Expansion Ratio values could not be verified");
@@ -695,7 +695,7 @@ namespace WeldeTec
                         if (fitData.FW_ORT[i] != din[j + 20])
                             throw new Exception("ERR_VERIFY_FAILED: The ORT values could not be verified");
 
-                        DoubleToFixed((double)fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
+                        DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
                         FixedToDouble(tmp, -4, out rnd);
                         if (rnd != din[j + 40])
                             throw new Exception("ERR_VERIFY_FAILED: The Compression Ratio values could not be verified");
@@ -802,7 +802,7 @@ namespace WeldeTec
             {
                 for (i = 0; i < 64; i++)
                 {
-                    dout[i] = (double)both[i] / dpow;
+                    dout[i] = both[i] / dpow;
                 }
                 WolCommand(ear, "set_gc_dir", dout, din);
             }
@@ -1642,10 +1642,10 @@ namespace WeldeTec
             DoubleToFixed(Math.Pow(10.0, ampdBFS / 20.0), -1, out toneseq_amp, out tmpP1);
             int ampStepSize = (int)Math.Max(1.0, Math.Round((double)toneseq_amp / 16.0));
             // Frequency as a 20-bit phase increment at 16 kHz. For example, 1 kHz gives 65536.
-            toneseq_attack = (int)Math.Round(((double)freq / 16000.0) * Math.Pow(2, 20));
+            toneseq_attack = (int)Math.Round((freq / 16000.0) * Math.Pow(2, 20));
 
             // The duration is counted in 64-sample blocks at 16 kHz. For example, 1 s gives 250.
-            int duration_var = (int)Math.Round(((double)duration * 16000.0) / 64.0);
+            int duration_var = (int)Math.Round((duration * 16000.0) / 64.0);
 
             double[] din = new double[16 * 8], dout = new double[16 * 8];
 
@@ -2141,7 +2141,7 @@ namespace WeldeTec
             }
             else
             {
-                preamble = ((int)0x100 << 8);
+                preamble = (0x100 << 8);
                 pagesize = (int)Math.Ceiling((nwords + 1) * 2.5);
             }
         }
