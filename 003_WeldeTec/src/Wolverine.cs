@@ -443,12 +443,9 @@ namespace WeldeTec
                 WolGetConfig(ear);
             }
 
-            // The variable briefly holds the ear index before Compute_FW_Fit returns the channel
-            // count used by the loops below.
-            numChannels = (int)ear;
             numChannels = ValtarenFitting.Compute_FW_Fit(fitData,
-                                        ZH.hearingAid[numChannels].product.numChannelsForFitting,
-                                        ZH.hearingAid[numChannels].tip,
+                                        ZH.hearingAid[(int)ear].product.numChannelsForFitting,
+                                        ZH.hearingAid[(int)ear].tip,
                                         ChipType.Wolverine);
             ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, (ZH.hearingAid[(int)ear].link == 1), fitData, ZH.hearingAid[(int)ear].tip, ChipType.Wolverine);
 
@@ -619,10 +616,9 @@ namespace WeldeTec
                 WolGetConfig(ear);
             }
 
-            int numChannels = (int)ear;
-            numChannels = ValtarenFitting.Compute_FW_Fit(fitData,
-                                        ZH.hearingAid[numChannels].product.numChannelsForFitting,
-                                        ZH.hearingAid[numChannels].tip,
+            int numChannels = ValtarenFitting.Compute_FW_Fit(fitData,
+                                        ZH.hearingAid[(int)ear].product.numChannelsForFitting,
+                                        ZH.hearingAid[(int)ear].tip,
                                         ChipType.Wolverine);
             ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, (ZH.hearingAid[(int)ear].link == 1), fitData, ZH.hearingAid[(int)ear].tip, ChipType.Wolverine);
 
