@@ -459,7 +459,7 @@ namespace WeldeTec
                 dout[indx++] = fitIndex;
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_IRT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IRT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[indx] = tmp;
                     indx++;
                 }
@@ -467,7 +467,7 @@ namespace WeldeTec
                 dout[indx++] = 1; //ist
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_IST[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IST[i], c.F_Q8, out tmp, out tmpP1);
                     dout[indx] = tmp;
                     indx++;
                 }
@@ -483,7 +483,7 @@ namespace WeldeTec
                 dout[indx2++] = fitIndex;
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_ORT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ORT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[indx2] = tmp;
                     indx2++;
                 }
@@ -491,7 +491,7 @@ namespace WeldeTec
                 dout[indx2++] = 4; //comp ratio
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
                     dout[indx2] = tmp;
                     indx2++;
                 }
@@ -506,7 +506,7 @@ namespace WeldeTec
                 dout[indx3++] = fitIndex;
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_ExpRatio[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ExpRatio[i], c.F_Q16, out tmp, out tmpP1);
                     dout[indx3] = tmp;
                     indx3++;
                 }
@@ -514,11 +514,11 @@ namespace WeldeTec
                 dout[indx3++] = 6; //icl threshold
                 if (fitData.useAdjustedICLThreshold)
                 {
-                    DoubleToFixed(fitData.adjustedICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.adjustedICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 else
                 {
-                    DoubleToFixed(fitData.ICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.ICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 dout[indx3++] = tmp;
                 // Trailing band count written after the ICL threshold in the last 32-channel
@@ -537,7 +537,7 @@ namespace WeldeTec
                 dout[index++] = fitIndex;
                 for (int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_IRT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IRT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -547,7 +547,7 @@ namespace WeldeTec
                 dout[index++] = 1;
                 for (int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_IST[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IST[i], c.F_Q8, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -555,7 +555,7 @@ namespace WeldeTec
                 dout[index++] = 2;
                 for(int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_ORT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ORT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -565,7 +565,7 @@ namespace WeldeTec
                 {
                     // Inverse of the read transform: dB is divided by 20*log10(2), giving log2
                     // gain in 12-bit fixed point.
-                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), -5, out tmp, out tmpP1);
+                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), c.F_Q12, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -573,7 +573,7 @@ namespace WeldeTec
                 dout[index++] = 4;
                 for (int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -581,11 +581,11 @@ namespace WeldeTec
                 dout[index++] = 6;
                 if (fitData.useAdjustedICLThreshold)
                 {
-                    DoubleToFixed(fitData.adjustedICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.adjustedICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 else
                 {
-                    DoubleToFixed(fitData.ICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.ICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 dout[index++] = tmp;
 
@@ -648,13 +648,13 @@ namespace WeldeTec
 
                 for (int i = 0, j = 0; i < 32; i++, j++)
                 {
-                    DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
-                    FixedToDouble(tmp, -4, out rnd);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
+                    FixedToDouble(tmp, c.F_Q16, out rnd);
                     if (rnd != din[j])
                         throw new Exception("ERR_VERIFY_FAILED: The Compression Ratio values could not be verified");
 
-                    DoubleToFixed(fitData.FW_ExpRatio[i], -4, out tmp, out tmpP1);
-                    FixedToDouble(tmp, -4, out rnd);
+                    DoubleToFixed(fitData.FW_ExpRatio[i], c.F_Q16, out tmp, out tmpP1);
+                    FixedToDouble(tmp, c.F_Q16, out rnd);
                     if (rnd != din[j + 32])
                         throw new Exception("ERR_VERIFY_FAILED: The Expansion Ratio values could not be verified");
                 }
@@ -691,14 +691,14 @@ namespace WeldeTec
                         if (fitData.FW_ORT[i] != din[j + 20])
                             throw new Exception("ERR_VERIFY_FAILED: The ORT values could not be verified");
 
-                        DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
-                        FixedToDouble(tmp, -4, out rnd);
+                        DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
+                        FixedToDouble(tmp, c.F_Q16, out rnd);
                         if (rnd != din[j + 40])
                             throw new Exception("ERR_VERIFY_FAILED: The Compression Ratio values could not be verified");
                     }
                     
-                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), -5, out tmp, out tmpP1);
-                    FixedToDouble(tmp, -5, out rnd);
+                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), c.F_Q12, out tmp, out tmpP1);
+                    FixedToDouble(tmp, c.F_Q12, out rnd);
                     if (rnd != din[j + 30])
                         throw new Exception("ERR_VERIFY_FAILED: The EQ values could not be verified");
                 }
@@ -1355,10 +1355,10 @@ namespace WeldeTec
             }
 
             cmdRecord command_spec = new cmdRecord("mdsp_mem", new int[] { mem_cmd, count, linear, coma },
-                new cmdSection[] { new cmdSection("", -10, nw_in) }, null);
+                new cmdSection[] { new cmdSection("", c.F_INT, nw_in) }, null);
             if (nw_out > 0)
             {
-                command_spec.inSections = new cmdSection[] { new cmdSection("", -10, nw_out) };
+                command_spec.inSections = new cmdSection[] { new cmdSection("", c.F_INT, nw_out) };
             }
 
             if (linear == 1)    //linear format, for read/write
@@ -1469,10 +1469,10 @@ namespace WeldeTec
             // The udsp_mem record has leading header word 38, followed by the core, read/write,
             // count and bank.
             cmdRecord command_spec = new cmdRecord("udsp_mem", new int[] { 38, udsp, mem_cmd, count, bank },
-                new cmdSection[] { new cmdSection("", -10, nw_in) }, null);
+                new cmdSection[] { new cmdSection("", c.F_INT, nw_in) }, null);
             if (nw_out > 0)
             {
-                command_spec.inSections = new cmdSection[] { new cmdSection("", -10, nw_out) };
+                command_spec.inSections = new cmdSection[] { new cmdSection("", c.F_INT, nw_out) };
             }
 
             data_out[0] = address;
@@ -1635,7 +1635,7 @@ namespace WeldeTec
 
             // The amplitude is a linear fraction of full scale in 19-bit fixed point. For example,
             // -6 dBFS gives about 0.501, which is 262,000. The step is 1/16 of it and at least 1.
-            DoubleToFixed(Math.Pow(10.0, ampdBFS / 20.0), -1, out toneseq_amp, out tmpP1);
+            DoubleToFixed(Math.Pow(10.0, ampdBFS / 20.0), c.F_Q19, out toneseq_amp, out tmpP1);
             int ampStepSize = (int)Math.Max(1.0, Math.Round((double)toneseq_amp / 16.0));
             // Frequency as a 20-bit phase increment at 16 kHz. For example, 1 kHz gives 65536.
             toneseq_attack = (int)Math.Round((freq / 16000.0) * Math.Pow(2, 20));
@@ -1742,11 +1742,11 @@ namespace WeldeTec
                 {
                     // Format -12 is a terminator word taking no host data. -11 takes two words of
                     // timestamp taken from the clock, so neither one consumes data_out.
-                    if (cRec.outSections[k].format == -12)
+                    if (cRec.outSections[k].format == c.F_TER)
                     {
                         DoubleToFixed(0, cRec.outSections[k].format, out message[j++], out m);
                     }
-                    else if (cRec.outSections[k].format == -11)
+                    else if (cRec.outSections[k].format == c.F_TIMESTAMP)
                     {
                         // Both words are written from one call: n fills word j and nP1 fills word
                         // j+1, in that order.
@@ -2003,19 +2003,19 @@ namespace WeldeTec
         {
             switch (format)
             {
-                case -1: f = (double)n / (double)(1 << 19); break;
-                case -2: f = (double)n / (double)(1 << 18); break;
-                case -3: f = (double)n / (double)(1 << 17); break;
-                case -4: f = (double)n / (double)(1 << 16); break;
-                case -5: f = (double)n / (double)(1 << 12); break;
+                case c.F_Q19: f = (double)n / (double)(1 << 19); break;
+                case c.F_Q18: f = (double)n / (double)(1 << 18); break;
+                case c.F_Q17: f = (double)n / (double)(1 << 17); break;
+                case c.F_Q16: f = (double)n / (double)(1 << 16); break;
+                case c.F_Q12: f = (double)n / (double)(1 << 12); break;
                 // The value is a log2 exponent with 12 fraction bits. For example, 4096 gives 2^1
                 // = 2.0.
-                case -6: f = (double)n / (double)(1 << 12); f = Math.Pow(2, f); break;  //This one's weird
-                case -7: f = (double)n / (double)(1 << 13); f = Math.Pow(2, f); break;
-                case -8: f = (double)n / (double)(1 << 12); f *= 6.0206; break;
-                case -9: f = (double)n / (double)(1 << 8); break;
-                case -10: f = (double)n; break;
-                case -11: f = ((n >> 14) & 0x1F) * (100 * 100);
+                case c.F_Q12_Log2: f = (double)n / (double)(1 << 12); f = Math.Pow(2, f); break;  //This one's weird
+                case c.F_Q13_Log2: f = (double)n / (double)(1 << 13); f = Math.Pow(2, f); break;
+                case c.F_Q12_Log2_dB: f = (double)n / (double)(1 << 12); f *= 6.0206; break;
+                case c.F_Q8: f = (double)n / (double)(1 << 8); break;
+                case c.F_INT: f = (double)n; break;
+                case c.F_TIMESTAMP: f = ((n >> 14) & 0x1F) * (100 * 100);
                     f += ((n >> 8) & 0x3F) * (100);
                     f += (n & 0xFF);
                     break;
@@ -2033,22 +2033,22 @@ namespace WeldeTec
             nP1 = 0;
             switch (format)
             {
-                case -1: n = (int)(f * (double)(1 << 19)); break;
-                case -2: n = (int)(f * (double)(1 << 18)); break;
-                case -3: n = (int)(f * (double)(1 << 17)); break;
-                case -4: n = (int)(f * (double)(1 << 16)); break;
-                case -5: n = (int)(f * (double)(1 << 12)); break;
+                case c.F_Q19: n = (int)(f * (double)(1 << 19)); break;
+                case c.F_Q18: n = (int)(f * (double)(1 << 18)); break;
+                case c.F_Q17: n = (int)(f * (double)(1 << 17)); break;
+                case c.F_Q16: n = (int)(f * (double)(1 << 16)); break;
+                case c.F_Q12: n = (int)(f * (double)(1 << 12)); break;
                 // Log formats need f > 0. A zero or negative input gives an infinity or NaN here
                 // instead of a clean error.
-                case -6: f = Math.Log10(f) / Math.Log10(2.0);
+                case c.F_Q12_Log2: f = Math.Log10(f) / Math.Log10(2.0);
                     n = (int)(f * (double)(1 << 12)); break;
-                case -7: f = Math.Log10(f) / Math.Log10(2.0);
+                case c.F_Q13_Log2: f = Math.Log10(f) / Math.Log10(2.0);
                     n = (int)(f * (double)(1 << 13)); break;
-                case -9: n = (int)(f * (double)(1 << 8)); break;
-                case -10: n = (int)(f); break;
+                case c.F_Q8: n = (int)(f * (double)(1 << 8)); break;
+                case c.F_INT: n = (int)(f); break;
                 // The terminator value -0x80000 is the most negative 20-bit word.
-                case -12: n = -0x80000; break;
-                case -11:
+                case c.F_TER: n = -0x80000; break;
+                case c.F_TIMESTAMP:
                     DateTime timenow = System.DateTime.Now;
                     // The timestamp packs month<<14 + day<<8 + two-digit year, and in nP1 hour<<14
                     // + minute<<8 + second.
@@ -2086,10 +2086,10 @@ namespace WeldeTec
             {
                 for (i = 0; i < cRec.outSections.Length; i++)
                 {
-                    if ((cRec.outSections[i].format == -12) || (cRec.outSections[i].format == -11))
+                    if ((cRec.outSections[i].format == c.F_TER) || (cRec.outSections[i].format == c.F_TIMESTAMP))
                     {
                         // A timestamp takes two words, the terminator one.
-                        out_to_aid += (cRec.outSections[i].format == -11) ? 2 : 1;
+                        out_to_aid += (cRec.outSections[i].format == c.F_TIMESTAMP) ? 2 : 1;
                     }
                     else
                     {
@@ -2429,10 +2429,10 @@ namespace WeldeTec
 
             //Presets
             db.Add(new cmdRecord("preset", new int[] { 11 }, null,
-                new cmdSection[] { new cmdSection("Preset", -10, 1) },
+                new cmdSection[] { new cmdSection("Preset", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120, 4200 }));
             db.Add(new cmdRecord("preset", new int[] { 11 }, null,
-                new cmdSection[] { new cmdSection("Preset", -10, 1), new cmdSection("User_Switch", -10, 1), new cmdSection("Prompt", -10, 1) },
+                new cmdSection[] { new cmdSection("Preset", c.F_INT, 1), new cmdSection("User_Switch", c.F_INT, 1), new cmdSection("Prompt", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800 }));
             db.Add(new cmdRecord("preset_reset", new int[] { 12, 0 }, null, null));
             db.Add(new cmdRecord("preset_quiet", new int[] { 12, 1 }, null, null));
@@ -2446,10 +2446,10 @@ namespace WeldeTec
 
             //Bass, treble, volume
             db.Add(new cmdRecord("btv", new int[] { 9 }, null,
-                new cmdSection[] { new cmdSection("bass", -10, 1), new cmdSection("treb", -10, 1), new cmdSection("vol", -10, 1) },
+                new cmdSection[] { new cmdSection("bass", c.F_INT, 1), new cmdSection("treb", c.F_INT, 1), new cmdSection("vol", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("btv", new int[] { 9 }, null,
-                new cmdSection[] { new cmdSection("bass", -10, 1), new cmdSection("treb", -10, 1), new cmdSection("vol", -10, 1), new cmdSection("tinnitus_vol", -10, 1) },
+                new cmdSection[] { new cmdSection("bass", c.F_INT, 1), new cmdSection("treb", c.F_INT, 1), new cmdSection("vol", c.F_INT, 1), new cmdSection("tinnitus_vol", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("btv_bassinc", new int[] { 10, 1 }, null, null));
             db.Add(new cmdRecord("btv_bassdec", new int[] { 10, 2 }, null, null));
@@ -2464,115 +2464,115 @@ namespace WeldeTec
 
             //Get fit
             db.Add(new cmdRecord("get_fit_Ratio", new int[] { 13, 4 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
-                new cmdSection[] { new cmdSection("CompRatio_Recip", -4, 32), new cmdSection("Exp_Ratio", -4, 32), new cmdSection("ICL_Threshold", -9, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
+                new cmdSection[] { new cmdSection("CompRatio_Recip", c.F_Q16, 32), new cmdSection("Exp_Ratio", c.F_Q16, 32), new cmdSection("ICL_Threshold", c.F_Q8, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_MaxGainFS", new int[] { 13, 11 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
-                new cmdSection[] { new cmdSection("MaxGainFS", -5, 32) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
+                new cmdSection[] { new cmdSection("MaxGainFS", c.F_Q12, 32) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_Audiogram", new int[] { 13, 12, 1 }, null,
-                new cmdSection[] { new cmdSection("Audiogram", -9, 16) },
+                new cmdSection[] { new cmdSection("Audiogram", c.F_Q8, 16) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_SPL", new int[] { 13, 7 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("Timestamp", -11, 2),
-                    new cmdSection("IRT_SPL", -9, 10),
-                    new cmdSection("IST_SPL", -9, 10),
-                    new cmdSection("ORT_SPL", -9, 10),
-                    new cmdSection("EQ", -5, 10),
-                    new cmdSection("CompRatio_Recip", -4, 10),
-                    new cmdSection("Exp_Ratio", -4, 10),
-                    new cmdSection("ICL_Threshold", -9, 1),
-                    new cmdSection("TDFB_TimeConstants", -10, 10),
-                    new cmdSection("Audiogram", -9, 16)
+                    new cmdSection("Timestamp", c.F_TIMESTAMP, 2),
+                    new cmdSection("IRT_SPL", c.F_Q8, 10),
+                    new cmdSection("IST_SPL", c.F_Q8, 10),
+                    new cmdSection("ORT_SPL", c.F_Q8, 10),
+                    new cmdSection("EQ", c.F_Q12, 10),
+                    new cmdSection("CompRatio_Recip", c.F_Q16, 10),
+                    new cmdSection("Exp_Ratio", c.F_Q16, 10),
+                    new cmdSection("ICL_Threshold", c.F_Q8, 1),
+                    new cmdSection("TDFB_TimeConstants", c.F_INT, 10),
+                    new cmdSection("Audiogram", c.F_Q8, 16)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_fit_SPL", new int[] { 13, 0 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("Timestamp", -11, 2),
-                    new cmdSection("IRT_SPL", -9, 32),
-                    new cmdSection("IST_SPL", -9, 32),
-                    new cmdSection("ORT_SPL", -9, 32)
+                    new cmdSection("Timestamp", c.F_TIMESTAMP, 2),
+                    new cmdSection("IRT_SPL", c.F_Q8, 32),
+                    new cmdSection("IST_SPL", c.F_Q8, 32),
+                    new cmdSection("ORT_SPL", c.F_Q8, 32)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_FS", new int[] { 13, 8 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("IRT_FS", -5, 10),
-                    new cmdSection("IST_FS", -5, 10),
-                    new cmdSection("ORT_FS", -5, 10),
-                    new cmdSection("MaxGainFS", -5, 10),
-                    new cmdSection("EQ_Gain", -5, 1)
+                    new cmdSection("IRT_FS", c.F_Q12, 10),
+                    new cmdSection("IST_FS", c.F_Q12, 10),
+                    new cmdSection("ORT_FS", c.F_Q12, 10),
+                    new cmdSection("MaxGainFS", c.F_Q12, 10),
+                    new cmdSection("EQ_Gain", c.F_Q12, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_fit_FS", new int[] { 13, 8 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("IRT_FS", -5, 32),
-                    new cmdSection("IST_FS", -5, 32),
-                    new cmdSection("ORT_FS", -5, 32)
+                    new cmdSection("IRT_FS", c.F_Q12, 32),
+                    new cmdSection("IST_FS", c.F_Q12, 32),
+                    new cmdSection("ORT_FS", c.F_Q12, 32)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_MaxREAG", new int[] { 13, 13, 1 }, null,
-                new cmdSection[] { new cmdSection("MaxREAG", -9, 16) }));
+                new cmdSection[] { new cmdSection("MaxREAG", c.F_Q8, 16) }));
             db.Add(new cmdRecord("get_fit_map", new int[] { 13, 14, 1 }, null,
-                new cmdSection[] { new cmdSection("Fit_Map", -10, 6) }));
+                new cmdSection[] { new cmdSection("Fit_Map", c.F_INT, 6) }));
 
             //Set fit
             db.Add(new cmdRecord("set_fit", new int[] { 14 },
-                new cmdSection[] { new cmdSection("", -10, 2), new cmdSection("", -11, 2), new cmdSection("", -10, 95), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 2), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("", c.F_INT, 95), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_IRTSPL", new int[] { 14, 0 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IRT_SPL", -9, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IRT_SPL", c.F_Q8, 10), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_ISTSPL", new int[] { 14, 1 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IST_SPL", -9, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IST_SPL", c.F_Q8, 10), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_ORTSPL", new int[] { 14, 2 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("ORT_SPL", -9, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("ORT_SPL", c.F_Q8, 10), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_EQ", new int[] { 14, 3 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("EQ", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("EQ", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_CompRatio", new int[] { 14, 4 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("CompRatio_Recip", -4, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("CompRatio_Recip", c.F_Q16, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_ICL", new int[] { 14, 6 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("ICL_Threshold", -9, 1), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("ICL_Threshold", c.F_Q8, 1), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_TDFB_TC", new int[] { 14, 7 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("TDFB_TimeConstants", -10, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("TDFB_TimeConstants", c.F_INT, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_IRTFS", new int[] { 14, 8 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IRT_FS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IRT_FS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_ISTFS", new int[] { 14, 9 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IST_FS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IST_FS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_ORTFS", new int[] { 14, 10 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("ORT_FS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("ORT_FS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_MaxGainFS", new int[] { 14, 11 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("MaxGainFS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("MaxGainFS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_MaxGainFS", new int[] { 14, 11 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("MaxGainFS", -5, 32), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("MaxGainFS", c.F_Q12, 32), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_fit_Aud", new int[] { 14, 12, 1 },
-                new cmdSection[] { new cmdSection("", -11, 2), new cmdSection("Audiogram", -9, 16), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("Audiogram", c.F_Q8, 16), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_MaxREAG", new int[] { 14, 13, 1 },
-                new cmdSection[] { new cmdSection("", -11, 2), new cmdSection("MaxREAG", -9, 16), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("MaxREAG", c.F_Q8, 16), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_map", new int[] { 14, 14, 1 },
-                new cmdSection[] { new cmdSection("", -11, 2), new cmdSection("Fit_Map", -10, 6), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("Fit_Map", c.F_INT, 6), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("fit_transmit", new int[] { 14, 15, 1 }, null, null));
             db.Add(new cmdRecord("fit_Apply", new int[] { 14, 16, 1 }, null, null));
@@ -2581,67 +2581,67 @@ namespace WeldeTec
             db.Add(new cmdRecord("diag", new int[] { 19 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("WNR_Sum", -6, 1),
-                    new cmdSection("WNR_Diff", -6, 1),
-                    new cmdSection("NR_Ramp_Level", -1, 1),
-                    new cmdSection("ADMNF_Level", -1, 1),
-                    new cmdSection("Front_Level", -6, 1),
-                    new cmdSection("Rear_Level", -6, 1),
-                    new cmdSection("CGA_State", -8, 7),
-                    new cmdSection("ANF_Status", -10, 5),
-                    new cmdSection("WNR_Status", -10, 1),
-                    new cmdSection("WNR_Level", -1, 1),
-                    new cmdSection("Mic_Sanity", -10, 5),
-                    new cmdSection("NR_MinGain", -1, 1),
-                    new cmdSection("Lambda", -3, 1),
-                    new cmdSection("DMNF_Fade", -1, 1),
-                    new cmdSection("Batt", -2, 1),
-                    new cmdSection("MaintReqd", -10, 1)
+                    new cmdSection("WNR_Sum", c.F_Q12_Log2, 1),
+                    new cmdSection("WNR_Diff", c.F_Q12_Log2, 1),
+                    new cmdSection("NR_Ramp_Level", c.F_Q19, 1),
+                    new cmdSection("ADMNF_Level", c.F_Q19, 1),
+                    new cmdSection("Front_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("Rear_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("CGA_State", c.F_Q12_Log2_dB, 7),
+                    new cmdSection("ANF_Status", c.F_INT, 5),
+                    new cmdSection("WNR_Status", c.F_INT, 1),
+                    new cmdSection("WNR_Level", c.F_Q19, 1),
+                    new cmdSection("Mic_Sanity", c.F_INT, 5),
+                    new cmdSection("NR_MinGain", c.F_Q19, 1),
+                    new cmdSection("Lambda", c.F_Q17, 1),
+                    new cmdSection("DMNF_Fade", c.F_Q19, 1),
+                    new cmdSection("Batt", c.F_Q18, 1),
+                    new cmdSection("MaintReqd", c.F_INT, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("diag", new int[] { 19 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("WNR_Sum", -6, 1),
-                    new cmdSection("WNR_Diff", -6, 1),
-                    new cmdSection("NR_Ramp_Level", -1, 1),
-                    new cmdSection("ADMNF_Level", -1, 1),
-                    new cmdSection("Front_Level", -6, 1),
-                    new cmdSection("Rear_Level", -6, 1),
-                    new cmdSection("CGA_State", -8, 28),
-                    new cmdSection("ANF_Status", -10, 5),
-                    new cmdSection("WNR_Status", -10, 1),
-                    new cmdSection("WNR_Level", -1, 1),
-                    new cmdSection("Mic_Sanity", -10, 5),
-                    new cmdSection("NR_MinGain", -1, 1),
-                    new cmdSection("Lambda", -3, 1),
-                    new cmdSection("DMNF_Fade", -1, 1),
-                    new cmdSection("Batt", -2, 1),
-                    new cmdSection("MaintReqd", -10, 1),
-                    new cmdSection("Dynamic_Tinnitus_Gain", -2, 1),
-                    new cmdSection("ADC_PreAmp", -10, 2)
+                    new cmdSection("WNR_Sum", c.F_Q12_Log2, 1),
+                    new cmdSection("WNR_Diff", c.F_Q12_Log2, 1),
+                    new cmdSection("NR_Ramp_Level", c.F_Q19, 1),
+                    new cmdSection("ADMNF_Level", c.F_Q19, 1),
+                    new cmdSection("Front_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("Rear_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("CGA_State", c.F_Q12_Log2_dB, 28),
+                    new cmdSection("ANF_Status", c.F_INT, 5),
+                    new cmdSection("WNR_Status", c.F_INT, 1),
+                    new cmdSection("WNR_Level", c.F_Q19, 1),
+                    new cmdSection("Mic_Sanity", c.F_INT, 5),
+                    new cmdSection("NR_MinGain", c.F_Q19, 1),
+                    new cmdSection("Lambda", c.F_Q17, 1),
+                    new cmdSection("DMNF_Fade", c.F_Q19, 1),
+                    new cmdSection("Batt", c.F_Q18, 1),
+                    new cmdSection("MaintReqd", c.F_INT, 1),
+                    new cmdSection("Dynamic_Tinnitus_Gain", c.F_Q18, 1),
+                    new cmdSection("ADC_PreAmp", c.F_INT, 2)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
 
             //Calibration
             db.Add(new cmdRecord("get_cal_rcvr", new int[] { 21, 0 }, null,
-                new cmdSection[] { new cmdSection("Receiver_maxSPL", -9, 16) }));
+                new cmdSection[] { new cmdSection("Receiver_maxSPL", c.F_Q8, 16) }));
             db.Add(new cmdRecord("get_cal_mic", new int[] { 21, 1 }, null,
-                new cmdSection[] { new cmdSection("Mic_Sens", -9, 16) }));
+                new cmdSection[] { new cmdSection("Mic_Sens", c.F_Q8, 16) }));
             db.Add(new cmdRecord("get_cal_tcoil", new int[] { 21, 2 }, null,
-                new cmdSection[] { new cmdSection("TCoil_Gain", -2, 1) }));
+                new cmdSection[] { new cmdSection("TCoil_Gain", c.F_Q18, 1) }));
             db.Add(new cmdRecord("get_cal_dmm", new int[] { 21, 3 }, null,
-                new cmdSection[] { new cmdSection("DMM_Gain", -7, 65) }));
+                new cmdSection[] { new cmdSection("DMM_Gain", c.F_Q13_Log2, 65) }));
             db.Add(new cmdRecord("get_cal_rcvr_hlmax", new int[] { 21, 6 }, null,
-                new cmdSection[] { new cmdSection("Rcvr_HLMax", -9, 16) }));
+                new cmdSection[] { new cmdSection("Rcvr_HLMax", c.F_Q8, 16) }));
             db.Add(new cmdRecord("set_cal_rcvr", new int[] { 22, 0 },
-                new cmdSection[] { new cmdSection("", -9, 16) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q8, 16) }, null));
             db.Add(new cmdRecord("set_cal_mic", new int[] { 22, 1 },
-                new cmdSection[] { new cmdSection("", -9, 16) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q8, 16) }, null));
             db.Add(new cmdRecord("set_cal_tcoil", new int[] { 22, 2 },
-                new cmdSection[] { new cmdSection("", -2, 1) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q18, 1) }, null));
             db.Add(new cmdRecord("set_cal_dmm", new int[] { 22, 3 },
-                new cmdSection[] { new cmdSection("", -7, 65) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q13_Log2, 65) }, null));
             db.Add(new cmdRecord("cal_apply", new int[] { 22, 7 }, null, null));
 
             //EEPROM
@@ -2657,333 +2657,333 @@ namespace WeldeTec
             db.Add(new cmdRecord("get_zaps_enables", new int[] { 27 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("TCoil_Enable", -10, 1),
-                    new cmdSection("AFIR_Mode", -10, 1),
-                    new cmdSection("AFIR_Constraint", -10, 1),
-                    new cmdSection("DMM", -10, 1),
-                    new cmdSection("Null_Steering", -10, 1),
-                    new cmdSection("TS_Enable", -10, 1),
-                    new cmdSection("ICL_Enable", -10, 1),
-                    new cmdSection("NR_Enable", -10, 1),
-                    new cmdSection("VAD_Enable", -10, 1),
-                    new cmdSection("MinGain", -1, 1),
-                    new cmdSection("DMNF_Enable", -10, 1),
-                    new cmdSection("NR_Ramp_Enable", -10, 1),
-                    new cmdSection("WNR_Enable", -10, 1),
-                    new cmdSection("Mic_Sanity_Enable", -10, 1),
-                    new cmdSection("Compr_Enable", -10, 1),
-                    new cmdSection("ANF_Enable", -10, 1),
-                    new cmdSection("CGA_Enable", -10, 1),
-                    new cmdSection("DMNF_Adapt_Enable", -10, 1),
-                    new cmdSection("AFIR_Constraint_Control", -10, 1)
+                    new cmdSection("TCoil_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Mode", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint", c.F_INT, 1),
+                    new cmdSection("DMM", c.F_INT, 1),
+                    new cmdSection("Null_Steering", c.F_INT, 1),
+                    new cmdSection("TS_Enable", c.F_INT, 1),
+                    new cmdSection("ICL_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Enable", c.F_INT, 1),
+                    new cmdSection("VAD_Enable", c.F_INT, 1),
+                    new cmdSection("MinGain", c.F_Q19, 1),
+                    new cmdSection("DMNF_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Ramp_Enable", c.F_INT, 1),
+                    new cmdSection("WNR_Enable", c.F_INT, 1),
+                    new cmdSection("Mic_Sanity_Enable", c.F_INT, 1),
+                    new cmdSection("Compr_Enable", c.F_INT, 1),
+                    new cmdSection("ANF_Enable", c.F_INT, 1),
+                    new cmdSection("CGA_Enable", c.F_INT, 1),
+                    new cmdSection("DMNF_Adapt_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint_Control", c.F_INT, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_zaps_enables", new int[] { 27 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("TCoil_Enable", -10, 1),
-                    new cmdSection("AFIR_Mode", -10, 1),
-                    new cmdSection("AFIR_Constraint", -10, 1),
-                    new cmdSection("DMM", -10, 1),
-                    new cmdSection("Null_Steering", -10, 1),
-                    new cmdSection("TS_Enable", -10, 1),
-                    new cmdSection("ICL_Enable", -10, 1),
-                    new cmdSection("NR_Enable", -10, 1),
-                    new cmdSection("VAD_Enable", -10, 1),
-                    new cmdSection("MinGain", -1, 1),
-                    new cmdSection("DMNF_Enable", -10, 1),
-                    new cmdSection("NR_Ramp_Enable", -10, 1),
-                    new cmdSection("WNR_Enable", -10, 1),
-                    new cmdSection("Mic_Sanity_Enable", -10, 1),
-                    new cmdSection("TM_Enable", -10, 1),
-                    new cmdSection("ADC_PreAmp_Enable", -10, 1),
-                    new cmdSection("Compr_Enable", -10, 1),
-                    new cmdSection("ANF_Enable", -10, 1),
-                    new cmdSection("CGA_Enable", -10, 1),
-                    new cmdSection("DMNF_Adapt_Enable", -10, 1),
-                    new cmdSection("AFIR_Constraint_Control", -10, 1),
-                    new cmdSection("OCL_Enable", -10, 1)
+                    new cmdSection("TCoil_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Mode", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint", c.F_INT, 1),
+                    new cmdSection("DMM", c.F_INT, 1),
+                    new cmdSection("Null_Steering", c.F_INT, 1),
+                    new cmdSection("TS_Enable", c.F_INT, 1),
+                    new cmdSection("ICL_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Enable", c.F_INT, 1),
+                    new cmdSection("VAD_Enable", c.F_INT, 1),
+                    new cmdSection("MinGain", c.F_Q19, 1),
+                    new cmdSection("DMNF_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Ramp_Enable", c.F_INT, 1),
+                    new cmdSection("WNR_Enable", c.F_INT, 1),
+                    new cmdSection("Mic_Sanity_Enable", c.F_INT, 1),
+                    new cmdSection("TM_Enable", c.F_INT, 1),
+                    new cmdSection("ADC_PreAmp_Enable", c.F_INT, 1),
+                    new cmdSection("Compr_Enable", c.F_INT, 1),
+                    new cmdSection("ANF_Enable", c.F_INT, 1),
+                    new cmdSection("CGA_Enable", c.F_INT, 1),
+                    new cmdSection("DMNF_Adapt_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint_Control", c.F_INT, 1),
+                    new cmdSection("OCL_Enable", c.F_INT, 1)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_zaps_enables", new int[] { 28 },
-                new cmdSection[] { new cmdSection("", -10, 36), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 36), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_afir_mode", new int[] { 28, 1 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_afir_constraint", new int[] { 28, 2 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_dmm", new int[] { 28, 3 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_null", new int[] { 28, 4 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_ts", new int[] { 28, 5 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_compr", new int[] { 28, 14 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_icl", new int[] { 28, 6 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_nr", new int[] { 28, 7 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_nr_vad", new int[] { 28, 8 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_dmnf", new int[] { 28, 10 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_nr_ramp", new int[] { 28, 11 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_wnr", new int[] { 28, 12 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_mic_sanity", new int[] { 28, 13 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_tm", new int[] { 28, 14 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_anf", new int[] { 28, 15 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_compr", new int[] { 28, 16 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_anf", new int[] { 28, 17 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_cga", new int[] { 28, 16 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_cga", new int[] { 28, 18 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_nr_mingain", new int[] { 28, 9 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_nr_mingain", new int[] { 28, 11 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_dmnf_adapt", new int[] { 28, 17 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_dmnf_adapt", new int[] { 28, 19 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_constraint_adapt", new int[] { 28, 18 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_constraint_adapt", new int[] { 28, 20 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_ocl", new int[] { 28, 21 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_adc_preamp", new int[] { 28, 15 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
 
             //Feedback cancellation / DMNF / AFIR
             db.Add(new cmdRecord("get_gc_omni", new int[] { 33, 0 }, null,
-                new cmdSection[] { new cmdSection("Omni_Coeffts", -1, 64), new cmdSection("TimeStamp", -11, 2), new cmdSection("sum", -3, 1) }));
+                new cmdSection[] { new cmdSection("Omni_Coeffts", c.F_Q19, 64), new cmdSection("TimeStamp", c.F_TIMESTAMP, 2), new cmdSection("sum", c.F_Q17, 1) }));
             db.Add(new cmdRecord("get_gc_dir", new int[] { 33, 1 }, null,
-                new cmdSection[] { new cmdSection("Dir_Coeffts", -1, 64), new cmdSection("TimeStamp", -11, 2), new cmdSection("sum", -3, 1) }));
+                new cmdSection[] { new cmdSection("Dir_Coeffts", c.F_Q19, 64), new cmdSection("TimeStamp", c.F_TIMESTAMP, 2), new cmdSection("sum", c.F_Q17, 1) }));
             db.Add(new cmdRecord("set_gc_omni", new int[] { 32, 0 },
-                new cmdSection[] { new cmdSection("", -1, 64), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("set_gc_dir", new int[] { 32, 1 },
-                new cmdSection[] { new cmdSection("", -1, 64), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("set_gc_lambda", new int[] { 32, 3 },
-                new cmdSection[] { new cmdSection("", -3, 1) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q17, 1) }, null));
             db.Add(new cmdRecord("dmnf_train_fetch", new int[] { 34, 2 }, null,
-                new cmdSection[] { new cmdSection("", -1, 20) }));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 20) }));
             db.Add(new cmdRecord("dmnf_train_start", new int[] { 34, 0 }, null, null));
             db.Add(new cmdRecord("dmnf_train_stop", new int[] { 34, 1 }, null, null));
             db.Add(new cmdRecord("get_dmnf_coeffts", new int[] { 34, 3 }, null,
-                new cmdSection[] { new cmdSection("", -1, 20) }));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 20) }));
             db.Add(new cmdRecord("set_dmnf_coeffts", new int[] { 34, 4 },
-                new cmdSection[] { new cmdSection("", -1, 20) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 20) }, null));
             db.Add(new cmdRecord("get_afir_coeffts", new int[] { 35, 0 }, null,
-                new cmdSection[] { new cmdSection("", -1, 64) }));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64) }));
             db.Add(new cmdRecord("set_afir_coeffts", new int[] { 35, 1 },
-                new cmdSection[] { new cmdSection("", -1, 64) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64) }, null));
             db.Add(new cmdRecord("afir_train_omni", new int[] { 31, 0 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 1), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("afir_train_dir", new int[] { 31, 1 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 1), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("afir_train_both", new int[] { 31, 2 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 1), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
 
             //Hearing aid configuration
             db.Add(new cmdRecord("get_ha_config", new int[] { 36 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("Serial", -10, 2),
-                    new cmdSection("FW_Version", -10, 1),
-                    new cmdSection("HW_Version", -10, 1),
-                    new cmdSection("Cal_Date", -10, 1),
-                    new cmdSection("Tip", -10, 1),
-                    new cmdSection("Global_TCoil", -10, 1),
-                    new cmdSection("Global_Mag_Sw", -10, 1),
-                    new cmdSection("Global_Audio_Conf", -10, 1),
-                    new cmdSection("Global_Data_Log", -10, 1),
-                    new cmdSection("ChipID", -10, 2),
-                    new cmdSection("Audio_Conf_Gain", -1, 1),
-                    new cmdSection("Reboot_Tone_Gain", -1, 1),
-                    new cmdSection("Confirmation_Tone_Gain", -1, 1),
-                    new cmdSection("Default_Preset", -10, 1)
+                    new cmdSection("Serial", c.F_INT, 2),
+                    new cmdSection("FW_Version", c.F_INT, 1),
+                    new cmdSection("HW_Version", c.F_INT, 1),
+                    new cmdSection("Cal_Date", c.F_INT, 1),
+                    new cmdSection("Tip", c.F_INT, 1),
+                    new cmdSection("Global_TCoil", c.F_INT, 1),
+                    new cmdSection("Global_Mag_Sw", c.F_INT, 1),
+                    new cmdSection("Global_Audio_Conf", c.F_INT, 1),
+                    new cmdSection("Global_Data_Log", c.F_INT, 1),
+                    new cmdSection("ChipID", c.F_INT, 2),
+                    new cmdSection("Audio_Conf_Gain", c.F_Q19, 1),
+                    new cmdSection("Reboot_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Confirmation_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Default_Preset", c.F_INT, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_ha_config", new int[] { 36 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("Serial", -10, 2),
-                    new cmdSection("FW_Version", -10, 1),
-                    new cmdSection("HW_Version", -10, 1),
-                    new cmdSection("Cal_Date", -10, 1),
-                    new cmdSection("Tip", -10, 1),
-                    new cmdSection("TCoil_Gain", -2, 1),
-                    new cmdSection("HW_Features_BitMap", -10, 1),
-                    new cmdSection("ChipID", -10, 2),
-                    new cmdSection("Default_Preset", -10, 1),
-                    new cmdSection("Audio_Conf_Gain", -1, 1),
-                    new cmdSection("Reboot_Tone_Gain", -1, 1),
-                    new cmdSection("Confirmation_Tone_Gain", -1, 1),
-                    new cmdSection("TCoil_Enable_User_Pref", -10, 1),
-                    new cmdSection("Mag_Sw_Enable_User_Pref", -10, 1),
-                    new cmdSection("Audio_Conf_Option", -10, 1),
-                    new cmdSection("Tinnitus_Gain", -2, 1),
-                    new cmdSection("Tinnitus_Threshold_FS", -1, 1),
-                    new cmdSection("Tinnitus_Modulation", -10, 1),
-                    new cmdSection("Tinnitus_Filter", -2, 20),
-                    new cmdSection("User_Switch_Settings", -10, 20)
+                    new cmdSection("Serial", c.F_INT, 2),
+                    new cmdSection("FW_Version", c.F_INT, 1),
+                    new cmdSection("HW_Version", c.F_INT, 1),
+                    new cmdSection("Cal_Date", c.F_INT, 1),
+                    new cmdSection("Tip", c.F_INT, 1),
+                    new cmdSection("TCoil_Gain", c.F_Q18, 1),
+                    new cmdSection("HW_Features_BitMap", c.F_INT, 1),
+                    new cmdSection("ChipID", c.F_INT, 2),
+                    new cmdSection("Default_Preset", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Gain", c.F_Q19, 1),
+                    new cmdSection("Reboot_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Confirmation_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("TCoil_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Mag_Sw_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Option", c.F_INT, 1),
+                    new cmdSection("Tinnitus_Gain", c.F_Q18, 1),
+                    new cmdSection("Tinnitus_Threshold_FS", c.F_Q19, 1),
+                    new cmdSection("Tinnitus_Modulation", c.F_INT, 1),
+                    new cmdSection("Tinnitus_Filter", c.F_Q18, 20),
+                    new cmdSection("User_Switch_Settings", c.F_INT, 20)
                 },
                 new uint[] { 3550 }));
             db.Add(new cmdRecord("get_ha_config", new int[] { 36 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("Serial", -10, 2),
-                    new cmdSection("FW_Version", -10, 1),
-                    new cmdSection("HW_Version", -10, 1),
-                    new cmdSection("Cal_Date", -10, 1),
-                    new cmdSection("Tip", -10, 1),
-                    new cmdSection("TCoil_Gain", -2, 1),
-                    new cmdSection("HW_Features_BitMap", -10, 1),
-                    new cmdSection("ChipID", -10, 2),
-                    new cmdSection("Default_Preset", -10, 1),
-                    new cmdSection("Audio_Conf_Gain", -1, 1),
-                    new cmdSection("Reboot_Tone_Gain", -1, 1),
-                    new cmdSection("Confirmation_Tone_Gain", -1, 1),
-                    new cmdSection("TCoil_Enable_User_Pref", -10, 1),
-                    new cmdSection("Mag_Sw_Enable_User_Pref", -10, 1),
-                    new cmdSection("Audio_Conf_Option", -10, 1),
-                    new cmdSection("Tinnitus_Gain", -2, 1),
-                    new cmdSection("Tinnitus_Threshold_FS", -1, 1),
-                    new cmdSection("Tinnitus_Modulation", -10, 1),
-                    new cmdSection("NR_Ramp_Threshold", -1, 1),
-                    new cmdSection("Tinnitus_Filter", -2, 20),
-                    new cmdSection("User_Switch_Settings", -10, 20)
+                    new cmdSection("Serial", c.F_INT, 2),
+                    new cmdSection("FW_Version", c.F_INT, 1),
+                    new cmdSection("HW_Version", c.F_INT, 1),
+                    new cmdSection("Cal_Date", c.F_INT, 1),
+                    new cmdSection("Tip", c.F_INT, 1),
+                    new cmdSection("TCoil_Gain", c.F_Q18, 1),
+                    new cmdSection("HW_Features_BitMap", c.F_INT, 1),
+                    new cmdSection("ChipID", c.F_INT, 2),
+                    new cmdSection("Default_Preset", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Gain", c.F_Q19, 1),
+                    new cmdSection("Reboot_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Confirmation_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("TCoil_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Mag_Sw_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Option", c.F_INT, 1),
+                    new cmdSection("Tinnitus_Gain", c.F_Q18, 1),
+                    new cmdSection("Tinnitus_Threshold_FS", c.F_Q19, 1),
+                    new cmdSection("Tinnitus_Modulation", c.F_INT, 1),
+                    new cmdSection("NR_Ramp_Threshold", c.F_Q19, 1),
+                    new cmdSection("Tinnitus_Filter", c.F_Q18, 20),
+                    new cmdSection("User_Switch_Settings", c.F_INT, 20)
                 },
                 new uint[] { 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_ha_config", new int[] { 37 },
-                new cmdSection[] { new cmdSection("", -10, 25), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 25), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_serial", new int[] { 37, 10 },
-                new cmdSection[] { new cmdSection("", -10, 2), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 2), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_hw_version", new int[] { 37, 7 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_caldate", new int[] { 37, 9 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_tip", new int[] { 37, 8 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_config_tcoil", new int[] { 37, 0 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_config_tcoil", new int[] { 37, 15 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_config_mag_sw", new int[] { 37, 1 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_config_mag_sw", new int[] { 37, 16 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_config_audio_conf", new int[] { 37, 2 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_config_audio_conf", new int[] { 37, 17 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_config_data_log", new int[] { 37, 3 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_audio_conf_gain", new int[] { 37, 4 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_audio_conf_gain", new int[] { 37, 12 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_reboot_tone_gain", new int[] { 37, 5 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_reboot_tone_gain", new int[] { 37, 13 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_conf_tone_gain", new int[] { 37, 6 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_conf_tone_gain", new int[] { 37, 14 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_default_preset", new int[] { 37, 11 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2800, 3120, 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_gain", new int[] { 37, 18 },
-                new cmdSection[] { new cmdSection("", -2, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q18, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_filter", new int[] { 37, 21 },
-                new cmdSection[] { new cmdSection("", -2, 20), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q18, 20), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_threshold", new int[] { 37, 19 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_modulation", new int[] { 37, 20 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_features_bit_map", new int[] { 37, 23 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_features_dmnf_coeffts", new int[] { 37, 24 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 20), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 20), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_features_dmnf_coeffts", new int[] { 36, 24 },
-                new cmdSection[] { new cmdSection("", -10, 1) },
-                new cmdSection[] { new cmdSection("DMNF_Coefficients", -1, 20) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
+                new cmdSection[] { new cmdSection("DMNF_Coefficients", c.F_Q19, 20) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_user_switch", new int[] { 37, 22 },
-                new cmdSection[] { new cmdSection("", -10, 20), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 20), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800 }));
             db.Add(new cmdRecord("set_nr_ramp_threshold", new int[] { 37, 25 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3675, 3710, 3800, 4200 }));
 
             //Tone generator
@@ -2992,38 +2992,38 @@ namespace WeldeTec
             db.Add(new cmdRecord("tonegen_error", new int[] { 3, 2 }, null, null));
             db.Add(new cmdRecord("tonegen_brownout", new int[] { 3, 5 }, null, null));
             db.Add(new cmdRecord("tonegen_seq", new int[] { 3, 4 },
-                new cmdSection[] { new cmdSection("toneseq", -10, 10) }, null));
+                new cmdSection[] { new cmdSection("toneseq", c.F_INT, 10) }, null));
 
             //Data log
             db.Add(new cmdRecord("get_datalog", new int[] { 40 },
-                new cmdSection[] { new cmdSection("datalog_index", -10, 1) },
+                new cmdSection[] { new cmdSection("datalog_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("Preset", -10, 6),
-                    new cmdSection("ANF", -10, 1),
-                    new cmdSection("CGA", -10, 1),
-                    new cmdSection("WNR", -10, 1),
-                    new cmdSection("Bass", -10, 9),
-                    new cmdSection("Treble", -10, 9),
-                    new cmdSection("Volume", -10, 9),
-                    new cmdSection("Front_Sanity", -10, 1),
-                    new cmdSection("Rear_Sanity", -10, 1),
-                    new cmdSection("Front_Level", -10, 7),
-                    new cmdSection("Rear_Level", -10, 7),
-                    new cmdSection("Usage", -10, 17),
-                    new cmdSection("Charging", -10, 9),
-                    new cmdSection("Bootup_Voltage", -10, 5),
-                    new cmdSection("Battery_Runtime", -10, 17)
+                    new cmdSection("Preset", c.F_INT, 6),
+                    new cmdSection("ANF", c.F_INT, 1),
+                    new cmdSection("CGA", c.F_INT, 1),
+                    new cmdSection("WNR", c.F_INT, 1),
+                    new cmdSection("Bass", c.F_INT, 9),
+                    new cmdSection("Treble", c.F_INT, 9),
+                    new cmdSection("Volume", c.F_INT, 9),
+                    new cmdSection("Front_Sanity", c.F_INT, 1),
+                    new cmdSection("Rear_Sanity", c.F_INT, 1),
+                    new cmdSection("Front_Level", c.F_INT, 7),
+                    new cmdSection("Rear_Level", c.F_INT, 7),
+                    new cmdSection("Usage", c.F_INT, 17),
+                    new cmdSection("Charging", c.F_INT, 9),
+                    new cmdSection("Bootup_Voltage", c.F_INT, 5),
+                    new cmdSection("Battery_Runtime", c.F_INT, 17)
                 }));
             db.Add(new cmdRecord("set_datalog", new int[] { 41 }, null,
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
 
             //PC interface
             db.Add(new cmdRecord("pcif_unlock", new int[] { 42, 0 },
-                new cmdSection[] { new cmdSection("", -10, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 2) }, null));
             db.Add(new cmdRecord("pcif_lock", new int[] { 42, 1 }, null, null));
             db.Add(new cmdRecord("pcif_mode", new int[] { 43 }, null,
-                new cmdSection[] { new cmdSection("I2CMode", -10, 1) },
+                new cmdSection[] { new cmdSection("I2CMode", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
 
             //Disable most algorithms in one go
