@@ -2047,7 +2047,7 @@ namespace WeldeTec
                 case c.F_Q8: n = (int)(f * (double)(1 << 8)); break;
                 case c.F_INT: n = (int)(f); break;
                 // The terminator value -0x80000 is the most negative 20-bit word.
-                case c.F_TER: n = -0x80000; break;
+                case c.F_TER: n = c.MIN_WORD20; break;
                 case c.F_TIMESTAMP:
                     DateTime timenow = System.DateTime.Now;
                     // The timestamp packs month<<14 + day<<8 + two-digit year, and in nP1 hour<<14
@@ -2058,7 +2058,7 @@ namespace WeldeTec
                 default: throw new ArgumentException("ERR_INVALID_DATA_FORMAT: No known way to convert to/from specified format");
             }
 
-            if (n > 0xFFFFF || n < -(0x100000 / 2))
+            if (n > c.MAX_UNSIGNED_WORD20 || n < c.MIN_WORD20)
             {
                 throw new ArgumentException("ERR_DATA_OUT_OF_BOUNDS: After conversion, data does not fit in 20-bit word");
             }
