@@ -1191,12 +1191,12 @@ namespace WeldeTec
             //Get the correct command from the list that matches the FW version of the connected part
             {
                 //make up a default fw version, which are you hoping will work?
-                uint fwVersion = 2532;
+                uint fwVersion = W.LOWEST_SUPPORTED_FWVERSION;
                 if (ZH.hearingAid[(int)ear].validConfig)
                     fwVersion = ZH.hearingAid[(int)ear].product.fwVersion;
                 //map dev builds (16384 and above) to 4200 so they don't trip out on us
-                if (fwVersion >= 16384)
-                    fwVersion = 4200;
+                if (fwVersion >= W.LOWEST_TEST_FWVERSION)
+                    fwVersion = W.HIGHEST_SUPPORTED_FWVERSION;
 
                 foreach (cmdRecord cR in cmdSpecList)
                 {
@@ -1229,8 +1229,8 @@ namespace WeldeTec
 
                         //current FW
                         uint fwVersion = (uint)data_in[2];
-                        if (fwVersion >= 16384)
-                            fwVersion = 4200;
+                        if (fwVersion >= W.LOWEST_TEST_FWVERSION)
+                            fwVersion = W.HIGHEST_SUPPORTED_FWVERSION;
 
                         foreach (cmdRecord cR in cmdSpecList)
                         {
