@@ -63,7 +63,7 @@ namespace WeldeTec
             int[] message = new int[2 * 16 + 70];
             byte[] outBuf = new byte[512];
 
-            AssemblePreamble(0, 0, 1, 3, out preamble, out pagesize);
+            AssemblePreamble(W.PA_DIR_WRITE, W.PA_DEST_HW, 1, W.PREAMBLE_CMD_SOFT_RESET, out preamble, out pagesize);
 
             int indx = 0;
             message[indx++] = 2;
@@ -1720,7 +1720,7 @@ namespace WeldeTec
             bool i2c_mode = ZH.hearingAid[(int)ear].I2CMode;
 
             GetCmdSpecs(cRec, out in_from_host, out out_to_aid, out in_from_aid, out out_to_host);
-            AssemblePreamble(0, 1, out_to_aid, 0, out preamble, out pagesize, i2c_mode);
+            AssemblePreamble(W.PA_DIR_WRITE, W.PA_DEST_MDSP, out_to_aid, W.PREAMBLE_CMD_DEFAULT, out preamble, out pagesize, i2c_mode);
 
             Random rnd = new Random();
             // The acknowledge is a random 20-bit value, sign-extended to 32 bits when bit 19 is
@@ -1786,7 +1786,7 @@ namespace WeldeTec
                 ////Construct Read Preamble
                 if (!i2c_mode)
                 {
-                    AssemblePreamble(8, 0, in_from_aid, 0, out preamble, out pagesize);
+                    AssemblePreamble(W.PA_DIR_READ, W.PA_DEST_HW, in_from_aid, W.PREAMBLE_CMD_DEFAULT, out preamble, out pagesize);
                     PackOutputBuffer(preamble, null, 0, outBuf);
                     inBuf = ZH.ZHComm.ReadSDA(ear, outBuf, 24, pagesize + 24);
                 }
@@ -2158,22 +2158,22 @@ namespace WeldeTec
             }
             else if (raw == 0)  //0
             {
-                pc = 0;
+                pc = W.PA_LEN_0;
                 pagesize = 0;
             }
             else if (raw <= 256)    //32 Bytes or 256
             {
-                pc = 0x2;
+                pc = W.PA_LEN_256;
                 pagesize = 256;
             }
             else if (raw <= 512)    //64 Bytes or 512
             {
-                pc = 0x4;
+                pc = W.PA_LEN_512;
                 pagesize = 512;
             }
             else if (raw <= 0x800)    //256 Bytes or 2048
             {
-                pc = 0x6;
+                pc = W.PA_LEN_2048;
                 pagesize = 2048;
             }
             else     //Won't encode.
@@ -2187,9 +2187,9 @@ namespace WeldeTec
             //Determine Destination
             switch (dir)
             {
-                case 0: //Host to Device
-                case 8: //Device to Host
-                    if (dest != 0 && dest != 1)
+                case W.PA_DIR_WRITE: //Host to Device
+                case W.PA_DIR_READ: //Device to Host
+                    if (dest != W.PA_DEST_HW && dest != W.PA_DEST_MDSP)
                         throw new ArgumentException("ERR_INVALID_PA_DEST: Preamble can not encode requested destination");
                     // Direction, page code and destination share bits 20 and up, cmd starts at bit
                     // 4, and the low nibble is always 0xB. dir 8 marks a read from the device.
