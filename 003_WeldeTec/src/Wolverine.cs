@@ -1306,11 +1306,11 @@ namespace WeldeTec
             //Partial List of checks for mdsp_mem command parameters
             if (action == "read")
             {
-                mem_cmd = 1;
+                mem_cmd = W.CMD_READ_MEM;
             }
             else if (action == "write")
             {
-                mem_cmd = 2;
+                mem_cmd = W.CMD_WRITE_MEM;
             }
             else
             {
@@ -1323,7 +1323,7 @@ namespace WeldeTec
             }
 
             int nw_in, nw_out, nw_in_actual;
-            if (mem_cmd == 1)         //read
+            if (mem_cmd == W.CMD_READ_MEM)         //read
             {
                 if (linear == 1)      //linear
                 {
@@ -1369,12 +1369,12 @@ namespace WeldeTec
                 }
                 // For example, bank 1 at 0x463 gives 0x10463.
                 data_out[0] = address[0] + (bank[0] << 16);
-                if (mem_cmd == 2)   //write
+                if (mem_cmd == W.CMD_WRITE_MEM)   //write
                 {
                     Array.Copy(data, 0, data_out, 1, count);
                 }
             }
-            else if (mem_cmd == 1)   //sparse, read
+            else if (mem_cmd == W.CMD_READ_MEM)   //sparse, read
             {
                 for (int i = 0; i < count; i++)
                 {
@@ -1410,11 +1410,11 @@ namespace WeldeTec
             //Partial List of checks for udsp_mem command parameters
             if (action == "read")
             {
-                mem_cmd = 0;
+                mem_cmd = W.CMD_UDSP_MEM_READ;
             }
             else if (action == "write")
             {
-                mem_cmd = 1;
+                mem_cmd = W.CMD_UDSP_MEM_WRITE;
             }
             else
             {
@@ -1428,19 +1428,19 @@ namespace WeldeTec
 
             if (micro == "IPC")         //input core
             {
-                udsp = 0;
+                udsp = W.CMD_UDSP_MEM_IPC;
             }
             else if (micro == "FDC")    //FDC
             {
-                udsp = 1;
+                udsp = W.CMD_UDSP_MEM_FDC;
             }
             else if (micro == "TDC")    //TDC
             {
-                udsp = 2;
+                udsp = W.CMD_UDSP_MEM_TDC;
             }
             else if (micro == "OPC")    //output core
             {
-                udsp = 3;
+                udsp = W.CMD_UDSP_MEM_OPC;
             }
             else
             {
@@ -1453,7 +1453,7 @@ namespace WeldeTec
             }
 
             int nw_in, nw_out;
-            if (mem_cmd == 0)         //read
+            if (mem_cmd == W.CMD_UDSP_MEM_READ)         //read
             {
                 nw_in = 1;
                 nw_out = count;
@@ -1468,7 +1468,7 @@ namespace WeldeTec
 
             // The udsp_mem record has leading header word 38, followed by the core, read/write,
             // count and bank.
-            cmdRecord command_spec = new cmdRecord("udsp_mem", new int[] { 38, udsp, mem_cmd, count, bank },
+            cmdRecord command_spec = new cmdRecord("udsp_mem", new int[] { W.CMD_UDSP_MEM, udsp, mem_cmd, count, bank },
                 new cmdSection[] { new cmdSection("", c.F_INT, nw_in) }, null);
             if (nw_out > 0)
             {
@@ -1476,7 +1476,7 @@ namespace WeldeTec
             }
 
             data_out[0] = address;
-            if (mem_cmd == 1)   //write
+            if (mem_cmd == W.CMD_UDSP_MEM_WRITE)   //write
             {
                 Array.Copy(data, 0, data_out, 1, count);
             }
