@@ -27,7 +27,7 @@ namespace WeldeTec
         {
             try
             {
-                byte[] reset = { 0xA5 };
+                byte[] reset = { W.PCIF_I2C_CMD_VAL };
                 ZH.ZHComm.WriteI2C(ear, reset, 1);
 
                 // The flag is set before ExecuteCmd so that pcif_mode itself is packed and sent as
@@ -1712,7 +1712,7 @@ namespace WeldeTec
         {
             int in_from_host, out_to_aid, in_from_aid, out_to_host;
             int i, j, k, m, preamble, pagesize;
-            int[] message = new int[100 + 2];
+            int[] message = new int[W.MAX_PAYLOAD_SIZE];
             byte[] outBuf = new byte[512];
             byte[] inBuf = new byte[512];
             uint ack;
@@ -2117,9 +2117,9 @@ namespace WeldeTec
                 }
             }
 
-            // 102 words is the limit of the message buffer in ExecuteCmd (100 + 2). Any record
-            // that needs more is rejected here before packing.
-            if (out_to_aid > 102 || in_from_aid > 102)
+            // MAX_PAYLOAD_SIZE (102 words) is the size of the message buffer in ExecuteCmd. Any
+            // record that needs more is rejected here before packing.
+            if (out_to_aid > W.MAX_PAYLOAD_SIZE || in_from_aid > W.MAX_PAYLOAD_SIZE)
             {
                 throw new ArgumentException("Invalid command record: " + cRec.command);
             }
