@@ -51,11 +51,11 @@ namespace WeldeTec
                 {
                     int startIdx = idx;
                     FWPatch patch = new FWPatch();
-                    patch.fromFWVersion = (int)BitConverter.ToInt32(convert, idx);
+                    patch.fromFWVersion = BitConverter.ToInt32(convert, idx);
                     idx += 4;
-                    patch.toFWVersion = (int)BitConverter.ToInt32(convert, idx);
+                    patch.toFWVersion = BitConverter.ToInt32(convert, idx);
                     idx += 4;
-                    int nPages = (int)BitConverter.ToInt32(convert, idx);
+                    int nPages = BitConverter.ToInt32(convert, idx);
                     idx += 4;
 
                     for (int i = 0; i < nPages; i++)
@@ -594,7 +594,7 @@ namespace WeldeTec
                         {
                             throw new Exception("The firmware version could not be identified");
                         }
-                        int tgtVer = (int)words[0];
+                        int tgtVer = words[0];
                         tgtFWVerStr = tgtVer.ToString();
                         eepromDataFname = "Data" + Path.DirectorySeparatorChar;
                         eepromDataFname += tgtFWVerStr + Path.DirectorySeparatorChar;
