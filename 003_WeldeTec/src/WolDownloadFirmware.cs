@@ -688,7 +688,7 @@ namespace WeldeTec
 
                         sw.Close();
                         // The patch file name has no extension.
-                        FileOps(pData, out v, "FirmwareUpdate_" + tgtFWVersion.ToString(), true);
+                        FileOps(pData, out v, c.fwUpdateFile + tgtFWVersion.ToString(), true);
            
                         
                         break;
