@@ -389,7 +389,7 @@ namespace WeldeTec
                 }
                 else if (s.EndsWith(".gfw") || s.EndsWith(".GFW"))
                 {
-                    fwFname = new string(s.ToCharArray());
+                    fwFname = s;
                 }
                 else
                 {
