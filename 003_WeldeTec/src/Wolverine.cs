@@ -1630,7 +1630,7 @@ namespace WeldeTec
         public static void WolToneGen(EarType ear, double freq, double ampdBFS, double duration)
         {
             int toneseq_amp = 0;
-            int toneseq_attack = 1000;
+            int toneseq_freq = 1000;
             int tmpP1;
 
             // The amplitude is a linear fraction of full scale in 19-bit fixed point. For example,
@@ -1638,7 +1638,7 @@ namespace WeldeTec
             DoubleToFixed(Math.Pow(10.0, ampdBFS / 20.0), c.F_Q19, out toneseq_amp, out tmpP1);
             int ampStepSize = (int)Math.Max(1.0, Math.Round((double)toneseq_amp / 16.0));
             // Frequency as a 20-bit phase increment at 16 kHz. For example, 1 kHz gives 65536.
-            toneseq_attack = (int)Math.Round((freq / 16000.0) * Math.Pow(2, 20));
+            toneseq_freq = (int)Math.Round((freq / 16000.0) * Math.Pow(2, 20));
 
             // The duration is counted in 64-sample blocks at 16 kHz. For example, 1 s gives 250.
             int duration_var = (int)Math.Round((duration * 16000.0) / 64.0);
@@ -1647,7 +1647,7 @@ namespace WeldeTec
 
             dout[0] = toneseq_amp;
             dout[1] = ampStepSize;
-            dout[2] = toneseq_attack;
+            dout[2] = toneseq_freq;
             dout[3] = duration_var;
             dout[4] = -0x80000;
             WolCommand(ear, "tonegen_seq", dout, din);
@@ -1800,8 +1800,8 @@ namespace WeldeTec
             UnpackInputBuffer(inBuf, in_from_aid, out preamble, message, i2c_mode);
             if (!i2c_mode)
             {
-                DevStatus temp = ExtractStatus(preamble);
-                if (!temp.preambleGood)
+                DevStatus status = ExtractStatus(preamble);
+                if (!status.preambleGood)
                 {
                     // The reboot is tried before reporting, and the thrown message is the same
                     // whether the reboot succeeds or fails.
@@ -1818,7 +1818,7 @@ namespace WeldeTec
                     }
                 }
 
-                if (temp.crcEn && !temp.crcGood)
+                if (status.crcEn && !status.crcGood)
                 {
                     throw new Exception("ERR_BAD_CRC: The CRC for the previous sda transaction was invalid");
                 }
