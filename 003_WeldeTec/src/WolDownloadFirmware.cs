@@ -505,16 +505,16 @@ namespace WeldeTec
                         // dump format.
                         if (File.Exists(nameStr) && (nameStr.EndsWith(".GFW") || nameStr.EndsWith(".gfw")))
                         {
-                            StreamReader srGIF = new StreamReader(nameStr);
+                            StreamReader srGFW = new StreamReader(nameStr);
                             StreamWriter swDmp = new StreamWriter(dumpFname);
                             string ln;
-                            while (!srGIF.EndOfStream)
+                            while (!srGFW.EndOfStream)
                             {
-                                ln = srGIF.ReadLine();
+                                ln = srGFW.ReadLine();
                                 if (!ln.StartsWith(".") && !ln.StartsWith("0x"))
                                     swDmp.WriteLine(ln);
                             }
-                            srGIF.Close();
+                            srGFW.Close();
                             swDmp.Close();
                         }
                         else
@@ -648,7 +648,7 @@ namespace WeldeTec
                             patch.fromFWVersion = fromVer;
                             patch.toFWVersion = tgtFWVersion;
 
-                            List<int> byteDIffidx = new List<int>();
+                            List<int> diffPageIdx = new List<int>();
                             // Pages are compared by position, so the base and target dumps must
                             // have the same page count and order. Only pages that differ are put
                             // in the patch, and they carry the target data.
@@ -659,7 +659,7 @@ namespace WeldeTec
 
                                 if (!oldPage.Data.SequenceEqual(newPage.Data))
                                 {
-                                    byteDIffidx.Add(o);
+                                    diffPageIdx.Add(o);
                                     patch.eePages.Add(new EEPage(fwTo[o].Address, fwTo[o].Data));
                                     sw.Write("0x" + oldPage.Address.ToString("X3") + "\t");
                                     for (int i = 0; i < 256; i++)
