@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using SoundDesign.COMMIFNet;
-using WeldeTec;
 using static WeldeTec.ZHEx;
 
 namespace WeldeTec
