@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using SoundDesign.COMMIFNet;
-using WeldeTec;
 using static WeldeTec.ZHEx;
 
 namespace WeldeTec
@@ -27,7 +26,7 @@ namespace WeldeTec
         {
             try
             {
-                byte[] reset = { 0xA5 };
+                byte[] reset = { W.PCIF_I2C_CMD_VAL };
                 ZH.ZHComm.WriteI2C(ear, reset, 1);
 
                 // The flag is set before ExecuteCmd so that pcif_mode itself is packed and sent as
@@ -63,7 +62,7 @@ namespace WeldeTec
             int[] message = new int[2 * 16 + 70];
             byte[] outBuf = new byte[512];
 
-            AssemblePreamble(0, 0, 1, 3, out preamble, out pagesize);
+            AssemblePreamble(W.PA_DIR_WRITE, W.PA_DEST_HW, 1, W.PREAMBLE_CMD_SOFT_RESET, out preamble, out pagesize);
 
             int indx = 0;
             message[indx++] = 2;
@@ -443,12 +442,9 @@ namespace WeldeTec
                 WolGetConfig(ear);
             }
 
-            // The variable briefly holds the ear index before Compute_FW_Fit returns the channel
-            // count used by the loops below.
-            numChannels = (int)ear;
             numChannels = ValtarenFitting.Compute_FW_Fit(fitData,
-                                        ZH.hearingAid[numChannels].product.numChannelsForFitting,
-                                        ZH.hearingAid[numChannels].tip,
+                                        ZH.hearingAid[(int)ear].product.numChannelsForFitting,
+                                        ZH.hearingAid[(int)ear].tip,
                                         ChipType.Wolverine);
             ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, (ZH.hearingAid[(int)ear].link == 1), fitData, ZH.hearingAid[(int)ear].tip, ChipType.Wolverine);
 
@@ -462,7 +458,7 @@ namespace WeldeTec
                 dout[indx++] = fitIndex;
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_IRT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IRT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[indx] = tmp;
                     indx++;
                 }
@@ -470,7 +466,7 @@ namespace WeldeTec
                 dout[indx++] = 1; //ist
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_IST[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IST[i], c.F_Q8, out tmp, out tmpP1);
                     dout[indx] = tmp;
                     indx++;
                 }
@@ -486,7 +482,7 @@ namespace WeldeTec
                 dout[indx2++] = fitIndex;
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_ORT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ORT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[indx2] = tmp;
                     indx2++;
                 }
@@ -494,7 +490,7 @@ namespace WeldeTec
                 dout[indx2++] = 4; //comp ratio
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
                     dout[indx2] = tmp;
                     indx2++;
                 }
@@ -509,7 +505,7 @@ namespace WeldeTec
                 dout[indx3++] = fitIndex;
                 for (int i = 0; i < numChannels; i++)
                 {
-                    DoubleToFixed(fitData.FW_ExpRatio[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ExpRatio[i], c.F_Q16, out tmp, out tmpP1);
                     dout[indx3] = tmp;
                     indx3++;
                 }
@@ -517,11 +513,11 @@ namespace WeldeTec
                 dout[indx3++] = 6; //icl threshold
                 if (fitData.useAdjustedICLThreshold)
                 {
-                    DoubleToFixed(fitData.adjustedICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.adjustedICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 else
                 {
-                    DoubleToFixed(fitData.ICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.ICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 dout[indx3++] = tmp;
                 // Trailing band count written after the ICL threshold in the last 32-channel
@@ -540,7 +536,7 @@ namespace WeldeTec
                 dout[index++] = fitIndex;
                 for (int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_IRT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IRT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -550,7 +546,7 @@ namespace WeldeTec
                 dout[index++] = 1;
                 for (int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_IST[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_IST[i], c.F_Q8, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -558,7 +554,7 @@ namespace WeldeTec
                 dout[index++] = 2;
                 for(int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_ORT[i], -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_ORT[i], c.F_Q8, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -568,7 +564,7 @@ namespace WeldeTec
                 {
                     // Inverse of the read transform: dB is divided by 20*log10(2), giving log2
                     // gain in 12-bit fixed point.
-                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), -5, out tmp, out tmpP1);
+                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), c.F_Q12, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -576,7 +572,7 @@ namespace WeldeTec
                 dout[index++] = 4;
                 for (int i = 0; i < numChannels; ++i)
                 {
-                    DoubleToFixed(fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
                     dout[index++] = tmp;
                 }
 
@@ -584,11 +580,11 @@ namespace WeldeTec
                 dout[index++] = 6;
                 if (fitData.useAdjustedICLThreshold)
                 {
-                    DoubleToFixed(fitData.adjustedICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.adjustedICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 else
                 {
-                    DoubleToFixed(fitData.ICLThreshold, -9, out tmp, out tmpP1);
+                    DoubleToFixed(fitData.ICLThreshold, c.F_Q8, out tmp, out tmpP1);
                 }
                 dout[index++] = tmp;
 
@@ -619,10 +615,9 @@ namespace WeldeTec
                 WolGetConfig(ear);
             }
 
-            int numChannels = (int)ear;
-            numChannels = ValtarenFitting.Compute_FW_Fit(fitData,
-                                        ZH.hearingAid[numChannels].product.numChannelsForFitting,
-                                        ZH.hearingAid[numChannels].tip,
+            int numChannels = ValtarenFitting.Compute_FW_Fit(fitData,
+                                        ZH.hearingAid[(int)ear].product.numChannelsForFitting,
+                                        ZH.hearingAid[(int)ear].tip,
                                         ChipType.Wolverine);
             ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, (ZH.hearingAid[(int)ear].link == 1), fitData, ZH.hearingAid[(int)ear].tip, ChipType.Wolverine);
 
@@ -652,13 +647,13 @@ namespace WeldeTec
 
                 for (int i = 0, j = 0; i < 32; i++, j++)
                 {
-                    DoubleToFixed((double)fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
-                    FixedToDouble(tmp, -4, out rnd);
+                    DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
+                    FixedToDouble(tmp, c.F_Q16, out rnd);
                     if (rnd != din[j])
                         throw new Exception("ERR_VERIFY_FAILED: The Compression Ratio values could not be verified");
 
-                    DoubleToFixed((double)fitData.FW_ExpRatio[i], -4, out tmp, out tmpP1);
-                    FixedToDouble(tmp, -4, out rnd);
+                    DoubleToFixed(fitData.FW_ExpRatio[i], c.F_Q16, out tmp, out tmpP1);
+                    FixedToDouble(tmp, c.F_Q16, out rnd);
                     if (rnd != din[j + 32])
                         throw new Exception("ERR_VERIFY_FAILED: The Expansion Ratio values could not be verified");
                 }
@@ -695,14 +690,14 @@ namespace WeldeTec
                         if (fitData.FW_ORT[i] != din[j + 20])
                             throw new Exception("ERR_VERIFY_FAILED: The ORT values could not be verified");
 
-                        DoubleToFixed((double)fitData.FW_CompRatioRecip[i], -4, out tmp, out tmpP1);
-                        FixedToDouble(tmp, -4, out rnd);
+                        DoubleToFixed(fitData.FW_CompRatioRecip[i], c.F_Q16, out tmp, out tmpP1);
+                        FixedToDouble(tmp, c.F_Q16, out rnd);
                         if (rnd != din[j + 40])
                             throw new Exception("ERR_VERIFY_FAILED: The Compression Ratio values could not be verified");
                     }
                     
-                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), -5, out tmp, out tmpP1);
-                    FixedToDouble(tmp, -5, out rnd);
+                    DoubleToFixed((fitData.FW_EQ[i] / 20.0) / Math.Log10(2), c.F_Q12, out tmp, out tmpP1);
+                    FixedToDouble(tmp, c.F_Q12, out rnd);
                     if (rnd != din[j + 30])
                         throw new Exception("ERR_VERIFY_FAILED: The EQ values could not be verified");
                 }
@@ -802,7 +797,7 @@ namespace WeldeTec
             {
                 for (i = 0; i < 64; i++)
                 {
-                    dout[i] = (double)both[i] / dpow;
+                    dout[i] = both[i] / dpow;
                 }
                 WolCommand(ear, "set_gc_dir", dout, din);
             }
@@ -1195,12 +1190,12 @@ namespace WeldeTec
             //Get the correct command from the list that matches the FW version of the connected part
             {
                 //make up a default fw version, which are you hoping will work?
-                uint fwVersion = 2532;
+                uint fwVersion = W.LOWEST_SUPPORTED_FWVERSION;
                 if (ZH.hearingAid[(int)ear].validConfig)
                     fwVersion = ZH.hearingAid[(int)ear].product.fwVersion;
                 //map dev builds (16384 and above) to 4200 so they don't trip out on us
-                if (fwVersion >= 16384)
-                    fwVersion = 4200;
+                if (fwVersion >= W.LOWEST_TEST_FWVERSION)
+                    fwVersion = W.HIGHEST_SUPPORTED_FWVERSION;
 
                 foreach (cmdRecord cR in cmdSpecList)
                 {
@@ -1233,8 +1228,8 @@ namespace WeldeTec
 
                         //current FW
                         uint fwVersion = (uint)data_in[2];
-                        if (fwVersion >= 16384)
-                            fwVersion = 4200;
+                        if (fwVersion >= W.LOWEST_TEST_FWVERSION)
+                            fwVersion = W.HIGHEST_SUPPORTED_FWVERSION;
 
                         foreach (cmdRecord cR in cmdSpecList)
                         {
@@ -1310,11 +1305,11 @@ namespace WeldeTec
             //Partial List of checks for mdsp_mem command parameters
             if (action == "read")
             {
-                mem_cmd = 1;
+                mem_cmd = W.CMD_READ_MEM;
             }
             else if (action == "write")
             {
-                mem_cmd = 2;
+                mem_cmd = W.CMD_WRITE_MEM;
             }
             else
             {
@@ -1327,7 +1322,7 @@ namespace WeldeTec
             }
 
             int nw_in, nw_out, nw_in_actual;
-            if (mem_cmd == 1)         //read
+            if (mem_cmd == W.CMD_READ_MEM)         //read
             {
                 if (linear == 1)      //linear
                 {
@@ -1359,10 +1354,10 @@ namespace WeldeTec
             }
 
             cmdRecord command_spec = new cmdRecord("mdsp_mem", new int[] { mem_cmd, count, linear, coma },
-                new cmdSection[] { new cmdSection("", -10, nw_in) }, null);
+                new cmdSection[] { new cmdSection("", c.F_INT, nw_in) }, null);
             if (nw_out > 0)
             {
-                command_spec.inSections = new cmdSection[] { new cmdSection("", -10, nw_out) };
+                command_spec.inSections = new cmdSection[] { new cmdSection("", c.F_INT, nw_out) };
             }
 
             if (linear == 1)    //linear format, for read/write
@@ -1373,12 +1368,12 @@ namespace WeldeTec
                 }
                 // For example, bank 1 at 0x463 gives 0x10463.
                 data_out[0] = address[0] + (bank[0] << 16);
-                if (mem_cmd == 2)   //write
+                if (mem_cmd == W.CMD_WRITE_MEM)   //write
                 {
                     Array.Copy(data, 0, data_out, 1, count);
                 }
             }
-            else if (mem_cmd == 1)   //sparse, read
+            else if (mem_cmd == W.CMD_READ_MEM)   //sparse, read
             {
                 for (int i = 0; i < count; i++)
                 {
@@ -1414,11 +1409,11 @@ namespace WeldeTec
             //Partial List of checks for udsp_mem command parameters
             if (action == "read")
             {
-                mem_cmd = 0;
+                mem_cmd = W.CMD_UDSP_MEM_READ;
             }
             else if (action == "write")
             {
-                mem_cmd = 1;
+                mem_cmd = W.CMD_UDSP_MEM_WRITE;
             }
             else
             {
@@ -1432,19 +1427,19 @@ namespace WeldeTec
 
             if (micro == "IPC")         //input core
             {
-                udsp = 0;
+                udsp = W.CMD_UDSP_MEM_IPC;
             }
             else if (micro == "FDC")    //FDC
             {
-                udsp = 1;
+                udsp = W.CMD_UDSP_MEM_FDC;
             }
             else if (micro == "TDC")    //TDC
             {
-                udsp = 2;
+                udsp = W.CMD_UDSP_MEM_TDC;
             }
             else if (micro == "OPC")    //output core
             {
-                udsp = 3;
+                udsp = W.CMD_UDSP_MEM_OPC;
             }
             else
             {
@@ -1457,7 +1452,7 @@ namespace WeldeTec
             }
 
             int nw_in, nw_out;
-            if (mem_cmd == 0)         //read
+            if (mem_cmd == W.CMD_UDSP_MEM_READ)         //read
             {
                 nw_in = 1;
                 nw_out = count;
@@ -1472,15 +1467,15 @@ namespace WeldeTec
 
             // The udsp_mem record has leading header word 38, followed by the core, read/write,
             // count and bank.
-            cmdRecord command_spec = new cmdRecord("udsp_mem", new int[] { 38, udsp, mem_cmd, count, bank },
-                new cmdSection[] { new cmdSection("", -10, nw_in) }, null);
+            cmdRecord command_spec = new cmdRecord("udsp_mem", new int[] { W.CMD_UDSP_MEM, udsp, mem_cmd, count, bank },
+                new cmdSection[] { new cmdSection("", c.F_INT, nw_in) }, null);
             if (nw_out > 0)
             {
-                command_spec.inSections = new cmdSection[] { new cmdSection("", -10, nw_out) };
+                command_spec.inSections = new cmdSection[] { new cmdSection("", c.F_INT, nw_out) };
             }
 
             data_out[0] = address;
-            if (mem_cmd == 1)   //write
+            if (mem_cmd == W.CMD_UDSP_MEM_WRITE)   //write
             {
                 Array.Copy(data, 0, data_out, 1, count);
             }
@@ -1634,24 +1629,24 @@ namespace WeldeTec
         public static void WolToneGen(EarType ear, double freq, double ampdBFS, double duration)
         {
             int toneseq_amp = 0;
-            int toneseq_attack = 1000;
+            int toneseq_freq = 1000;
             int tmpP1;
 
             // The amplitude is a linear fraction of full scale in 19-bit fixed point. For example,
             // -6 dBFS gives about 0.501, which is 262,000. The step is 1/16 of it and at least 1.
-            DoubleToFixed(Math.Pow(10.0, ampdBFS / 20.0), -1, out toneseq_amp, out tmpP1);
+            DoubleToFixed(Math.Pow(10.0, ampdBFS / 20.0), c.F_Q19, out toneseq_amp, out tmpP1);
             int ampStepSize = (int)Math.Max(1.0, Math.Round((double)toneseq_amp / 16.0));
             // Frequency as a 20-bit phase increment at 16 kHz. For example, 1 kHz gives 65536.
-            toneseq_attack = (int)Math.Round(((double)freq / 16000.0) * Math.Pow(2, 20));
+            toneseq_freq = (int)Math.Round((freq / 16000.0) * Math.Pow(2, 20));
 
             // The duration is counted in 64-sample blocks at 16 kHz. For example, 1 s gives 250.
-            int duration_var = (int)Math.Round(((double)duration * 16000.0) / 64.0);
+            int duration_var = (int)Math.Round((duration * 16000.0) / 64.0);
 
             double[] din = new double[16 * 8], dout = new double[16 * 8];
 
             dout[0] = toneseq_amp;
             dout[1] = ampStepSize;
-            dout[2] = toneseq_attack;
+            dout[2] = toneseq_freq;
             dout[3] = duration_var;
             dout[4] = -0x80000;
             WolCommand(ear, "tonegen_seq", dout, din);
@@ -1716,7 +1711,7 @@ namespace WeldeTec
         {
             int in_from_host, out_to_aid, in_from_aid, out_to_host;
             int i, j, k, m, preamble, pagesize;
-            int[] message = new int[100 + 2];
+            int[] message = new int[W.MAX_PAYLOAD_SIZE];
             byte[] outBuf = new byte[512];
             byte[] inBuf = new byte[512];
             uint ack;
@@ -1724,7 +1719,7 @@ namespace WeldeTec
             bool i2c_mode = ZH.hearingAid[(int)ear].I2CMode;
 
             GetCmdSpecs(cRec, out in_from_host, out out_to_aid, out in_from_aid, out out_to_host);
-            AssemblePreamble(0, 1, out_to_aid, 0, out preamble, out pagesize, i2c_mode);
+            AssemblePreamble(W.PA_DIR_WRITE, W.PA_DEST_MDSP, out_to_aid, W.PREAMBLE_CMD_DEFAULT, out preamble, out pagesize, i2c_mode);
 
             Random rnd = new Random();
             // The acknowledge is a random 20-bit value, sign-extended to 32 bits when bit 19 is
@@ -1746,11 +1741,11 @@ namespace WeldeTec
                 {
                     // Format -12 is a terminator word taking no host data. -11 takes two words of
                     // timestamp taken from the clock, so neither one consumes data_out.
-                    if (cRec.outSections[k].format == -12)
+                    if (cRec.outSections[k].format == c.F_TER)
                     {
                         DoubleToFixed(0, cRec.outSections[k].format, out message[j++], out m);
                     }
-                    else if (cRec.outSections[k].format == -11)
+                    else if (cRec.outSections[k].format == c.F_TIMESTAMP)
                     {
                         // Both words are written from one call: n fills word j and nP1 fills word
                         // j+1, in that order.
@@ -1790,7 +1785,7 @@ namespace WeldeTec
                 ////Construct Read Preamble
                 if (!i2c_mode)
                 {
-                    AssemblePreamble(8, 0, in_from_aid, 0, out preamble, out pagesize);
+                    AssemblePreamble(W.PA_DIR_READ, W.PA_DEST_HW, in_from_aid, W.PREAMBLE_CMD_DEFAULT, out preamble, out pagesize);
                     PackOutputBuffer(preamble, null, 0, outBuf);
                     inBuf = ZH.ZHComm.ReadSDA(ear, outBuf, 24, pagesize + 24);
                 }
@@ -1804,8 +1799,8 @@ namespace WeldeTec
             UnpackInputBuffer(inBuf, in_from_aid, out preamble, message, i2c_mode);
             if (!i2c_mode)
             {
-                DevStatus temp = ExtractStatus(preamble);
-                if (!temp.preambleGood)
+                DevStatus status = ExtractStatus(preamble);
+                if (!status.preambleGood)
                 {
                     // The reboot is tried before reporting, and the thrown message is the same
                     // whether the reboot succeeds or fails.
@@ -1822,7 +1817,7 @@ namespace WeldeTec
                     }
                 }
 
-                if (temp.crcEn && !temp.crcGood)
+                if (status.crcEn && !status.crcGood)
                 {
                     throw new Exception("ERR_BAD_CRC: The CRC for the previous sda transaction was invalid");
                 }
@@ -2007,19 +2002,19 @@ namespace WeldeTec
         {
             switch (format)
             {
-                case -1: f = (double)n / (double)(1 << 19); break;
-                case -2: f = (double)n / (double)(1 << 18); break;
-                case -3: f = (double)n / (double)(1 << 17); break;
-                case -4: f = (double)n / (double)(1 << 16); break;
-                case -5: f = (double)n / (double)(1 << 12); break;
+                case c.F_Q19: f = (double)n / (double)(1 << 19); break;
+                case c.F_Q18: f = (double)n / (double)(1 << 18); break;
+                case c.F_Q17: f = (double)n / (double)(1 << 17); break;
+                case c.F_Q16: f = (double)n / (double)(1 << 16); break;
+                case c.F_Q12: f = (double)n / (double)(1 << 12); break;
                 // The value is a log2 exponent with 12 fraction bits. For example, 4096 gives 2^1
                 // = 2.0.
-                case -6: f = (double)n / (double)(1 << 12); f = Math.Pow(2, f); break;  //This one's weird
-                case -7: f = (double)n / (double)(1 << 13); f = Math.Pow(2, f); break;
-                case -8: f = (double)n / (double)(1 << 12); f *= 6.0206; break;
-                case -9: f = (double)n / (double)(1 << 8); break;
-                case -10: f = (double)n; break;
-                case -11: f = ((n >> 14) & 0x1F) * (100 * 100);
+                case c.F_Q12_Log2: f = (double)n / (double)(1 << 12); f = Math.Pow(2, f); break;  //This one's weird
+                case c.F_Q13_Log2: f = (double)n / (double)(1 << 13); f = Math.Pow(2, f); break;
+                case c.F_Q12_Log2_dB: f = (double)n / (double)(1 << 12); f *= 6.0206; break;
+                case c.F_Q8: f = (double)n / (double)(1 << 8); break;
+                case c.F_INT: f = (double)n; break;
+                case c.F_TIMESTAMP: f = ((n >> 14) & 0x1F) * (100 * 100);
                     f += ((n >> 8) & 0x3F) * (100);
                     f += (n & 0xFF);
                     break;
@@ -2037,22 +2032,22 @@ namespace WeldeTec
             nP1 = 0;
             switch (format)
             {
-                case -1: n = (int)(f * (double)(1 << 19)); break;
-                case -2: n = (int)(f * (double)(1 << 18)); break;
-                case -3: n = (int)(f * (double)(1 << 17)); break;
-                case -4: n = (int)(f * (double)(1 << 16)); break;
-                case -5: n = (int)(f * (double)(1 << 12)); break;
+                case c.F_Q19: n = (int)(f * (double)(1 << 19)); break;
+                case c.F_Q18: n = (int)(f * (double)(1 << 18)); break;
+                case c.F_Q17: n = (int)(f * (double)(1 << 17)); break;
+                case c.F_Q16: n = (int)(f * (double)(1 << 16)); break;
+                case c.F_Q12: n = (int)(f * (double)(1 << 12)); break;
                 // Log formats need f > 0. A zero or negative input gives an infinity or NaN here
                 // instead of a clean error.
-                case -6: f = Math.Log10(f) / Math.Log10(2.0);
+                case c.F_Q12_Log2: f = Math.Log10(f) / Math.Log10(2.0);
                     n = (int)(f * (double)(1 << 12)); break;
-                case -7: f = Math.Log10(f) / Math.Log10(2.0);
+                case c.F_Q13_Log2: f = Math.Log10(f) / Math.Log10(2.0);
                     n = (int)(f * (double)(1 << 13)); break;
-                case -9: n = (int)(f * (double)(1 << 8)); break;
-                case -10: n = (int)(f); break;
+                case c.F_Q8: n = (int)(f * (double)(1 << 8)); break;
+                case c.F_INT: n = (int)(f); break;
                 // The terminator value -0x80000 is the most negative 20-bit word.
-                case -12: n = -0x80000; break;
-                case -11:
+                case c.F_TER: n = c.MIN_WORD20; break;
+                case c.F_TIMESTAMP:
                     DateTime timenow = System.DateTime.Now;
                     // The timestamp packs month<<14 + day<<8 + two-digit year, and in nP1 hour<<14
                     // + minute<<8 + second.
@@ -2062,7 +2057,7 @@ namespace WeldeTec
                 default: throw new ArgumentException("ERR_INVALID_DATA_FORMAT: No known way to convert to/from specified format");
             }
 
-            if (n > 0xFFFFF || n < -(0x100000 / 2))
+            if (n > c.MAX_UNSIGNED_WORD20 || n < c.MIN_WORD20)
             {
                 throw new ArgumentException("ERR_DATA_OUT_OF_BOUNDS: After conversion, data does not fit in 20-bit word");
             }
@@ -2090,10 +2085,10 @@ namespace WeldeTec
             {
                 for (i = 0; i < cRec.outSections.Length; i++)
                 {
-                    if ((cRec.outSections[i].format == -12) || (cRec.outSections[i].format == -11))
+                    if ((cRec.outSections[i].format == c.F_TER) || (cRec.outSections[i].format == c.F_TIMESTAMP))
                     {
                         // A timestamp takes two words, the terminator one.
-                        out_to_aid += (cRec.outSections[i].format == -11) ? 2 : 1;
+                        out_to_aid += (cRec.outSections[i].format == c.F_TIMESTAMP) ? 2 : 1;
                     }
                     else
                     {
@@ -2121,9 +2116,9 @@ namespace WeldeTec
                 }
             }
 
-            // 102 words is the limit of the message buffer in ExecuteCmd (100 + 2). Any record
-            // that needs more is rejected here before packing.
-            if (out_to_aid > 102 || in_from_aid > 102)
+            // MAX_PAYLOAD_SIZE (102 words) is the size of the message buffer in ExecuteCmd. Any
+            // record that needs more is rejected here before packing.
+            if (out_to_aid > W.MAX_PAYLOAD_SIZE || in_from_aid > W.MAX_PAYLOAD_SIZE)
             {
                 throw new ArgumentException("Invalid command record: " + cRec.command);
             }
@@ -2141,7 +2136,7 @@ namespace WeldeTec
             }
             else
             {
-                preamble = ((int)0x100 << 8);
+                preamble = (0x100 << 8);
                 pagesize = (int)Math.Ceiling((nwords + 1) * 2.5);
             }
         }
@@ -2162,22 +2157,22 @@ namespace WeldeTec
             }
             else if (raw == 0)  //0
             {
-                pc = 0;
+                pc = W.PA_LEN_0;
                 pagesize = 0;
             }
             else if (raw <= 256)    //32 Bytes or 256
             {
-                pc = 0x2;
+                pc = W.PA_LEN_256;
                 pagesize = 256;
             }
             else if (raw <= 512)    //64 Bytes or 512
             {
-                pc = 0x4;
+                pc = W.PA_LEN_512;
                 pagesize = 512;
             }
             else if (raw <= 0x800)    //256 Bytes or 2048
             {
-                pc = 0x6;
+                pc = W.PA_LEN_2048;
                 pagesize = 2048;
             }
             else     //Won't encode.
@@ -2191,9 +2186,9 @@ namespace WeldeTec
             //Determine Destination
             switch (dir)
             {
-                case 0: //Host to Device
-                case 8: //Device to Host
-                    if (dest != 0 && dest != 1)
+                case W.PA_DIR_WRITE: //Host to Device
+                case W.PA_DIR_READ: //Device to Host
+                    if (dest != W.PA_DEST_HW && dest != W.PA_DEST_MDSP)
                         throw new ArgumentException("ERR_INVALID_PA_DEST: Preamble can not encode requested destination");
                     // Direction, page code and destination share bits 20 and up, cmd starts at bit
                     // 4, and the low nibble is always 0xB. dir 8 marks a read from the device.
@@ -2433,10 +2428,10 @@ namespace WeldeTec
 
             //Presets
             db.Add(new cmdRecord("preset", new int[] { 11 }, null,
-                new cmdSection[] { new cmdSection("Preset", -10, 1) },
+                new cmdSection[] { new cmdSection("Preset", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120, 4200 }));
             db.Add(new cmdRecord("preset", new int[] { 11 }, null,
-                new cmdSection[] { new cmdSection("Preset", -10, 1), new cmdSection("User_Switch", -10, 1), new cmdSection("Prompt", -10, 1) },
+                new cmdSection[] { new cmdSection("Preset", c.F_INT, 1), new cmdSection("User_Switch", c.F_INT, 1), new cmdSection("Prompt", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800 }));
             db.Add(new cmdRecord("preset_reset", new int[] { 12, 0 }, null, null));
             db.Add(new cmdRecord("preset_quiet", new int[] { 12, 1 }, null, null));
@@ -2450,10 +2445,10 @@ namespace WeldeTec
 
             //Bass, treble, volume
             db.Add(new cmdRecord("btv", new int[] { 9 }, null,
-                new cmdSection[] { new cmdSection("bass", -10, 1), new cmdSection("treb", -10, 1), new cmdSection("vol", -10, 1) },
+                new cmdSection[] { new cmdSection("bass", c.F_INT, 1), new cmdSection("treb", c.F_INT, 1), new cmdSection("vol", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("btv", new int[] { 9 }, null,
-                new cmdSection[] { new cmdSection("bass", -10, 1), new cmdSection("treb", -10, 1), new cmdSection("vol", -10, 1), new cmdSection("tinnitus_vol", -10, 1) },
+                new cmdSection[] { new cmdSection("bass", c.F_INT, 1), new cmdSection("treb", c.F_INT, 1), new cmdSection("vol", c.F_INT, 1), new cmdSection("tinnitus_vol", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("btv_bassinc", new int[] { 10, 1 }, null, null));
             db.Add(new cmdRecord("btv_bassdec", new int[] { 10, 2 }, null, null));
@@ -2468,115 +2463,115 @@ namespace WeldeTec
 
             //Get fit
             db.Add(new cmdRecord("get_fit_Ratio", new int[] { 13, 4 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
-                new cmdSection[] { new cmdSection("CompRatio_Recip", -4, 32), new cmdSection("Exp_Ratio", -4, 32), new cmdSection("ICL_Threshold", -9, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
+                new cmdSection[] { new cmdSection("CompRatio_Recip", c.F_Q16, 32), new cmdSection("Exp_Ratio", c.F_Q16, 32), new cmdSection("ICL_Threshold", c.F_Q8, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_MaxGainFS", new int[] { 13, 11 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
-                new cmdSection[] { new cmdSection("MaxGainFS", -5, 32) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
+                new cmdSection[] { new cmdSection("MaxGainFS", c.F_Q12, 32) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_Audiogram", new int[] { 13, 12, 1 }, null,
-                new cmdSection[] { new cmdSection("Audiogram", -9, 16) },
+                new cmdSection[] { new cmdSection("Audiogram", c.F_Q8, 16) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_SPL", new int[] { 13, 7 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("Timestamp", -11, 2),
-                    new cmdSection("IRT_SPL", -9, 10),
-                    new cmdSection("IST_SPL", -9, 10),
-                    new cmdSection("ORT_SPL", -9, 10),
-                    new cmdSection("EQ", -5, 10),
-                    new cmdSection("CompRatio_Recip", -4, 10),
-                    new cmdSection("Exp_Ratio", -4, 10),
-                    new cmdSection("ICL_Threshold", -9, 1),
-                    new cmdSection("TDFB_TimeConstants", -10, 10),
-                    new cmdSection("Audiogram", -9, 16)
+                    new cmdSection("Timestamp", c.F_TIMESTAMP, 2),
+                    new cmdSection("IRT_SPL", c.F_Q8, 10),
+                    new cmdSection("IST_SPL", c.F_Q8, 10),
+                    new cmdSection("ORT_SPL", c.F_Q8, 10),
+                    new cmdSection("EQ", c.F_Q12, 10),
+                    new cmdSection("CompRatio_Recip", c.F_Q16, 10),
+                    new cmdSection("Exp_Ratio", c.F_Q16, 10),
+                    new cmdSection("ICL_Threshold", c.F_Q8, 1),
+                    new cmdSection("TDFB_TimeConstants", c.F_INT, 10),
+                    new cmdSection("Audiogram", c.F_Q8, 16)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_fit_SPL", new int[] { 13, 0 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("Timestamp", -11, 2),
-                    new cmdSection("IRT_SPL", -9, 32),
-                    new cmdSection("IST_SPL", -9, 32),
-                    new cmdSection("ORT_SPL", -9, 32)
+                    new cmdSection("Timestamp", c.F_TIMESTAMP, 2),
+                    new cmdSection("IRT_SPL", c.F_Q8, 32),
+                    new cmdSection("IST_SPL", c.F_Q8, 32),
+                    new cmdSection("ORT_SPL", c.F_Q8, 32)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_FS", new int[] { 13, 8 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("IRT_FS", -5, 10),
-                    new cmdSection("IST_FS", -5, 10),
-                    new cmdSection("ORT_FS", -5, 10),
-                    new cmdSection("MaxGainFS", -5, 10),
-                    new cmdSection("EQ_Gain", -5, 1)
+                    new cmdSection("IRT_FS", c.F_Q12, 10),
+                    new cmdSection("IST_FS", c.F_Q12, 10),
+                    new cmdSection("ORT_FS", c.F_Q12, 10),
+                    new cmdSection("MaxGainFS", c.F_Q12, 10),
+                    new cmdSection("EQ_Gain", c.F_Q12, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_fit_FS", new int[] { 13, 8 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("IRT_FS", -5, 32),
-                    new cmdSection("IST_FS", -5, 32),
-                    new cmdSection("ORT_FS", -5, 32)
+                    new cmdSection("IRT_FS", c.F_Q12, 32),
+                    new cmdSection("IST_FS", c.F_Q12, 32),
+                    new cmdSection("ORT_FS", c.F_Q12, 32)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_fit_MaxREAG", new int[] { 13, 13, 1 }, null,
-                new cmdSection[] { new cmdSection("MaxREAG", -9, 16) }));
+                new cmdSection[] { new cmdSection("MaxREAG", c.F_Q8, 16) }));
             db.Add(new cmdRecord("get_fit_map", new int[] { 13, 14, 1 }, null,
-                new cmdSection[] { new cmdSection("Fit_Map", -10, 6) }));
+                new cmdSection[] { new cmdSection("Fit_Map", c.F_INT, 6) }));
 
             //Set fit
             db.Add(new cmdRecord("set_fit", new int[] { 14 },
-                new cmdSection[] { new cmdSection("", -10, 2), new cmdSection("", -11, 2), new cmdSection("", -10, 95), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 2), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("", c.F_INT, 95), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_IRTSPL", new int[] { 14, 0 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IRT_SPL", -9, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IRT_SPL", c.F_Q8, 10), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_ISTSPL", new int[] { 14, 1 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IST_SPL", -9, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IST_SPL", c.F_Q8, 10), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_ORTSPL", new int[] { 14, 2 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("ORT_SPL", -9, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("ORT_SPL", c.F_Q8, 10), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_EQ", new int[] { 14, 3 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("EQ", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("EQ", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_CompRatio", new int[] { 14, 4 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("CompRatio_Recip", -4, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("CompRatio_Recip", c.F_Q16, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_ICL", new int[] { 14, 6 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("ICL_Threshold", -9, 1), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("ICL_Threshold", c.F_Q8, 1), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_TDFB_TC", new int[] { 14, 7 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("TDFB_TimeConstants", -10, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("TDFB_TimeConstants", c.F_INT, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_IRTFS", new int[] { 14, 8 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IRT_FS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IRT_FS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_ISTFS", new int[] { 14, 9 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("IST_FS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("IST_FS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_ORTFS", new int[] { 14, 10 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("ORT_FS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("ORT_FS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_MaxGainFS", new int[] { 14, 11 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("MaxGainFS", -5, 10), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("MaxGainFS", c.F_Q12, 10), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_fit_MaxGainFS", new int[] { 14, 11 },
-                new cmdSection[] { new cmdSection("fit_index", -10, 1), new cmdSection("", -11, 2), new cmdSection("MaxGainFS", -5, 32), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("fit_index", c.F_INT, 1), new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("MaxGainFS", c.F_Q12, 32), new cmdSection("", c.F_TER, 0) },
                 null, new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_fit_Aud", new int[] { 14, 12, 1 },
-                new cmdSection[] { new cmdSection("", -11, 2), new cmdSection("Audiogram", -9, 16), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("Audiogram", c.F_Q8, 16), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_MaxREAG", new int[] { 14, 13, 1 },
-                new cmdSection[] { new cmdSection("", -11, 2), new cmdSection("MaxREAG", -9, 16), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("MaxREAG", c.F_Q8, 16), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("set_fit_map", new int[] { 14, 14, 1 },
-                new cmdSection[] { new cmdSection("", -11, 2), new cmdSection("Fit_Map", -10, 6), new cmdSection("", -12, 0) },
+                new cmdSection[] { new cmdSection("", c.F_TIMESTAMP, 2), new cmdSection("Fit_Map", c.F_INT, 6), new cmdSection("", c.F_TER, 0) },
                 null));
             db.Add(new cmdRecord("fit_transmit", new int[] { 14, 15, 1 }, null, null));
             db.Add(new cmdRecord("fit_Apply", new int[] { 14, 16, 1 }, null, null));
@@ -2585,67 +2580,67 @@ namespace WeldeTec
             db.Add(new cmdRecord("diag", new int[] { 19 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("WNR_Sum", -6, 1),
-                    new cmdSection("WNR_Diff", -6, 1),
-                    new cmdSection("NR_Ramp_Level", -1, 1),
-                    new cmdSection("ADMNF_Level", -1, 1),
-                    new cmdSection("Front_Level", -6, 1),
-                    new cmdSection("Rear_Level", -6, 1),
-                    new cmdSection("CGA_State", -8, 7),
-                    new cmdSection("ANF_Status", -10, 5),
-                    new cmdSection("WNR_Status", -10, 1),
-                    new cmdSection("WNR_Level", -1, 1),
-                    new cmdSection("Mic_Sanity", -10, 5),
-                    new cmdSection("NR_MinGain", -1, 1),
-                    new cmdSection("Lambda", -3, 1),
-                    new cmdSection("DMNF_Fade", -1, 1),
-                    new cmdSection("Batt", -2, 1),
-                    new cmdSection("MaintReqd", -10, 1)
+                    new cmdSection("WNR_Sum", c.F_Q12_Log2, 1),
+                    new cmdSection("WNR_Diff", c.F_Q12_Log2, 1),
+                    new cmdSection("NR_Ramp_Level", c.F_Q19, 1),
+                    new cmdSection("ADMNF_Level", c.F_Q19, 1),
+                    new cmdSection("Front_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("Rear_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("CGA_State", c.F_Q12_Log2_dB, 7),
+                    new cmdSection("ANF_Status", c.F_INT, 5),
+                    new cmdSection("WNR_Status", c.F_INT, 1),
+                    new cmdSection("WNR_Level", c.F_Q19, 1),
+                    new cmdSection("Mic_Sanity", c.F_INT, 5),
+                    new cmdSection("NR_MinGain", c.F_Q19, 1),
+                    new cmdSection("Lambda", c.F_Q17, 1),
+                    new cmdSection("DMNF_Fade", c.F_Q19, 1),
+                    new cmdSection("Batt", c.F_Q18, 1),
+                    new cmdSection("MaintReqd", c.F_INT, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("diag", new int[] { 19 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("WNR_Sum", -6, 1),
-                    new cmdSection("WNR_Diff", -6, 1),
-                    new cmdSection("NR_Ramp_Level", -1, 1),
-                    new cmdSection("ADMNF_Level", -1, 1),
-                    new cmdSection("Front_Level", -6, 1),
-                    new cmdSection("Rear_Level", -6, 1),
-                    new cmdSection("CGA_State", -8, 28),
-                    new cmdSection("ANF_Status", -10, 5),
-                    new cmdSection("WNR_Status", -10, 1),
-                    new cmdSection("WNR_Level", -1, 1),
-                    new cmdSection("Mic_Sanity", -10, 5),
-                    new cmdSection("NR_MinGain", -1, 1),
-                    new cmdSection("Lambda", -3, 1),
-                    new cmdSection("DMNF_Fade", -1, 1),
-                    new cmdSection("Batt", -2, 1),
-                    new cmdSection("MaintReqd", -10, 1),
-                    new cmdSection("Dynamic_Tinnitus_Gain", -2, 1),
-                    new cmdSection("ADC_PreAmp", -10, 2)
+                    new cmdSection("WNR_Sum", c.F_Q12_Log2, 1),
+                    new cmdSection("WNR_Diff", c.F_Q12_Log2, 1),
+                    new cmdSection("NR_Ramp_Level", c.F_Q19, 1),
+                    new cmdSection("ADMNF_Level", c.F_Q19, 1),
+                    new cmdSection("Front_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("Rear_Level", c.F_Q12_Log2, 1),
+                    new cmdSection("CGA_State", c.F_Q12_Log2_dB, 28),
+                    new cmdSection("ANF_Status", c.F_INT, 5),
+                    new cmdSection("WNR_Status", c.F_INT, 1),
+                    new cmdSection("WNR_Level", c.F_Q19, 1),
+                    new cmdSection("Mic_Sanity", c.F_INT, 5),
+                    new cmdSection("NR_MinGain", c.F_Q19, 1),
+                    new cmdSection("Lambda", c.F_Q17, 1),
+                    new cmdSection("DMNF_Fade", c.F_Q19, 1),
+                    new cmdSection("Batt", c.F_Q18, 1),
+                    new cmdSection("MaintReqd", c.F_INT, 1),
+                    new cmdSection("Dynamic_Tinnitus_Gain", c.F_Q18, 1),
+                    new cmdSection("ADC_PreAmp", c.F_INT, 2)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
 
             //Calibration
             db.Add(new cmdRecord("get_cal_rcvr", new int[] { 21, 0 }, null,
-                new cmdSection[] { new cmdSection("Receiver_maxSPL", -9, 16) }));
+                new cmdSection[] { new cmdSection("Receiver_maxSPL", c.F_Q8, 16) }));
             db.Add(new cmdRecord("get_cal_mic", new int[] { 21, 1 }, null,
-                new cmdSection[] { new cmdSection("Mic_Sens", -9, 16) }));
+                new cmdSection[] { new cmdSection("Mic_Sens", c.F_Q8, 16) }));
             db.Add(new cmdRecord("get_cal_tcoil", new int[] { 21, 2 }, null,
-                new cmdSection[] { new cmdSection("TCoil_Gain", -2, 1) }));
+                new cmdSection[] { new cmdSection("TCoil_Gain", c.F_Q18, 1) }));
             db.Add(new cmdRecord("get_cal_dmm", new int[] { 21, 3 }, null,
-                new cmdSection[] { new cmdSection("DMM_Gain", -7, 65) }));
+                new cmdSection[] { new cmdSection("DMM_Gain", c.F_Q13_Log2, 65) }));
             db.Add(new cmdRecord("get_cal_rcvr_hlmax", new int[] { 21, 6 }, null,
-                new cmdSection[] { new cmdSection("Rcvr_HLMax", -9, 16) }));
+                new cmdSection[] { new cmdSection("Rcvr_HLMax", c.F_Q8, 16) }));
             db.Add(new cmdRecord("set_cal_rcvr", new int[] { 22, 0 },
-                new cmdSection[] { new cmdSection("", -9, 16) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q8, 16) }, null));
             db.Add(new cmdRecord("set_cal_mic", new int[] { 22, 1 },
-                new cmdSection[] { new cmdSection("", -9, 16) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q8, 16) }, null));
             db.Add(new cmdRecord("set_cal_tcoil", new int[] { 22, 2 },
-                new cmdSection[] { new cmdSection("", -2, 1) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q18, 1) }, null));
             db.Add(new cmdRecord("set_cal_dmm", new int[] { 22, 3 },
-                new cmdSection[] { new cmdSection("", -7, 65) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q13_Log2, 65) }, null));
             db.Add(new cmdRecord("cal_apply", new int[] { 22, 7 }, null, null));
 
             //EEPROM
@@ -2661,333 +2656,333 @@ namespace WeldeTec
             db.Add(new cmdRecord("get_zaps_enables", new int[] { 27 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("TCoil_Enable", -10, 1),
-                    new cmdSection("AFIR_Mode", -10, 1),
-                    new cmdSection("AFIR_Constraint", -10, 1),
-                    new cmdSection("DMM", -10, 1),
-                    new cmdSection("Null_Steering", -10, 1),
-                    new cmdSection("TS_Enable", -10, 1),
-                    new cmdSection("ICL_Enable", -10, 1),
-                    new cmdSection("NR_Enable", -10, 1),
-                    new cmdSection("VAD_Enable", -10, 1),
-                    new cmdSection("MinGain", -1, 1),
-                    new cmdSection("DMNF_Enable", -10, 1),
-                    new cmdSection("NR_Ramp_Enable", -10, 1),
-                    new cmdSection("WNR_Enable", -10, 1),
-                    new cmdSection("Mic_Sanity_Enable", -10, 1),
-                    new cmdSection("Compr_Enable", -10, 1),
-                    new cmdSection("ANF_Enable", -10, 1),
-                    new cmdSection("CGA_Enable", -10, 1),
-                    new cmdSection("DMNF_Adapt_Enable", -10, 1),
-                    new cmdSection("AFIR_Constraint_Control", -10, 1)
+                    new cmdSection("TCoil_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Mode", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint", c.F_INT, 1),
+                    new cmdSection("DMM", c.F_INT, 1),
+                    new cmdSection("Null_Steering", c.F_INT, 1),
+                    new cmdSection("TS_Enable", c.F_INT, 1),
+                    new cmdSection("ICL_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Enable", c.F_INT, 1),
+                    new cmdSection("VAD_Enable", c.F_INT, 1),
+                    new cmdSection("MinGain", c.F_Q19, 1),
+                    new cmdSection("DMNF_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Ramp_Enable", c.F_INT, 1),
+                    new cmdSection("WNR_Enable", c.F_INT, 1),
+                    new cmdSection("Mic_Sanity_Enable", c.F_INT, 1),
+                    new cmdSection("Compr_Enable", c.F_INT, 1),
+                    new cmdSection("ANF_Enable", c.F_INT, 1),
+                    new cmdSection("CGA_Enable", c.F_INT, 1),
+                    new cmdSection("DMNF_Adapt_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint_Control", c.F_INT, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_zaps_enables", new int[] { 27 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("TCoil_Enable", -10, 1),
-                    new cmdSection("AFIR_Mode", -10, 1),
-                    new cmdSection("AFIR_Constraint", -10, 1),
-                    new cmdSection("DMM", -10, 1),
-                    new cmdSection("Null_Steering", -10, 1),
-                    new cmdSection("TS_Enable", -10, 1),
-                    new cmdSection("ICL_Enable", -10, 1),
-                    new cmdSection("NR_Enable", -10, 1),
-                    new cmdSection("VAD_Enable", -10, 1),
-                    new cmdSection("MinGain", -1, 1),
-                    new cmdSection("DMNF_Enable", -10, 1),
-                    new cmdSection("NR_Ramp_Enable", -10, 1),
-                    new cmdSection("WNR_Enable", -10, 1),
-                    new cmdSection("Mic_Sanity_Enable", -10, 1),
-                    new cmdSection("TM_Enable", -10, 1),
-                    new cmdSection("ADC_PreAmp_Enable", -10, 1),
-                    new cmdSection("Compr_Enable", -10, 1),
-                    new cmdSection("ANF_Enable", -10, 1),
-                    new cmdSection("CGA_Enable", -10, 1),
-                    new cmdSection("DMNF_Adapt_Enable", -10, 1),
-                    new cmdSection("AFIR_Constraint_Control", -10, 1),
-                    new cmdSection("OCL_Enable", -10, 1)
+                    new cmdSection("TCoil_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Mode", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint", c.F_INT, 1),
+                    new cmdSection("DMM", c.F_INT, 1),
+                    new cmdSection("Null_Steering", c.F_INT, 1),
+                    new cmdSection("TS_Enable", c.F_INT, 1),
+                    new cmdSection("ICL_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Enable", c.F_INT, 1),
+                    new cmdSection("VAD_Enable", c.F_INT, 1),
+                    new cmdSection("MinGain", c.F_Q19, 1),
+                    new cmdSection("DMNF_Enable", c.F_INT, 1),
+                    new cmdSection("NR_Ramp_Enable", c.F_INT, 1),
+                    new cmdSection("WNR_Enable", c.F_INT, 1),
+                    new cmdSection("Mic_Sanity_Enable", c.F_INT, 1),
+                    new cmdSection("TM_Enable", c.F_INT, 1),
+                    new cmdSection("ADC_PreAmp_Enable", c.F_INT, 1),
+                    new cmdSection("Compr_Enable", c.F_INT, 1),
+                    new cmdSection("ANF_Enable", c.F_INT, 1),
+                    new cmdSection("CGA_Enable", c.F_INT, 1),
+                    new cmdSection("DMNF_Adapt_Enable", c.F_INT, 1),
+                    new cmdSection("AFIR_Constraint_Control", c.F_INT, 1),
+                    new cmdSection("OCL_Enable", c.F_INT, 1)
                 },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_zaps_enables", new int[] { 28 },
-                new cmdSection[] { new cmdSection("", -10, 36), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 36), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_afir_mode", new int[] { 28, 1 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_afir_constraint", new int[] { 28, 2 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_dmm", new int[] { 28, 3 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_null", new int[] { 28, 4 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_ts", new int[] { 28, 5 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_compr", new int[] { 28, 14 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_icl", new int[] { 28, 6 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_nr", new int[] { 28, 7 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_nr_vad", new int[] { 28, 8 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_dmnf", new int[] { 28, 10 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_nr_ramp", new int[] { 28, 11 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_wnr", new int[] { 28, 12 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_mic_sanity", new int[] { 28, 13 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null));
             db.Add(new cmdRecord("set_tm", new int[] { 28, 14 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_anf", new int[] { 28, 15 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_compr", new int[] { 28, 16 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_anf", new int[] { 28, 17 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_cga", new int[] { 28, 16 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_cga", new int[] { 28, 18 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_nr_mingain", new int[] { 28, 9 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_nr_mingain", new int[] { 28, 11 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_dmnf_adapt", new int[] { 28, 17 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_dmnf_adapt", new int[] { 28, 19 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_constraint_adapt", new int[] { 28, 18 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_constraint_adapt", new int[] { 28, 20 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_ocl", new int[] { 28, 21 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_adc_preamp", new int[] { 28, 15 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) }, null,
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) }, null,
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
 
             //Feedback cancellation / DMNF / AFIR
             db.Add(new cmdRecord("get_gc_omni", new int[] { 33, 0 }, null,
-                new cmdSection[] { new cmdSection("Omni_Coeffts", -1, 64), new cmdSection("TimeStamp", -11, 2), new cmdSection("sum", -3, 1) }));
+                new cmdSection[] { new cmdSection("Omni_Coeffts", c.F_Q19, 64), new cmdSection("TimeStamp", c.F_TIMESTAMP, 2), new cmdSection("sum", c.F_Q17, 1) }));
             db.Add(new cmdRecord("get_gc_dir", new int[] { 33, 1 }, null,
-                new cmdSection[] { new cmdSection("Dir_Coeffts", -1, 64), new cmdSection("TimeStamp", -11, 2), new cmdSection("sum", -3, 1) }));
+                new cmdSection[] { new cmdSection("Dir_Coeffts", c.F_Q19, 64), new cmdSection("TimeStamp", c.F_TIMESTAMP, 2), new cmdSection("sum", c.F_Q17, 1) }));
             db.Add(new cmdRecord("set_gc_omni", new int[] { 32, 0 },
-                new cmdSection[] { new cmdSection("", -1, 64), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("set_gc_dir", new int[] { 32, 1 },
-                new cmdSection[] { new cmdSection("", -1, 64), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("set_gc_lambda", new int[] { 32, 3 },
-                new cmdSection[] { new cmdSection("", -3, 1) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q17, 1) }, null));
             db.Add(new cmdRecord("dmnf_train_fetch", new int[] { 34, 2 }, null,
-                new cmdSection[] { new cmdSection("", -1, 20) }));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 20) }));
             db.Add(new cmdRecord("dmnf_train_start", new int[] { 34, 0 }, null, null));
             db.Add(new cmdRecord("dmnf_train_stop", new int[] { 34, 1 }, null, null));
             db.Add(new cmdRecord("get_dmnf_coeffts", new int[] { 34, 3 }, null,
-                new cmdSection[] { new cmdSection("", -1, 20) }));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 20) }));
             db.Add(new cmdRecord("set_dmnf_coeffts", new int[] { 34, 4 },
-                new cmdSection[] { new cmdSection("", -1, 20) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 20) }, null));
             db.Add(new cmdRecord("get_afir_coeffts", new int[] { 35, 0 }, null,
-                new cmdSection[] { new cmdSection("", -1, 64) }));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64) }));
             db.Add(new cmdRecord("set_afir_coeffts", new int[] { 35, 1 },
-                new cmdSection[] { new cmdSection("", -1, 64) }, null));
+                new cmdSection[] { new cmdSection("", c.F_Q19, 64) }, null));
             db.Add(new cmdRecord("afir_train_omni", new int[] { 31, 0 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 1), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("afir_train_dir", new int[] { 31, 1 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 1), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
             db.Add(new cmdRecord("afir_train_both", new int[] { 31, 2 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 1), new cmdSection("", -11, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TIMESTAMP, 2) }, null));
 
             //Hearing aid configuration
             db.Add(new cmdRecord("get_ha_config", new int[] { 36 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("Serial", -10, 2),
-                    new cmdSection("FW_Version", -10, 1),
-                    new cmdSection("HW_Version", -10, 1),
-                    new cmdSection("Cal_Date", -10, 1),
-                    new cmdSection("Tip", -10, 1),
-                    new cmdSection("Global_TCoil", -10, 1),
-                    new cmdSection("Global_Mag_Sw", -10, 1),
-                    new cmdSection("Global_Audio_Conf", -10, 1),
-                    new cmdSection("Global_Data_Log", -10, 1),
-                    new cmdSection("ChipID", -10, 2),
-                    new cmdSection("Audio_Conf_Gain", -1, 1),
-                    new cmdSection("Reboot_Tone_Gain", -1, 1),
-                    new cmdSection("Confirmation_Tone_Gain", -1, 1),
-                    new cmdSection("Default_Preset", -10, 1)
+                    new cmdSection("Serial", c.F_INT, 2),
+                    new cmdSection("FW_Version", c.F_INT, 1),
+                    new cmdSection("HW_Version", c.F_INT, 1),
+                    new cmdSection("Cal_Date", c.F_INT, 1),
+                    new cmdSection("Tip", c.F_INT, 1),
+                    new cmdSection("Global_TCoil", c.F_INT, 1),
+                    new cmdSection("Global_Mag_Sw", c.F_INT, 1),
+                    new cmdSection("Global_Audio_Conf", c.F_INT, 1),
+                    new cmdSection("Global_Data_Log", c.F_INT, 1),
+                    new cmdSection("ChipID", c.F_INT, 2),
+                    new cmdSection("Audio_Conf_Gain", c.F_Q19, 1),
+                    new cmdSection("Reboot_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Confirmation_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Default_Preset", c.F_INT, 1)
                 },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("get_ha_config", new int[] { 36 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("Serial", -10, 2),
-                    new cmdSection("FW_Version", -10, 1),
-                    new cmdSection("HW_Version", -10, 1),
-                    new cmdSection("Cal_Date", -10, 1),
-                    new cmdSection("Tip", -10, 1),
-                    new cmdSection("TCoil_Gain", -2, 1),
-                    new cmdSection("HW_Features_BitMap", -10, 1),
-                    new cmdSection("ChipID", -10, 2),
-                    new cmdSection("Default_Preset", -10, 1),
-                    new cmdSection("Audio_Conf_Gain", -1, 1),
-                    new cmdSection("Reboot_Tone_Gain", -1, 1),
-                    new cmdSection("Confirmation_Tone_Gain", -1, 1),
-                    new cmdSection("TCoil_Enable_User_Pref", -10, 1),
-                    new cmdSection("Mag_Sw_Enable_User_Pref", -10, 1),
-                    new cmdSection("Audio_Conf_Option", -10, 1),
-                    new cmdSection("Tinnitus_Gain", -2, 1),
-                    new cmdSection("Tinnitus_Threshold_FS", -1, 1),
-                    new cmdSection("Tinnitus_Modulation", -10, 1),
-                    new cmdSection("Tinnitus_Filter", -2, 20),
-                    new cmdSection("User_Switch_Settings", -10, 20)
+                    new cmdSection("Serial", c.F_INT, 2),
+                    new cmdSection("FW_Version", c.F_INT, 1),
+                    new cmdSection("HW_Version", c.F_INT, 1),
+                    new cmdSection("Cal_Date", c.F_INT, 1),
+                    new cmdSection("Tip", c.F_INT, 1),
+                    new cmdSection("TCoil_Gain", c.F_Q18, 1),
+                    new cmdSection("HW_Features_BitMap", c.F_INT, 1),
+                    new cmdSection("ChipID", c.F_INT, 2),
+                    new cmdSection("Default_Preset", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Gain", c.F_Q19, 1),
+                    new cmdSection("Reboot_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Confirmation_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("TCoil_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Mag_Sw_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Option", c.F_INT, 1),
+                    new cmdSection("Tinnitus_Gain", c.F_Q18, 1),
+                    new cmdSection("Tinnitus_Threshold_FS", c.F_Q19, 1),
+                    new cmdSection("Tinnitus_Modulation", c.F_INT, 1),
+                    new cmdSection("Tinnitus_Filter", c.F_Q18, 20),
+                    new cmdSection("User_Switch_Settings", c.F_INT, 20)
                 },
                 new uint[] { 3550 }));
             db.Add(new cmdRecord("get_ha_config", new int[] { 36 }, null,
                 new cmdSection[]
                 {
-                    new cmdSection("Serial", -10, 2),
-                    new cmdSection("FW_Version", -10, 1),
-                    new cmdSection("HW_Version", -10, 1),
-                    new cmdSection("Cal_Date", -10, 1),
-                    new cmdSection("Tip", -10, 1),
-                    new cmdSection("TCoil_Gain", -2, 1),
-                    new cmdSection("HW_Features_BitMap", -10, 1),
-                    new cmdSection("ChipID", -10, 2),
-                    new cmdSection("Default_Preset", -10, 1),
-                    new cmdSection("Audio_Conf_Gain", -1, 1),
-                    new cmdSection("Reboot_Tone_Gain", -1, 1),
-                    new cmdSection("Confirmation_Tone_Gain", -1, 1),
-                    new cmdSection("TCoil_Enable_User_Pref", -10, 1),
-                    new cmdSection("Mag_Sw_Enable_User_Pref", -10, 1),
-                    new cmdSection("Audio_Conf_Option", -10, 1),
-                    new cmdSection("Tinnitus_Gain", -2, 1),
-                    new cmdSection("Tinnitus_Threshold_FS", -1, 1),
-                    new cmdSection("Tinnitus_Modulation", -10, 1),
-                    new cmdSection("NR_Ramp_Threshold", -1, 1),
-                    new cmdSection("Tinnitus_Filter", -2, 20),
-                    new cmdSection("User_Switch_Settings", -10, 20)
+                    new cmdSection("Serial", c.F_INT, 2),
+                    new cmdSection("FW_Version", c.F_INT, 1),
+                    new cmdSection("HW_Version", c.F_INT, 1),
+                    new cmdSection("Cal_Date", c.F_INT, 1),
+                    new cmdSection("Tip", c.F_INT, 1),
+                    new cmdSection("TCoil_Gain", c.F_Q18, 1),
+                    new cmdSection("HW_Features_BitMap", c.F_INT, 1),
+                    new cmdSection("ChipID", c.F_INT, 2),
+                    new cmdSection("Default_Preset", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Gain", c.F_Q19, 1),
+                    new cmdSection("Reboot_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("Confirmation_Tone_Gain", c.F_Q19, 1),
+                    new cmdSection("TCoil_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Mag_Sw_Enable_User_Pref", c.F_INT, 1),
+                    new cmdSection("Audio_Conf_Option", c.F_INT, 1),
+                    new cmdSection("Tinnitus_Gain", c.F_Q18, 1),
+                    new cmdSection("Tinnitus_Threshold_FS", c.F_Q19, 1),
+                    new cmdSection("Tinnitus_Modulation", c.F_INT, 1),
+                    new cmdSection("NR_Ramp_Threshold", c.F_Q19, 1),
+                    new cmdSection("Tinnitus_Filter", c.F_Q18, 20),
+                    new cmdSection("User_Switch_Settings", c.F_INT, 20)
                 },
                 new uint[] { 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_ha_config", new int[] { 37 },
-                new cmdSection[] { new cmdSection("", -10, 25), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 25), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_serial", new int[] { 37, 10 },
-                new cmdSection[] { new cmdSection("", -10, 2), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 2), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_hw_version", new int[] { 37, 7 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_caldate", new int[] { 37, 9 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_tip", new int[] { 37, 8 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
             db.Add(new cmdRecord("set_config_tcoil", new int[] { 37, 0 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_config_tcoil", new int[] { 37, 15 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_config_mag_sw", new int[] { 37, 1 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_config_mag_sw", new int[] { 37, 16 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_config_audio_conf", new int[] { 37, 2 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_config_audio_conf", new int[] { 37, 17 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_config_data_log", new int[] { 37, 3 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_audio_conf_gain", new int[] { 37, 4 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_audio_conf_gain", new int[] { 37, 12 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_reboot_tone_gain", new int[] { 37, 5 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_reboot_tone_gain", new int[] { 37, 13 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_conf_tone_gain", new int[] { 37, 6 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2532, 2800, 3120 }));
             db.Add(new cmdRecord("set_conf_tone_gain", new int[] { 37, 14 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_default_preset", new int[] { 37, 11 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 2800, 3120, 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_gain", new int[] { 37, 18 },
-                new cmdSection[] { new cmdSection("", -2, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q18, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_filter", new int[] { 37, 21 },
-                new cmdSection[] { new cmdSection("", -2, 20), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q18, 20), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_threshold", new int[] { 37, 19 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_tinnitus_modulation", new int[] { 37, 20 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_features_bit_map", new int[] { 37, 23 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_features_dmnf_coeffts", new int[] { 37, 24 },
-                new cmdSection[] { new cmdSection("", -10, 1), new cmdSection("", -1, 20), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1), new cmdSection("", c.F_Q19, 20), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("get_features_dmnf_coeffts", new int[] { 36, 24 },
-                new cmdSection[] { new cmdSection("", -10, 1) },
-                new cmdSection[] { new cmdSection("DMNF_Coefficients", -1, 20) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
+                new cmdSection[] { new cmdSection("DMNF_Coefficients", c.F_Q19, 20) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
             db.Add(new cmdRecord("set_user_switch", new int[] { 37, 22 },
-                new cmdSection[] { new cmdSection("", -10, 20), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 20), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800 }));
             db.Add(new cmdRecord("set_nr_ramp_threshold", new int[] { 37, 25 },
-                new cmdSection[] { new cmdSection("", -1, 1), new cmdSection("", -12, 0) },
-                new cmdSection[] { new cmdSection("", -10, 1) },
+                new cmdSection[] { new cmdSection("", c.F_Q19, 1), new cmdSection("", c.F_TER, 0) },
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) },
                 new uint[] { 3675, 3710, 3800, 4200 }));
 
             //Tone generator
@@ -2996,38 +2991,38 @@ namespace WeldeTec
             db.Add(new cmdRecord("tonegen_error", new int[] { 3, 2 }, null, null));
             db.Add(new cmdRecord("tonegen_brownout", new int[] { 3, 5 }, null, null));
             db.Add(new cmdRecord("tonegen_seq", new int[] { 3, 4 },
-                new cmdSection[] { new cmdSection("toneseq", -10, 10) }, null));
+                new cmdSection[] { new cmdSection("toneseq", c.F_INT, 10) }, null));
 
             //Data log
             db.Add(new cmdRecord("get_datalog", new int[] { 40 },
-                new cmdSection[] { new cmdSection("datalog_index", -10, 1) },
+                new cmdSection[] { new cmdSection("datalog_index", c.F_INT, 1) },
                 new cmdSection[]
                 {
-                    new cmdSection("Preset", -10, 6),
-                    new cmdSection("ANF", -10, 1),
-                    new cmdSection("CGA", -10, 1),
-                    new cmdSection("WNR", -10, 1),
-                    new cmdSection("Bass", -10, 9),
-                    new cmdSection("Treble", -10, 9),
-                    new cmdSection("Volume", -10, 9),
-                    new cmdSection("Front_Sanity", -10, 1),
-                    new cmdSection("Rear_Sanity", -10, 1),
-                    new cmdSection("Front_Level", -10, 7),
-                    new cmdSection("Rear_Level", -10, 7),
-                    new cmdSection("Usage", -10, 17),
-                    new cmdSection("Charging", -10, 9),
-                    new cmdSection("Bootup_Voltage", -10, 5),
-                    new cmdSection("Battery_Runtime", -10, 17)
+                    new cmdSection("Preset", c.F_INT, 6),
+                    new cmdSection("ANF", c.F_INT, 1),
+                    new cmdSection("CGA", c.F_INT, 1),
+                    new cmdSection("WNR", c.F_INT, 1),
+                    new cmdSection("Bass", c.F_INT, 9),
+                    new cmdSection("Treble", c.F_INT, 9),
+                    new cmdSection("Volume", c.F_INT, 9),
+                    new cmdSection("Front_Sanity", c.F_INT, 1),
+                    new cmdSection("Rear_Sanity", c.F_INT, 1),
+                    new cmdSection("Front_Level", c.F_INT, 7),
+                    new cmdSection("Rear_Level", c.F_INT, 7),
+                    new cmdSection("Usage", c.F_INT, 17),
+                    new cmdSection("Charging", c.F_INT, 9),
+                    new cmdSection("Bootup_Voltage", c.F_INT, 5),
+                    new cmdSection("Battery_Runtime", c.F_INT, 17)
                 }));
             db.Add(new cmdRecord("set_datalog", new int[] { 41 }, null,
-                new cmdSection[] { new cmdSection("", -10, 1) }));
+                new cmdSection[] { new cmdSection("", c.F_INT, 1) }));
 
             //PC interface
             db.Add(new cmdRecord("pcif_unlock", new int[] { 42, 0 },
-                new cmdSection[] { new cmdSection("", -10, 2) }, null));
+                new cmdSection[] { new cmdSection("", c.F_INT, 2) }, null));
             db.Add(new cmdRecord("pcif_lock", new int[] { 42, 1 }, null, null));
             db.Add(new cmdRecord("pcif_mode", new int[] { 43 }, null,
-                new cmdSection[] { new cmdSection("I2CMode", -10, 1) },
+                new cmdSection[] { new cmdSection("I2CMode", c.F_INT, 1) },
                 new uint[] { 3550, 3675, 3710, 3800, 4200 }));
 
             //Disable most algorithms in one go
