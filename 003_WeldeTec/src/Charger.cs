@@ -39,7 +39,7 @@ namespace WeldeTec {
                     // version copied onto that entry.
                     if (zh7ChargerProd == null) {
                         ZH.charger.product = Products.ChargerProductList[0];
-                        if ((ZH.callingProgram != 1)) // PRODTEST
+                        if ((ZH.callingProgram != CallingProgram.PRODTEST))
                             throw new ZHEx.UnsupportedProductException("The calling program is not PRODTEST.");
                         ZH.charger.product.version = chargerFwVersion;
                     } else {

@@ -14,7 +14,7 @@ namespace WeldeTec
         
         public static haProduct NoProduct = Products.ProductList[0];
 
-        public static int callingProgram = 0; // Defines which program is using the HNCom dll enabling only appropriate products
+        public static int callingProgram = CallingProgram.PRIBELIO; // Defines which program is using the HNCom dll enabling only appropriate products
 
         public static List<haProduct> haProductList = new List<haProduct>();
 
@@ -32,20 +32,20 @@ namespace WeldeTec
         {
             // Each calling program gets its own charger list. Any other value leaves the current
             // list in place.
-            if (callingProgram == 2) chargerProductList = Products.ChargerProductList;
-            if (callingProgram == 0) chargerProductList = Products.PRIBELIO_ChargerProductList;
-            if (callingProgram == 1) chargerProductList = Products.PT_ChargerProductList;
-            if (callingProgram == 3) chargerProductList = Products.RENLEDEX_ChargerProductList;
+            if (callingProgram == CallingProgram.ENGG) chargerProductList = Products.ChargerProductList;
+            if (callingProgram == CallingProgram.PRIBELIO) chargerProductList = Products.PRIBELIO_ChargerProductList;
+            if (callingProgram == CallingProgram.PRODTEST) chargerProductList = Products.PT_ChargerProductList;
+            if (callingProgram == CallingProgram.RENLEDEX) chargerProductList = Products.RENLEDEX_ChargerProductList;
             
         }
 
         internal static void InitializeHAProductList()
         {
             // The product list follows the same callingProgram mapping as the charger list.
-            if (callingProgram == 2) haProductList = Products.ProductList;
-            if (callingProgram == 0) haProductList = Products.PRIBELIO_ProductList;
-            if (callingProgram == 3) haProductList = Products.RENLEDEX_ProductList;
-            if (callingProgram == 1) haProductList = Products.PT_ProductList;
+            if (callingProgram == CallingProgram.ENGG) haProductList = Products.ProductList;
+            if (callingProgram == CallingProgram.PRIBELIO) haProductList = Products.PRIBELIO_ProductList;
+            if (callingProgram == CallingProgram.RENLEDEX) haProductList = Products.RENLEDEX_ProductList;
+            if (callingProgram == CallingProgram.PRODTEST) haProductList = Products.PT_ProductList;
 
         }
 
