@@ -1,7 +1,5 @@
 using System;
 using SoundDesign.COMMIFNet;
-using ZHModel = WeldeTec.ZH;
-using ZHEx = WeldeTec.ZHEx;
 using System.Text;
 
 namespace WeldeTec
@@ -56,7 +54,7 @@ namespace WeldeTec
             int[] offset = new int[2];
 
             // The configuration is loaded on first use, because the hwVersion below comes from it.
-            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            if (!ZH.hearingAid[(int)ear].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
@@ -114,7 +112,7 @@ namespace WeldeTec
                 }
             }
 
-            k = (int)ZHModel.hearingAid[(int)ear].product.hwVersion;
+            k = (int)ZH.hearingAid[(int)ear].product.hwVersion;
             // Both masked family codes (0x10000, 0x20000, 0x30000, produced by VoyGetProduct for
             // older firmware) and small model codes map to a table row. Any other hwVersion throws
             // before retspl or the coupler table is written.
@@ -145,33 +143,33 @@ namespace WeldeTec
             VoyGetProduct(ear);
 
             // Aids without the tip feature are treated as tip 1.
-            if (ZHModel.hearingAid[(int)ear].featureTIP)
+            if (ZH.hearingAid[(int)ear].featureTIP)
                 Voyageur.VoyReadTipType(ear);
             else
-                ZHModel.hearingAid[(int)ear].tip = 1;
+                ZH.hearingAid[(int)ear].tip = 1;
 
             Voyageur.VoyReadSerialNumber(ear);
             Voyageur.VoyReadCalDate(ear);
 
             // validConfig is set only after every read has succeeded. A throw leaves it false, so
             // the next call retries.
-            ZHModel.hearingAid[(int)ear].validConfig = true;
+            ZH.hearingAid[(int)ear].validConfig = true;
         }
 
         internal static void VoySetConfig(EarType ear, int tip)
         {
             int k = (int)ear;
 
-            if (!ZHModel.hearingAid[k].validConfig)
+            if (!ZH.hearingAid[k].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
 
             // A tip of -1 skips the write but is still stored, and the aid is rebooted either way.
-            if (ZHModel.hearingAid[k].featureTIP && tip != -1)
+            if (ZH.hearingAid[k].featureTIP && tip != -1)
                 Voyageur.VoyWriteTipType(ear, tip);
 
-            ZHModel.hearingAid[k].tip = tip;
+            ZH.hearingAid[k].tip = tip;
                         
             VoyReboot(ear);
         }
@@ -179,12 +177,12 @@ namespace WeldeTec
         internal static void VoyGetAudiogram(EarType ear, double[] audiogram)
         {
             byte[] b = new byte[128];
-            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            if (!ZH.hearingAid[(int)ear].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
 
-            if( ZHModel.hearingAid[(int)ear].featureAFC )
+            if( ZH.hearingAid[(int)ear].featureAFC )
                 Voyageur.VoyShortRead(ear, 0x0890, b);
             else
                 Voyageur.VoyShortRead(ear, 0x0080, b);
@@ -198,7 +196,7 @@ namespace WeldeTec
             byte[] outData = new byte[128];
             int index;
 
-            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            if (!ZH.hearingAid[(int)ear].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
@@ -206,7 +204,7 @@ namespace WeldeTec
             // Each value is truncated to a byte, so audiogram entries must lie in 0..255. At least
             // 16 entries are sent.
             outData = Array.ConvertAll(audiogram, d => (byte)d);
-            if (ZHModel.hearingAid[(int)ear].featureAFC)
+            if (ZH.hearingAid[(int)ear].featureAFC)
                 index = 0x0892;
             else
                 index = 0x0082;
@@ -218,7 +216,7 @@ namespace WeldeTec
 
         internal static void VoyGetFitting(EarType ear, ValtarenFitting.FitData fitData)
         {
-            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            if (!ZH.hearingAid[(int)ear].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
@@ -228,35 +226,35 @@ namespace WeldeTec
             Voyageur.VoyReadICL(ear, fitData);
             fitData.adjustedICLThreshold = fitData.ICLThreshold;
             for (int c = 0; c < 16; c++)
-                fitData.FW_ExpRatio[c] = ZHModel.hearingAid[(int)ear].product.defaultExpRatio;
-            ValtarenFitting.Compute_FW_Fit_Inv(fitData, ZHModel.hearingAid[(int)ear].product.numChannelsForFitting,
-                ZHModel.hearingAid[(int)ear].tip, ChipType.cipv2);
+                fitData.FW_ExpRatio[c] = ZH.hearingAid[(int)ear].product.defaultExpRatio;
+            ValtarenFitting.Compute_FW_Fit_Inv(fitData, ZH.hearingAid[(int)ear].product.numChannelsForFitting,
+                ZH.hearingAid[(int)ear].tip, ChipType.cipv2);
         }
 
         internal static void VoySetFitting(EarType ear, ValtarenFitting.FitData fitData, bool writeEEPROM)
         {
             int k = (int)ear;
 
-            if (!ZHModel.hearingAid[k].validConfig)
+            if (!ZH.hearingAid[k].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
 
             // Order matters here: ICLThreshCalc reads the FW_OSPL90 just computed by
             // Compute_FW_Fit.
-            ValtarenFitting.Compute_FW_Fit(fitData, 16, ZHModel.hearingAid[k].tip, ChipType.cipv2);
-            ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, ZHModel.hearingAid[k].product.isPower, fitData
-                , ZHModel.hearingAid[k].tip, ChipType.cipv2);
+            ValtarenFitting.Compute_FW_Fit(fitData, 16, ZH.hearingAid[k].tip, ChipType.cipv2);
+            ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, ZH.hearingAid[k].product.isPower, fitData
+                , ZH.hearingAid[k].tip, ChipType.cipv2);
 
             Voyageur.VoyWriteOSPL(ear, fitData);
 
             // IRT/IST and ICL are written only on aids with NL1.
-            if (ZHModel.hearingAid[k].featureNL1)
+            if (ZH.hearingAid[k].featureNL1)
                 Voyageur.VoyWriteIrtIst(ear, fitData);
 
             Voyageur.VoyShortUserCommand(ear, 0x04F2);  // t20 shape
 
-            if (ZHModel.hearingAid[k].featureNL1)
+            if (ZH.hearingAid[k].featureNL1)
             {
                 if (fitData.useAdjustedICLThreshold)
                     Voyageur.VoyWriteICL(ear, fitData.adjustedICLThreshold);
@@ -278,14 +276,14 @@ namespace WeldeTec
         {
             int k = (int)ear;
 
-            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            if (!ZH.hearingAid[(int)ear].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
 
-            ValtarenFitting.Compute_FW_Fit(fitData, 16, ZHModel.hearingAid[k].tip, ChipType.cipv2);
-            ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, ZHModel.hearingAid[k].product.isPower, fitData,
-                ZHModel.hearingAid[k].tip, ChipType.cipv2);
+            ValtarenFitting.Compute_FW_Fit(fitData, 16, ZH.hearingAid[k].tip, ChipType.cipv2);
+            ValtarenFitting.ICLThreshCalc(fitData.FW_OSPL90, ZH.hearingAid[k].product.isPower, fitData,
+                ZH.hearingAid[k].tip, ChipType.cipv2);
 
             double iclThreshRef;
             double[] iTemp = new double[16];
@@ -314,7 +312,7 @@ namespace WeldeTec
 
             Voyageur.VoyReadIrtIst(ear, fitData);
 
-            if (ZHModel.hearingAid[k].featureNL1)
+            if (ZH.hearingAid[k].featureNL1)
             {
                 if (fitData.useAdjustedICLThreshold)
                     iclThreshRef = fitData.adjustedICLThreshold;
@@ -381,7 +379,7 @@ namespace WeldeTec
             // An arithmetic shift of 0xfffff000 marks the bits that survive a write/read round
             // trip through the 20-bit storage. For example, afcScale 4 gives 0xffffff00. Only
             // those bits are compared.
-            int mask = (unchecked((int)0xfffff000) >> (ZHModel.hearingAid[k].afcScale));
+            int mask = (unchecked((int)0xfffff000) >> (ZH.hearingAid[k].afcScale));
 
             // All three arrays are read, and front, rear and both are each indexed 0..39. All
             // three must be non-null and hold at least 40 entries.
@@ -406,7 +404,7 @@ namespace WeldeTec
             int shortdata;
             byte[] b = new byte[128];
 
-            if (!ZHModel.hearingAid[(int)ear].validConfig)
+            if (!ZH.hearingAid[(int)ear].validConfig)
             {
                 Voyageur.VoyGetConfig(ear);
             }
@@ -426,7 +424,7 @@ namespace WeldeTec
             // One extra second passes after PTA mode is confirmed before training starts.
             System.Threading.Thread.Sleep(1000);
 
-            if (ZHModel.hearingAid[k].featureAFC)
+            if (ZH.hearingAid[k].featureAFC)
             {
                 // start LMS
                 b[0] = 0x00;
@@ -434,7 +432,7 @@ namespace WeldeTec
                 b[2] = 0x00;
                 b[3] = 0x00;
                 b[4] = 0x3c;        // max output g80 @t50 65dB
-                if (ZHModel.hearingAid[k].product.isPower)
+                if (ZH.hearingAid[k].product.isPower)
                     b[2] = 0x80;        // max g80 @ t50 moutn65dB
                 // The same 5-byte payload goes to two commands, and each is given 6 s to run.
                 // Without AFC, a single command is given 20 s.
@@ -556,7 +554,7 @@ namespace WeldeTec
         {
             int i;
             byte[] b = new byte[128];
-            if (!ZHModel.hearingAid[(int)ear].featureNL1)
+            if (!ZH.hearingAid[(int)ear].featureNL1)
             {
                 i = 0;
                 // Without NL1, the aid is not read. Fixed IRT values in pairs and IST 100 are
@@ -594,7 +592,7 @@ namespace WeldeTec
         {
             int k, l, lLSB, lMSB;
             byte[] b = new byte[128], b0 = new byte[128];
-            int afcScale = ZHModel.hearingAid[(int)ear].afcScale;
+            int afcScale = ZH.hearingAid[(int)ear].afcScale;
 
             // Four 32-byte pages are read for each mic. Only the first 25 bytes of each are used,
             // and each later page overwrites the unused tail of the previous one in b0. Bits 12
@@ -634,7 +632,7 @@ namespace WeldeTec
             int k, l, MSB, LSB;
             byte[] b = new byte[128];
             byte[] b0 = new byte[25];
-            int afcScale = ZHModel.hearingAid[(int)ear].afcScale;
+            int afcScale = ZH.hearingAid[(int)ear].afcScale;
 
             k = 0;
             l = 0;
@@ -677,7 +675,7 @@ namespace WeldeTec
         {
             byte[] b = new byte[128];
             // Without AFC, the threshold is reported as 80 and the aid is not read.
-            if (!ZHModel.hearingAid[(int)ear].featureAFC)
+            if (!ZH.hearingAid[(int)ear].featureAFC)
             {
                 fitData.ICLThreshold = 80;
                 return;
@@ -747,48 +745,48 @@ namespace WeldeTec
 
                 if (prod == null)
                 {
-                    ZHModel.hearingAid[(int)ear].product = Products.ProductList[0];
+                    ZH.hearingAid[(int)ear].product = Products.ProductList[0];
 
                     throw new ZHEx.UnsupportedProductException("The connected product is not supported.");
                 }
 
-                ZHModel.hearingAid[(int)ear].product = prod;
+                ZH.hearingAid[(int)ear].product = prod;
             }
             catch
             {
-                ZHModel.hearingAid[(int)ear].product = Products.ProductList[0];
+                ZH.hearingAid[(int)ear].product = Products.ProductList[0];
                 throw new ZHEx.UnsupportedProductException("The connected product is not supported.");
             }
 
             index=(int)ear;
             // chipID is 40 bits, taken from the low nibble of b[12] through the high nibble of
             // b[17].
-            ZHModel.hearingAid[index].chipID =
+            ZH.hearingAid[index].chipID =
                 ((ulong)(b[12] & 0xf) << 36 | (ulong)b[13] << 28 | (ulong)b[14] << 20 | (ulong)b[15] << 12 | (ulong)b[16] << 4 | (ulong)b[17] >> 4);
             int options = (b[17] & 0xf) << 16 | b[18] << 8 | b[19];
 
             // These two firmware versions get every feature switched off whatever the option bits
             // say.
-            if (ZHModel.hearingAid[index].product.fwVersion == 0x00000290u   // 656
-                    || ZHModel.hearingAid[index].product.fwVersion == 0x0000032du)  // 813
+            if (ZH.hearingAid[index].product.fwVersion == 0x00000290u   // 656
+                    || ZH.hearingAid[index].product.fwVersion == 0x0000032du)  // 813
             {
-                ZHModel.hearingAid[index].featureAFC = false;
-                ZHModel.hearingAid[index].featureNL1 = false;
-                ZHModel.hearingAid[index].featureTIP = false;
-                ZHModel.hearingAid[index].featureE2P = false;
+                ZH.hearingAid[index].featureAFC = false;
+                ZH.hearingAid[index].featureNL1 = false;
+                ZH.hearingAid[index].featureTIP = false;
+                ZH.hearingAid[index].featureE2P = false;
             }
             else
             {
-                ZHModel.hearingAid[index].featureAFC = ((options & V.AFC_BIT) != 0);
-                ZHModel.hearingAid[index].featureNL1 = ((options & V.NL1_BIT) != 0);
-                ZHModel.hearingAid[index].featureTIP = ((options & V.TIP_BIT) != 0);
-                ZHModel.hearingAid[index].featureE2P = ((options & V.E2P_BIT) != 0);
+                ZH.hearingAid[index].featureAFC = ((options & V.AFC_BIT) != 0);
+                ZH.hearingAid[index].featureNL1 = ((options & V.NL1_BIT) != 0);
+                ZH.hearingAid[index].featureTIP = ((options & V.TIP_BIT) != 0);
+                ZH.hearingAid[index].featureE2P = ((options & V.E2P_BIT) != 0);
             }
                 
-            if (!ZHModel.hearingAid[index].featureAFC)
+            if (!ZH.hearingAid[index].featureAFC)
             {
                 // Without AFC, afcScale is fixed at 4 and the 0x0080 page is not read.
-                ZHModel.hearingAid[index].afcScale = 4;
+                ZH.hearingAid[index].afcScale = 4;
                 return;
             }
 
@@ -799,7 +797,7 @@ namespace WeldeTec
             lTemp |= b[8] << 8;
             lTemp |= b[9];
 
-            ZHModel.hearingAid[index].afcScale = lTemp;
+            ZH.hearingAid[index].afcScale = lTemp;
         }
 
         private unsafe static void VoyReadTipType(EarType ear)
@@ -808,7 +806,7 @@ namespace WeldeTec
             int data_from_aid;
             int reg = 0x1A90;
 
-            ZHModel.hearingAid[(int)ear].tip = -1;
+            ZH.hearingAid[(int)ear].tip = -1;
 
             Voyageur.VoyShortRead(ear, reg, b);
 
@@ -816,11 +814,11 @@ namespace WeldeTec
             data_from_aid = ((b[2] >> 4) & 0xF);
 
             if (data_from_aid == 0x00)
-                ZHModel.hearingAid[(int)ear].tip = 0;
+                ZH.hearingAid[(int)ear].tip = 0;
             if (data_from_aid == 0x01)
-                ZHModel.hearingAid[(int)ear].tip = 1;
+                ZH.hearingAid[(int)ear].tip = 1;
             if (data_from_aid == 0x02)
-                ZHModel.hearingAid[(int)ear].tip = 2;
+                ZH.hearingAid[(int)ear].tip = 2;
         }
 
         private unsafe static void VoyReadSerialNumber(EarType ear)
@@ -831,8 +829,8 @@ namespace WeldeTec
             int index = (int)ear;
 
             // Placeholders are stored first, so a read that throws leaves them in place.
-            ZHModel.hearingAid[index].serialNumber = "000000";
-            ZHModel.hearingAid[index].side = 0;
+            ZH.hearingAid[index].serialNumber = "000000";
+            ZH.hearingAid[index].side = 0;
 
             Voyageur.VoyShortRead(ear, reg, b);
 
@@ -849,9 +847,9 @@ namespace WeldeTec
                 (byte)(((d1 & 0x00000007E) >> 1) + '0')
             };
 
-            ZHModel.hearingAid[index].serialNumber = Encoding.ASCII.GetString(snBytes);
+            ZH.hearingAid[index].serialNumber = Encoding.ASCII.GetString(snBytes);
             // Side is 1 when bit 0 of d0 is clear, and 0 when it is set.
-            ZHModel.hearingAid[index].side = ((d0 & 0x1) ^ 0x1);   // least sig bit of sn1 is L/R (xor 0x1, but more explicit)
+            ZH.hearingAid[index].side = ((d0 & 0x1) ^ 0x1);   // least sig bit of sn1 is L/R (xor 0x1, but more explicit)
         }
 
         private unsafe static void VoyReadCalDate(EarType ear)
@@ -860,7 +858,7 @@ namespace WeldeTec
             int reg = 0x08C0;
             int index = (int)ear;
 
-            ZHModel.hearingAid[index].calibrationDate = "00/00/0000";
+            ZH.hearingAid[index].calibrationDate = "00/00/0000";
 
             Voyageur.VoyShortRead(ear, reg, b);
             // The day is the high nibble plus 1 (range 1..16). Month and year are two decimal
@@ -869,7 +867,7 @@ namespace WeldeTec
             int mm = (((b[0] & 0xF) * 10) + (b[1] >> 4));
             int yy = (2000 + ((b[1] & 0xF) * 10) + (b[2] >> 4));
 
-            ZHModel.hearingAid[index].calibrationDate = dd.ToString("d2") + "/" + mm.ToString("d2") + "/" + yy.ToString("d2");
+            ZH.hearingAid[index].calibrationDate = dd.ToString("d2") + "/" + mm.ToString("d2") + "/" + yy.ToString("d2");
         }
 
         private static DevStatus VoyExtractStatus(int preamble)
@@ -908,7 +906,7 @@ namespace WeldeTec
 
             // Reading clocks 24 preamble bits out and 24 + 256 bits in. The reply is 3 preamble
             // bytes followed by a 32-byte payload, and data_from_aid must hold at least 32 bytes.
-            sda_in = ZHModel.ZHComm.ReadSDA(ear, sda_out, 24, 24 + (8*32));
+            sda_in = ZH.ZHComm.ReadSDA(ear, sda_out, 24, 24 + (8*32));
 
             preamble = ((int)sda_in[0] << 16) | (sda_in[1] << 8) | sda_in[2]; // Preamble is always three bytes
 
@@ -926,7 +924,7 @@ namespace WeldeTec
             Wolverine.PackOutputBuffer(preamble, null, 0, sda_out);
             // The payload follows the 3 preamble bytes, so nwords may be at most 32 bytes here.
             Array.Copy(data_out, 0, sda_out, 3, nwords);
-            ZHModel.ZHComm.WriteSDA(ear, sda_out, 24, 24 + (8 * 32));
+            ZH.ZHComm.WriteSDA(ear, sda_out, 24, 24 + (8 * 32));
         }
 
         private unsafe static void VoyLongUserCommand(EarType ear, int command, int nwords, int[] data_out)
@@ -936,7 +934,7 @@ namespace WeldeTec
 
             AssemblePreamble(V.PA_WRITE_PAGE, V.PA_DEST_MDSP, command, out preamble);
             Wolverine.PackOutputBuffer(preamble, data_out, nwords, sda_out);
-            ZHModel.ZHComm.WriteSDA(ear, sda_out, 24, 24 + (8 * 32));
+            ZH.ZHComm.WriteSDA(ear, sda_out, 24, 24 + (8 * 32));
         }
 
         private unsafe static void VoyShortUserCommand(EarType ear, int command)
@@ -947,7 +945,7 @@ namespace WeldeTec
             AssemblePreamble(V.PA_WRITE_PREAMBLE, V.PA_DEST_MDSP, command, out preamble);
             Wolverine.PackOutputBuffer(preamble, null, 0, sda_out);
             // Only the 24 preamble bits are sent for a short command.
-            ZHModel.ZHComm.WriteSDA(ear, sda_out, 24, 24);
+            ZH.ZHComm.WriteSDA(ear, sda_out, 24, 24);
         }
 
         private static void AssemblePreamble(int action, int dest, int cmd, out int preamble)
