@@ -509,7 +509,7 @@ namespace WeldeTec
             Voyageur.VoyShortRead(ear, command, data_from_aid);
             // The 8-bit reading is built from the low nibble of b[1] and the high nibble of b[2].
             // Full scale 255 is 1.5 V, and 128 gives about 0.753 V.
-            int batteryValue = (int)(((ushort)data_from_aid[1] & 0xf) << 4) | ((int)data_from_aid[2] >> 4);
+            int batteryValue = (((ushort)data_from_aid[1] & 0xf) << 4) | ((int)data_from_aid[2] >> 4);
             return (Double)batteryValue * 1.5 / 255.0;
         }
 
@@ -597,15 +597,15 @@ namespace WeldeTec
             // Four 32-byte pages are read for each mic. Only the first 25 bytes of each are used,
             // and each later page overwrites the unused tail of the previous one in b0. Bits 12
             // and up of the command select the mic: 0 front, 1 rear, 2 both.
-            Voyageur.VoyShortRead(ear, (int)(0x0120 | mic << 12), b0);
+            Voyageur.VoyShortRead(ear, 0x0120 | mic << 12, b0);
 
-            Voyageur.VoyShortRead(ear, (int)(0x0220 | mic << 12), b);
+            Voyageur.VoyShortRead(ear, 0x0220 | mic << 12, b);
             Array.Copy(b, 0, b0, 25, 25);
 
-            Voyageur.VoyShortRead(ear, (int)(0x0320 | mic << 12), b);
+            Voyageur.VoyShortRead(ear, 0x0320 | mic << 12, b);
             Array.Copy(b, 0, b0, 50, 25);
 
-            Voyageur.VoyShortRead(ear, (int)(0x0420 | mic << 12), b);
+            Voyageur.VoyShortRead(ear, 0x0420 | mic << 12, b);
             Array.Copy(b, 0, b0, 75, 25);
 
             k = 0;
@@ -652,13 +652,13 @@ namespace WeldeTec
 
             // The first 25-byte block is sent straight from b, and the later blocks are copied
             // into b0 first. Each write command is its read page plus 2.
-            Voyageur.VoyLongUserCommand(ear, (int)(0x0122 | mic << 12), 25, b);
+            Voyageur.VoyLongUserCommand(ear, 0x0122 | mic << 12, 25, b);
             Array.Copy(b, 25, b0, 0, 25);
-            Voyageur.VoyLongUserCommand(ear, (int)(0x0222 | mic << 12), 25, b0);
+            Voyageur.VoyLongUserCommand(ear, 0x0222 | mic << 12, 25, b0);
             Array.Copy(b, 50, b0, 0, 25);
-            Voyageur.VoyLongUserCommand(ear, (int)(0x0322 | mic << 12), 25, b0);
+            Voyageur.VoyLongUserCommand(ear, 0x0322 | mic << 12, 25, b0);
             Array.Copy(b, 75, b0, 0, 25);
-            Voyageur.VoyLongUserCommand(ear, (int)(0x0422 | mic << 12), 25, b0);
+            Voyageur.VoyLongUserCommand(ear, 0x0422 | mic << 12, 25, b0);
         }
 
         private unsafe static void VoyWriteIrtIst(EarType ear, ValtarenFitting.FitData fitData)
@@ -683,7 +683,7 @@ namespace WeldeTec
 
             Voyageur.VoyShortRead(ear, 0x1070, b);
             int l = (int)((((uint)b[0]) << 12) | (((uint)b[1]) << 4) | (((uint)b[2]) >> 4));
-            Wolverine.FixedToDouble((int)l, -9, out fitData.ICLThreshold);
+            Wolverine.FixedToDouble(l, -9, out fitData.ICLThreshold);
         }
 
         private unsafe static void VoyWriteICL(EarType ear, double iclThresh)
@@ -691,7 +691,7 @@ namespace WeldeTec
             int lMantissa, lScale;
             byte[] b = new byte[128];
 
-            Wolverine.DoubleToFixed((double)iclThresh, -9, out lMantissa, out lScale);
+            Wolverine.DoubleToFixed(iclThresh, -9, out lMantissa, out lScale);
 
             // The 20-bit mantissa goes into the low nibble of b[2] and into b[3..4], with 0xA in
             // the upper nibble of b[2]. b[0] and b[1] stay zero.
@@ -790,7 +790,7 @@ namespace WeldeTec
                 return;
             }
 
-            VoyShortRead(ear, (int)0x0080, b);
+            VoyShortRead(ear, 0x0080, b);
             // afcScale is the 20-bit value at bytes 7..9 of the 0x0080 page. It is used as a shift
             // count in every AFC read and write.
             int lTemp = (b[7] & 0xf) << 16;
