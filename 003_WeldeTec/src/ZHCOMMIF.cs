@@ -593,9 +593,9 @@ namespace WeldeTec
             }
             // The first three bytes of the result are a header that holds the status at index 2. A
             // 512-byte result yields a 509-byte payload.
-            byte[] discard = new byte[result.Length - 3];
-            Array.Copy(result, 3, discard, 0, discard.Length);
-            return discard;
+            byte[] payload = new byte[result.Length - 3];
+            Array.Copy(result, 3, payload, 0, payload.Length);
+            return payload;
         }
 
         public byte[] ReadI2C(EarType ear, int nbytes)
