@@ -293,8 +293,8 @@ namespace WeldeTec {
         /// Pulse height and width are set for one pocket, while the pulse period applies to the
         /// whole charger.
         /// </summary>
-        internal static void setPulseHeight(UInt32 forPocket, UInt32 heightInMs) {
-            object parms = new UInt32[] { forPocket, heightInMs };
+        internal static void setPulseHeight(UInt32 forPocket, UInt32 heightInMv) {
+            object parms = new UInt32[] { forPocket, heightInMv };
             object result;
 
             ZH.charger.chargerDevice.zChargerCommand("set_charger_pulse_height", parms, out result);
