@@ -1047,8 +1047,6 @@ namespace WeldeTec
             trezio_30003_005B, trezio_30003_005C
         };
 
-        static Func<string[], IEnumerable<String>> ct;
-
         // enables (set bool to true) features from the known feature list by device type/driver combo.        
         static private bool[] CreateFeatureEnables(string[][] enabledFeatures)
         {
