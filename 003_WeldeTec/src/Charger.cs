@@ -111,7 +111,7 @@ namespace WeldeTec {
                 // EEPROM address 255 is written with 2 before the reset so the charger comes back
                 // up in the bootloader; the matching write of 255 below restores it once the image
                 // is loaded.
-                object parms = new UInt32[] { 255, 2 };
+                object parms = new UInt32[] { (UInt32)ObneLio.ZUsbEEPROMAddresses.CHARGER_MODE_FLAG, 2 };
                 object result;
 
                 try {
@@ -150,7 +150,7 @@ namespace WeldeTec {
                 // Clears the bootloader request at address 255 so the next reset starts the
                 // application; if the download throws first, this step never runs and the flag is
                 // left at 2.
-                parms = new UInt32[] { 255, 255 };
+                parms = new UInt32[] { (UInt32)ObneLio.ZUsbEEPROMAddresses.CHARGER_MODE_FLAG, 255 };
                 try {
                     ZH.charger.chargerDevice.zChargerCommand("write_eeprom_mem", parms, out result);
                 }
