@@ -518,7 +518,7 @@ namespace WeldeTec
               
             ValtarenFitting.Compute_OSPL50_90(dataOut, ha.chipType);
             // Link value 1 selects the power variant of the threshold calculation.
-            ValtarenFitting.ICLThreshCalc(dataOut.FW_OSPL90, ha.link == 1, dataOut, ha.tip, ha.chipType);
+            ValtarenFitting.ICLThreshCalc(dataOut.FW_OSPL90, ha.link == HALink.PWR, dataOut, ha.tip, ha.chipType);
 
         }
 
@@ -1212,7 +1212,7 @@ namespace WeldeTec
             int hwver = (int)ha.product.hwVersion;
             int link = ha.link;
             // Tip 3 is written back as 0 after the update.
-            int tip = (ha.tip == 3 ? 0 : ha.tip);
+            int tip = (ha.tip == HATip.OPEN_BUGFIX ? HATip.OPEN : ha.tip);
             int side = ha.side;
 
             string sn = ha.serialNumber;
@@ -1228,9 +1228,9 @@ namespace WeldeTec
             if (preserveData)
             {
                 // A tip value of 3 is rewritten to 1 before calibration is read.
-                if (ha.tip == 3)
+                if (ha.tip == HATip.OPEN_BUGFIX)
                 {
-                    Wolverine.WolSetConfig(ear, -1, ha.link, 1, -1, null, null);
+                    Wolverine.WolSetConfig(ear, -1, ha.link, HATip.FOAM, -1, null, null);
                 }
                 // Calibration and settings are captured before patching, because the patched
                 // firmware is re-opened from scratch. The result is read from the fourth argument,
