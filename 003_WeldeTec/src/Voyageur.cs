@@ -645,7 +645,7 @@ namespace WeldeTec
                 // shifted value are kept, so the low 12 bits after the shift never reach the aid.
                 b[l++] = (byte)((MSB & 0xff000000) >> 24);
                 b[l++] = (byte)((MSB & 0x00ff0000) >> 16);
-                b[l++] = (byte)((MSB & 0x0000f000) >> 8 | (LSB & 0xf0000000) >> 28);
+                b[l++] = (byte)((uint)(MSB & 0x0000f000) >> 8 | (LSB & 0xf0000000) >> 28);
                 b[l++] = (byte)((LSB & 0x0ff00000) >> 20);
                 b[l++] = (byte)((LSB & 0x000ff000) >> 12);
             }
