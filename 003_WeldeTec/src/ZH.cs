@@ -14,7 +14,7 @@ namespace WeldeTec
         
         public static haProduct NoProduct = Products.ProductList[0];
 
-        public static int callingProgram = 0; // Defines which program is using the HNCom dll enabling only appropriate products
+        public static int callingProgram = CallingProgram.PRIBELIO; // Defines which program is using the HNCom dll enabling only appropriate products
 
         public static List<haProduct> haProductList = new List<haProduct>();
 
@@ -32,20 +32,20 @@ namespace WeldeTec
         {
             // Each calling program gets its own charger list. Any other value leaves the current
             // list in place.
-            if (callingProgram == 2) chargerProductList = Products.ChargerProductList;
-            if (callingProgram == 0) chargerProductList = Products.PRIBELIO_ChargerProductList;
-            if (callingProgram == 1) chargerProductList = Products.PT_ChargerProductList;
-            if (callingProgram == 3) chargerProductList = Products.RENLEDEX_ChargerProductList;
+            if (callingProgram == CallingProgram.ENGG) chargerProductList = Products.ChargerProductList;
+            if (callingProgram == CallingProgram.PRIBELIO) chargerProductList = Products.PRIBELIO_ChargerProductList;
+            if (callingProgram == CallingProgram.PRODTEST) chargerProductList = Products.PT_ChargerProductList;
+            if (callingProgram == CallingProgram.RENLEDEX) chargerProductList = Products.RENLEDEX_ChargerProductList;
             
         }
 
         internal static void InitializeHAProductList()
         {
             // The product list follows the same callingProgram mapping as the charger list.
-            if (callingProgram == 2) haProductList = Products.ProductList;
-            if (callingProgram == 0) haProductList = Products.PRIBELIO_ProductList;
-            if (callingProgram == 3) haProductList = Products.RENLEDEX_ProductList;
-            if (callingProgram == 1) haProductList = Products.PT_ProductList;
+            if (callingProgram == CallingProgram.ENGG) haProductList = Products.ProductList;
+            if (callingProgram == CallingProgram.PRIBELIO) haProductList = Products.PRIBELIO_ProductList;
+            if (callingProgram == CallingProgram.RENLEDEX) haProductList = Products.RENLEDEX_ProductList;
+            if (callingProgram == CallingProgram.PRODTEST) haProductList = Products.PT_ProductList;
 
         }
 
@@ -518,7 +518,7 @@ namespace WeldeTec
               
             ValtarenFitting.Compute_OSPL50_90(dataOut, ha.chipType);
             // Link value 1 selects the power variant of the threshold calculation.
-            ValtarenFitting.ICLThreshCalc(dataOut.FW_OSPL90, ha.link == 1, dataOut, ha.tip, ha.chipType);
+            ValtarenFitting.ICLThreshCalc(dataOut.FW_OSPL90, ha.link == HALink.PWR, dataOut, ha.tip, ha.chipType);
 
         }
 
@@ -1212,7 +1212,7 @@ namespace WeldeTec
             int hwver = (int)ha.product.hwVersion;
             int link = ha.link;
             // Tip 3 is written back as 0 after the update.
-            int tip = (ha.tip == 3 ? 0 : ha.tip);
+            int tip = (ha.tip == HATip.OPEN_BUGFIX ? HATip.OPEN : ha.tip);
             int side = ha.side;
 
             string sn = ha.serialNumber;
@@ -1228,9 +1228,9 @@ namespace WeldeTec
             if (preserveData)
             {
                 // A tip value of 3 is rewritten to 1 before calibration is read.
-                if (ha.tip == 3)
+                if (ha.tip == HATip.OPEN_BUGFIX)
                 {
-                    Wolverine.WolSetConfig(ear, -1, ha.link, 1, -1, null, null);
+                    Wolverine.WolSetConfig(ear, -1, ha.link, HATip.FOAM, -1, null, null);
                 }
                 // Calibration and settings are captured before patching, because the patched
                 // firmware is re-opened from scratch. The result is read from the fourth argument,
