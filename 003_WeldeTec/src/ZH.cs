@@ -675,12 +675,12 @@ namespace WeldeTec
                 Wolverine.WolGetDiagnostics(ear, diag);
 
                 ha.batteryVoltage = diag[2];
-                ha.batteryVoltageSafe = diag[2] >= 1.2;
+                ha.batteryVoltageSafe = diag[2] >= c.WolverineSafeProgVoltage;
             }
             else
             {
                 ha.batteryVoltage = Voyageur.VoyGetBtyVoltage(ear);
-                ha.batteryVoltageSafe = hearingAid[(int)ear].batteryVoltage >= 1.2;
+                ha.batteryVoltageSafe = hearingAid[(int)ear].batteryVoltage >= c.VoyageurSafeProgVoltage;
             }
 
             return ha.batteryVoltageSafe;
@@ -1199,7 +1199,7 @@ namespace WeldeTec
             
             // This threshold, 1.25 V, is stricter than the 1.2 V that zTestBatteryVoltage calls
             // safe.
-            if (ha.batteryVoltage < 1.25)
+            if (ha.batteryVoltage < c.WolverineSafeFWUpdateVoltage)
                 throw new Exception("The battery voltage is insufficient ( " + 
                                     ha.batteryVoltage.ToString("0.00") + 
                                     "V ). It must be 1.25V or higher");
@@ -1317,7 +1317,7 @@ namespace WeldeTec
             if (hearingAid[(int)ear].chipType == ChipType.CHIP_WOLVERINE)
             {
                 string applicationPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                string fileName = applicationPath + "\\FirmwareUpdate_" + 4200u.ToString();
+                string fileName = applicationPath + "\\" + c.fwUpdateFile + 4200u.ToString();
                 if (System.IO.File.Exists(fileName))
                 {
                     using (System.IO.Stream stream = System.IO.File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
