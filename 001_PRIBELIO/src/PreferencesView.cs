@@ -24,55 +24,55 @@ namespace PRIBELIO
       Icon = Program.AppIcon;
 
       // Dictionary.Add throws on a repeated key, so every display name built here must be unique.
-      var shapeValues = new Dictionary<string, MarkerGradientSet>();
+      var colorValues = new Dictionary<string, MarkerGradientSet>();
 
       foreach (MarkerGradientSet gradient in System.Enum.GetValues(typeof(MarkerGradientSet)))
       {
         if (gradient == MarkerGradientSet.SameAsCurve)
         {
-          shapeValues.Add("Same As Curve", gradient);
+          colorValues.Add("Same As Curve", gradient);
         }
         else
         {
-          shapeValues.Add(gradient.ToString(), gradient);
+          colorValues.Add(gradient.ToString(), gradient);
         }
       }
 
       // Binding a dictionary makes each item a KeyValuePair, which the getters below cast
       // SelectedItem to, so the key and value types must stay in step with them.
-      selectedColorsComboBox.DataSource = new BindingSource(shapeValues, null);
+      selectedColorsComboBox.DataSource = new BindingSource(colorValues, null);
       selectedColorsComboBox.DisplayMember = "Key";
       selectedColorsComboBox.ValueMember = "Value";
 
-      var gradientValues = new Dictionary<string, MarkerShape>();
+      var shapeValues = new Dictionary<string, MarkerShape>();
 
       foreach (MarkerShape shape in System.Enum.GetValues(typeof(MarkerShape)))
       {
-        gradientValues.Add(shape.ToString(), shape);
+        shapeValues.Add(shape.ToString(), shape);
       }
 
-      selectedShapeComboBox.DataSource = new BindingSource(gradientValues, null);
+      selectedShapeComboBox.DataSource = new BindingSource(shapeValues, null);
       selectedShapeComboBox.DisplayMember = "Key";
       selectedShapeComboBox.ValueMember = "Value";
 
 
       var sizeValues = new Dictionary<string, MarkerSize>();
 
-      foreach (MarkerSize shape in System.Enum.GetValues(typeof(MarkerSize)))
+      foreach (MarkerSize size in System.Enum.GetValues(typeof(MarkerSize)))
       {
         // These two members get hyphenated display names, and every other size shows its enum name
         // unchanged.
-        if (shape == MarkerSize.MediumSmall)
+        if (size == MarkerSize.MediumSmall)
         {
-          sizeValues.Add("Medium-Small", shape);
+          sizeValues.Add("Medium-Small", size);
         }
-        else if (shape == MarkerSize.MediumLarge)
+        else if (size == MarkerSize.MediumLarge)
         {
-          sizeValues.Add("Medium-Large", shape);
+          sizeValues.Add("Medium-Large", size);
         }
         else
         {
-          sizeValues.Add(shape.ToString(), shape);
+          sizeValues.Add(size.ToString(), size);
         }
       }
 
