@@ -279,13 +279,13 @@ namespace PRIBELIO
 
             // This mirrors RightAngleBracket: the shift is to the right and the tip points left,
             // at center − 5 for r = 10.
-            float shiftLeft = 1 * rect.Width / 4f;
+            float shiftRight = 1 * rect.Width / 4f;
             PointF[] points = new PointF[3];
-            points[0].X = shiftLeft + rect.Left + rect.Width / 2f;
+            points[0].X = shiftRight + rect.Left + rect.Width / 2f;
             points[0].Y = rect.Bottom;
-            points[1].X = shiftLeft + rect.Left;
+            points[1].X = shiftRight + rect.Left;
             points[1].Y = rect.Bottom - rect.Height / 2f;
-            points[2].X = shiftLeft + rect.Left + rect.Width / 2f;
+            points[2].X = shiftRight + rect.Left + rect.Width / 2f;
             points[2].Y = rect.Top;
             g.DrawLines(pen, points);
         }
@@ -784,12 +784,12 @@ namespace PRIBELIO
             // The triangle's centroid lies one sixth of its height below the center of its box.
             // Moving the box up by height / 6.5 (down when pointing down) puts the shape's visual
             // center close to the data point. For a height of 22 px the shift is about 3.4 px.
-            float hgtAdjustRatio = -hghtRect * 1 / 6.5f;
+            float verticalShift = -hghtRect * 1 / 6.5f;
             if (!orientUp)
             {
-                hgtAdjustRatio *= -1;
+                verticalShift *= -1;
             }
-            RectangleF rect = new RectangleF(centerPoint.X - widthRect / 2, centerPoint.Y - hghtRect / 2 + hgtAdjustRatio, widthRect, hghtRect);
+            RectangleF rect = new RectangleF(centerPoint.X - widthRect / 2, centerPoint.Y - hghtRect / 2 + verticalShift, widthRect, hghtRect);
 
             // Handle natural vertical orientation of the triangle
             PointF[] points = null;
