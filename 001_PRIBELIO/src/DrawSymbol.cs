@@ -195,8 +195,7 @@ namespace PRIBELIO
             SolidBrush brush = new SolidBrush(penColor);
             Pen pen = new Pen(brush, lineWidth);
 
-            float scaledPlotSymSize = (float)Program.Doc.m_plotSymbolSize * onePercentXSize;
-            float halfWidth = scaledPlotSymSize;
+            float halfWidth = (float)Program.Doc.m_plotSymbolSize * onePercentXSize;
             PointF[] points = new PointF[3];
             points[0].X = centerPoint.X - halfWidth;
             points[0].Y = centerPoint.Y + halfWidth;
@@ -762,7 +761,6 @@ namespace PRIBELIO
                 return;
             }
 
-            Color startColor = gradientColors[0];
             if (sizeMultiplier <= 0f)
             {
                 return;
