@@ -126,11 +126,11 @@ namespace PRIBELIO
                         selectedActionID = lActionLaunch.Id;
                         // Journal entries and selections are not kept as the selected action;
                         // fittings open on the Fitting tab.
-                        if ((lActionLaunch.DataType.Code == 256) || (lActionLaunch.DataType.Code == 129) || (lActionLaunch.DataType.Code == 130)) //if it's a journal entry, don't save it
+                        if ((lActionLaunch.DataType.Code == NoahCodes.dtcJournalEntry) || (lActionLaunch.DataType.Code == NoahCodes.dtcHISelection_L) || (lActionLaunch.DataType.Code == NoahCodes.dtcHISelection_R)) //if it's a journal entry, don't save it
                         {                    //if it's L-S or R-S, don't save them
                             selectedActionID = -1;
                         }
-                        else if ((lActionLaunch.DataType.Code == 131) || (lActionLaunch.DataType.Code == 132)) //if it's a Fitting, select Fitting Tab instead
+                        else if ((lActionLaunch.DataType.Code == NoahCodes.dtcHIFitting_L) || (lActionLaunch.DataType.Code == NoahCodes.dtcHIFitting_R)) //if it's a Fitting, select Fitting Tab instead
                         {   //means NOAH wants to show us a (possibly existing) action
                             TabToSelect = TabType.Fitting;
                         }
@@ -184,20 +184,20 @@ namespace PRIBELIO
 					Show = true,
 					ActionMake = new List<Himsa.Noah.Modules.Registration.DataType>
 					{
-                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 131, DataFmtStd = 100},        //L-Fitting
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = AppIDFit, DataFmtStd = 100},  //R-Fitting
-                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 129, DataFmtStd = 100},        //L-Selection
-                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 130, DataFmtStd = 100},        //R-Selection
-                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 256, DataFmtStd = 100}         //Journal
+                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcHIFitting_L, DataFmtStd = 100},        //L-Fitting
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcHIFitting_R, DataFmtStd = 100},  //R-Fitting
+                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcHISelection_L, DataFmtStd = 100},        //L-Selection
+                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcHISelection_R, DataFmtStd = 100},        //R-Selection
+                        new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcJournalEntry, DataFmtStd = 100}         //Journal
 					},
                     ActionShow = new List<Himsa.Noah.Modules.Registration.DataType>
 					{
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 1, DataFmtStd = 100,},
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 1, DataFmtStd = 200,},
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 1, DataFmtStd = 500,},
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode= 131, DataFmtStd = 100 },
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode= AppIDFit, DataFmtStd = 200 },
-						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = 256, DataFmtStd = 100 }
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcAudiogram, DataFmtStd = 100,},
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcAudiogram, DataFmtStd = 200,},
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcAudiogram, DataFmtStd = 500,},
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode= NoahCodes.dtcHIFitting_L, DataFmtStd = 100 },
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode= NoahCodes.dtcHIFitting_R, DataFmtStd = 200 },
+						new Himsa.Noah.Modules.Registration.DataType { DataTypeCode = NoahCodes.dtcJournalEntry, DataFmtStd = 100 }
 					},
                     Protocols = null,
                     ModuleAlias = new List<Himsa.Noah.Modules.Registration.ModuleAlias>
@@ -528,13 +528,13 @@ namespace PRIBELIO
                                     string msg = "Action ID " + notEvent.ActionId.ToString() + " was updated.\n\n";
                                     if ((ac.Module != null) && !String.IsNullOrEmpty(ac.Module.Name))
                                         msg = "Action ID " + notEvent.ActionId.ToString() + " was updated by" + ac.Module.Name + ".\n\n";
-                                    if (ac.DataType.Code == 1) // Audiogram
+                                    if (ac.DataType.Code == NoahCodes.dtcAudiogram) // Audiogram
                                     { msg = msg + "New audiometric data is now available due to this update.\n\n"; }
                                     // A matching action or session that was already loaded is not
                                     // reloaded; the user is told to reload it from the Noah tab.
                                     if ((selectedActionID == notEvent.ActionId) || (selectedSessionID == notEvent.SessionId))
                                     { // This action was loaded; do not use the updated data unless it was a journal entry
-                                        if (ac.DataType.Code != 256) msg = msg + "The action was loaded previously and is not being overwritten. You may re-load it from the NOAH tab.";
+                                        if (ac.DataType.Code != NoahCodes.dtcJournalEntry) msg = msg + "The action was loaded previously and is not being overwritten. You may re-load it from the NOAH tab.";
                                     }
                                     newSessionData = (int)NoahUpdateState.ActionData;
 
@@ -556,7 +556,7 @@ namespace PRIBELIO
                                     string msg = "A new action with ID " + notEvent.ActionId.ToString() + " was added.\n\n";
                                     if ((ac.Module != null) && !String.IsNullOrEmpty(ac.Module.Name))
                                         msg = "A new action with ID " + notEvent.ActionId.ToString() + " was added by" + ac.Module.Name + ".\n\n";
-                                    if (ac.DataType.Code == 1) //Audiogram
+                                    if (ac.DataType.Code == NoahCodes.dtcAudiogram) //Audiogram
                                         msg = msg + "New audiometric data is now available.";
                                     newSessionData = (int)NoahUpdateState.ActionData;
 
@@ -890,7 +890,7 @@ namespace PRIBELIO
         }
         private void LoadAudiogramFromAction(Himsa.Noah.Modules.Action action)
         {
-            if (action.DataType.Code == 1) // Audiogram
+            if (action.DataType.Code == NoahCodes.dtcAudiogram) // Audiogram
             {
                 MemoryStream theStream = new MemoryStream();
                 BinaryWriter rBinaryWriter = new BinaryWriter(theStream);
@@ -926,9 +926,9 @@ namespace PRIBELIO
         private void LoadFittingFromAction(Himsa.Noah.Modules.Action action)
         {
             // Only load fitting data that was created by this module (ModuleId is Noah's ModuleId)
-            if ((action.DataType.Code != 256) && (action.ModuleId == FittingModuleID))
+            if ((action.DataType.Code != NoahCodes.dtcJournalEntry) && (action.ModuleId == FittingModuleID))
             {   // DataTypeCodes 131 and 132 indicate a Fitting action in NOAH
-                if ((action.DataType.Code == 131) || (action.DataType.Code == 132))
+                if ((action.DataType.Code == NoahCodes.dtcHIFitting_L) || (action.DataType.Code == NoahCodes.dtcHIFitting_R))
                 {
                     byte[] buffer = action.GetPrivateData();
 
@@ -953,7 +953,7 @@ namespace PRIBELIO
                 foreach (Himsa.Noah.Modules.Action theAction in theSession.Actions)
                 {
 
-                    if (theAction.DataType.Code == 1) // Audiogram
+                    if (theAction.DataType.Code == NoahCodes.dtcAudiogram) // Audiogram
                     {
                         // Each audiogram in the session overwrites the last one parsed, so the
                         // last audiogram in action order is the one applied.
@@ -1012,11 +1012,11 @@ namespace PRIBELIO
                         {
                             if (theAction.Id == ID)
                             {
-                                if (theAction.DataType.Code == 1)
+                                if (theAction.DataType.Code == NoahCodes.dtcAudiogram)
                                 {
                                     LoadAudiogramFromAction(theAction);
                                 }
-                                else if ((theAction.ModuleId == FittingModuleID && theAction.DataType.Code == 131) || (theAction.DataType.Code == AppIDFit))
+                                else if ((theAction.ModuleId == FittingModuleID && theAction.DataType.Code == NoahCodes.dtcHIFitting_L) || (theAction.DataType.Code == NoahCodes.dtcHIFitting_R))
                                 {
                                     LoadFittingFromAction(theAction);
                                 }
@@ -1080,7 +1080,7 @@ namespace PRIBELIO
                         {
                             DataType = new DataType
                             {
-                                Code = 256,	// Code for journal entries (shows as "custom" in Noah)
+                                Code = NoahCodes.dtcJournalEntry,	// Code for journal entries (shows as "custom" in Noah)
                                 Format = 0,		// Always Standard format
                                 FormatExt = 0	// Always clear (no extension)
                             },
@@ -1118,7 +1118,7 @@ namespace PRIBELIO
             {
                 DataType = new Himsa.Noah.Modules.DataType
                 {
-                    Code = (side == 0) ? (short)129 : (short)130, // L- or R-Selection
+                    Code = (side == 0) ? NoahCodes.dtcHISelection_L : NoahCodes.dtcHISelection_R, // L- or R-Selection
                     Format = (short)500 // Standard XML with HIMSA_500 "fitting" fusion applied
                 },
                 Description = ((side == 0) ? "Left " : "Right ") + "Selection"
@@ -1193,7 +1193,7 @@ namespace PRIBELIO
             {
                 DataType = new Himsa.Noah.Modules.DataType
                 {
-                    Code = (side == 0) ? (short)131 : (short)132, // L- or R-Fitting
+                    Code = (side == 0) ? NoahCodes.dtcHIFitting_L : NoahCodes.dtcHIFitting_R, // L- or R-Fitting
                     Format = (short)500 // Standard XML with HIMSA_500 "fitting" fusion applied
                 },
                 Description = ((side == 0) ? "Left " : "Right ") + "Fitting"
@@ -1273,9 +1273,8 @@ namespace PRIBELIO
                     bool? updateExisting = null;
                     DialogResult dr = DialogResult.No;
                     // The order matches the loop index 2 * side + kind: left selection, left
-                    // fitting, right selection, right fitting. AppIDFit equals the right-fitting
-                    // code 132.
-                    short[] actionCodes = new short[] { 129, 131, 130, AppIDFit }; // L-Selection, L-Fitting, R-Selection, R-Fitting
+                    // fitting, right selection, right fitting.
+                    short[] actionCodes = new short[] { NoahCodes.dtcHISelection_L, NoahCodes.dtcHIFitting_L, NoahCodes.dtcHISelection_R, NoahCodes.dtcHIFitting_R }; // L-Selection, L-Fitting, R-Selection, R-Fitting
                     Himsa.Noah.Modules.Action theAction = null;
                     bool dataAdded = false;
                     for (short side = 0; side < 2; side++)
@@ -1410,7 +1409,7 @@ namespace PRIBELIO
                             // Audiograms, journals and this module's fittings become rows;
                             // selections never pass this test, because their codes 129 and 130
                             // fall to the branches below.
-                            if ((theAction.DataType.Code == 1) || ((theAction.ModuleId == FittingModuleID) && ((theAction.DataType.Code == 131) || (theAction.DataType.Code == AppIDFit)) || (theAction.DataType.Code == 256)))
+                            if ((theAction.DataType.Code == NoahCodes.dtcAudiogram) || ((theAction.ModuleId == FittingModuleID) && ((theAction.DataType.Code == NoahCodes.dtcHIFitting_L) || (theAction.DataType.Code == NoahCodes.dtcHIFitting_R)) || (theAction.DataType.Code == NoahCodes.dtcJournalEntry)))
                             {
                                 newRow = Program.Doc.NoahSessionData.NewRow();
                                 newRow["Date"] = aS.CreateDate.ToShortDateString();
@@ -1419,19 +1418,19 @@ namespace PRIBELIO
                                     newRow["Module"] = (String.IsNullOrEmpty(theAction.Module.Name)) ? String.Empty : theAction.Module.Name;
                                 else
                                     newRow["Module"] = String.Empty;
-                                if (theAction.DataType.Code == 1)
+                                if (theAction.DataType.Code == NoahCodes.dtcAudiogram)
                                     newRow["Description"] = "Audiogram";
-                                else if (theAction.DataType.Code == 256)
+                                else if (theAction.DataType.Code == NoahCodes.dtcJournalEntry)
                                     newRow["Description"] = "Journal";
                                 else if (theAction.ModuleId == FittingModuleID)
                                 {
-                                    if (theAction.DataType.Code == 129)
+                                    if (theAction.DataType.Code == NoahCodes.dtcHISelection_L)
                                         newRow["Description"] = "Left Selection";
-                                    else if (theAction.DataType.Code == 130)
+                                    else if (theAction.DataType.Code == NoahCodes.dtcHISelection_R)
                                         newRow["Description"] = "Right Selection";
-                                    else if (theAction.DataType.Code == 131)
+                                    else if (theAction.DataType.Code == NoahCodes.dtcHIFitting_L)
                                         newRow["Description"] = "Left Fitting";
-                                    else if (theAction.DataType.Code == 132)
+                                    else if (theAction.DataType.Code == NoahCodes.dtcHIFitting_R)
                                         newRow["Description"] = "Right Fitting";
                                 }
                                 else
@@ -1440,7 +1439,7 @@ namespace PRIBELIO
                                 newRow["SessionID"] = aS.Id;
                                 newRow["ActionID"] = theAction.Id;
                                 newRow["ActionGroup"] = theAction.ActionGroup;
-                                if (theAction.DataType.Code == 256)
+                                if (theAction.DataType.Code == NoahCodes.dtcJournalEntry)
                                 {
                                     byte[] text = theAction.GetPublicData();
                                     if (text != null && text.Length > 0)
@@ -1454,7 +1453,7 @@ namespace PRIBELIO
                                 }
                                 Program.Doc.NoahSessionData.Rows.Add(newRow);
                             }
-                            else if (theAction.DataType.Code == 129) // Left Selection action
+                            else if (theAction.DataType.Code == NoahCodes.dtcHISelection_L) // Left Selection action
                             {
                                 // Only the newest selection per side is kept; a fresh Action has a
                                 // null DataType until one is found.
@@ -1463,7 +1462,7 @@ namespace PRIBELIO
                                     leftInstrumentSelectionAction = theAction.Copy();
                                 }
                             }
-                            else if (theAction.DataType.Code == 130) // Right Selection action
+                            else if (theAction.DataType.Code == NoahCodes.dtcHISelection_R) // Right Selection action
                             {
                                 if (rightInstrumentSelectionAction.DataType == null || theAction.CreateDate > rightInstrumentSelectionAction.CreateDate)
                                 {   //get the most recent selection action
