@@ -1513,13 +1513,11 @@ namespace PRIBELIO
             // SelectionNameSpace, so only a root with no namespace matches here.
             XmlNode rootNode = xmlDoc["HearingInstrumentSelection"];
             XmlNodeList rootNodes = rootNode.ChildNodes;
-            String retstr;
             foreach (XmlNode o in rootNodes)
             {
                 if (o.Name == "SerialNumber")
                 {
-                    retstr = o.InnerText;
-                    return retstr;
+                    return o.InnerText;
                 }
             }
         return retVal;
