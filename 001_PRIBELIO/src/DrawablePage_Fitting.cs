@@ -485,7 +485,7 @@ namespace PRIBELIO
                         continue;
                     }
                     int point = range[range.Length / 2];
-                    PointF center = at(point, Convert.ToDouble(model.Ort[0][point]));
+                    PointF center = at(point, model.Ort[0][point]);
                     // Channels closer than a value's width leave theirs out.
                     if (center.X - ratioX >= 26)
                     {
