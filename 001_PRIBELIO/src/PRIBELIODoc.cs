@@ -682,7 +682,7 @@ namespace PRIBELIO
         /// <summary>
         /// Clears the document, keeping the lines and the licence, and runs one parser. A side
         /// with a product but no fitting in the file is fitted from its audiogram. A parser error
-        /// is kept in Program.dex and thrown on.
+        /// is kept in Program.parseException and thrown on.
         /// </summary>
         private bool Parse(int version, Action parser)
         {
@@ -706,7 +706,7 @@ namespace PRIBELIO
             }
             catch (Exception ex)
             {
-                Program.dex = ex;
+                Program.parseException = ex;
                 throw;
             }
         }

@@ -2857,12 +2857,12 @@ namespace PRIBELIO
             catch
             {
                 // A parser that throws leaves parsed false. Any exception therefore ends in the
-                // error box, or in a rethrow of Program.dex when devMode is set.
+                // error box, or in a rethrow of Program.parseException when devMode is set.
                 if (!parsed)
                 {
                     if (Program.devMode)
                     {
-                        throw Program.dex;
+                        throw Program.parseException;
                     }
                     MessageBox.Show("There was an error while loading the " + Program.AppName + " data file.", Program.Doc.m_szPribelioErrorCaption,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);

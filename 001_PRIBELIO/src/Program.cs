@@ -50,7 +50,7 @@ namespace PRIBELIO
         // Under a debugger file previews are skipped and parse errors are rethrown
         internal static bool devMode = Debugger.IsAttached;
         // The last exception of a file parser
-        internal static Exception dex;
+        internal static Exception parseException;
 
         internal static PRIBELIODoc Doc;
         internal static PRIBELIOView View;
