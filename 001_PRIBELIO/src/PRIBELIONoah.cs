@@ -892,8 +892,6 @@ namespace PRIBELIO
         {
             if (action.DataType.Code == NoahCodes.dtcAudiogram) // Audiogram
             {
-                MemoryStream theStream = new MemoryStream();
-                BinaryWriter rBinaryWriter = new BinaryWriter(theStream);
                 byte[] buffer;
                 buffer = action.GetPublicData();
                 // Formats 100 to 299 are converted to format 500 before parsing; 500 and 502 are
