@@ -1046,15 +1046,12 @@ namespace PRIBELIO
                 Himsa.Noah.Modules.Action theAction = null;
                 if ((moduleAPI != null) && (moduleAPI.CurrentSession != null))
                 {
-                    int selectedRow;
                     // Int32.MinValue marks a new journal entry; any other value is the ID of an
                     // entry to overwrite.
                     if (ID != Int32.MinValue)
                     {
-                        selectedRow = -1;
                         foreach (Himsa.Noah.Modules.Action ac in moduleAPI.CurrentSession.Actions)
                         {
-                            selectedRow++;
                             if (ac.Id == ID)
                             {//Display journal text
                                 theAction = ac;
@@ -1185,8 +1182,6 @@ namespace PRIBELIO
         /// </summary>
         private Himsa.Noah.Modules.Action AddFittingAction(int side)
         {
-            HearingAid pHA = Program.Doc.hearingAid[side];
-
             Himsa.Noah.Modules.Action retVal = new Himsa.Noah.Modules.Action
             {
                 DataType = new Himsa.Noah.Modules.DataType
