@@ -515,7 +515,7 @@ namespace PRIBELIO
             PackSides("MedRx BC:", side => Levels(medRx[side].nBoneCondData_11inc125).Concat(medRx[side].sBoneCondDataType_11inc125));
             PackSides("MedRx UCL:", side => Levels(medRx[side].naUCL_ToneData_11inc125).Concat(medRx[side].saUCL_ToneDataType_11inc125));
             PackSides("MedRx MCL:", side => Levels(medRx[side].naMCL_ToneData_11inc125).Concat(medRx[side].saMCL_ToneDataType_11inc125));
-            PackSides("MedRx Speech:", side => SpeechFields(medRx[side]).Select(f => (string)f.GetValue(medRx[side])));
+            PackSides("MedRx Speech:", side => SpeechFields().Select(f => (string)f.GetValue(medRx[side])));
             PackSides("Fitting:", side =>
             {
                 ValtarenFitting.FitData fit = hearingAid[side].fitData;
@@ -571,7 +571,7 @@ namespace PRIBELIO
             "sBothDS_UnaidedScorePercentCorrect", "sBothDS_UnaidedNumberOfTotalWords", "sBothDS_AidedLevel", "sBothDS_AidedScorePercentCorrect",
             "sBothDS_AidedNumberOfTotalWords", "sMCL", "sUCL", "sSRT_Level", "sSRT_ScorePercentCorrect", "sSRT_NumberOfTotalWords" };
 
-        private static FieldInfo[] SpeechFields(MedRxData m)
+        private static FieldInfo[] SpeechFields()
         {
             return speechFieldNames.Select(name => typeof(MedRxData).GetField(name)).ToArray();
         }
@@ -759,7 +759,7 @@ namespace PRIBELIO
                         ParseTypes(values, 11, m.saMCL_ToneDataType_11inc125);
                         break;
                     case "MedRx Speech:":
-                        FieldInfo[] fields = SpeechFields(m);
+                        FieldInfo[] fields = SpeechFields();
                         for (int i = 0; i < fields.Length && i < values.Length; i++)
                         {
                             fields[i].SetValue(m, values[i]);
