@@ -80,7 +80,6 @@ namespace PRIBELIO
 
     /// <summary>
     /// What the Noah side has pending for the view (PRIBELIONoah.newSessionData; -1 is nothing).
-    /// PRIBELIOView tests NewPatientSet by its value 5.
     /// </summary>
     public enum NoahUpdateState
     {
